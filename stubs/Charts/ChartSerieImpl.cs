@@ -1,0 +1,27 @@
+// Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Syncfusion.Drawing;
+using Syncfusion.XlsIO;
+using Syncfusion.XlsIO.Implementation;
+using Syncfusion.XlsIO.Implementation.Charts;
+using Syncfusion.XlsIO.Implementation.Collections;
+using Syncfusion.XlsIO.Implementation.Shapes;
+using Syncfusion.XlsIO.Interfaces;
+using Syncfusion.XlsIO.Parser.Biff_Records;
+using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
+using Syncfusion.Pdf;
+
+namespace Syncfusion.XlsIO.Implementation.Charts
+{
+    public partial class ChartSerieImpl : IChartSerie
+    {
+        public IChartDataPoints DataPoints { get => throw new NotImplementedException(); }
+        public string Name { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public IRange NameRange { get => throw new NotImplementedException(); }
+        public IChartSerieDataFormat SerieFormat { get => throw new NotImplementedException(); }
+        public IRange Values { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Syncfusion.Drawing;
+using Syncfusion.XlsIO;
+using Syncfusion.XlsIO.Implementation;
+using Syncfusion.XlsIO.Implementation.Charts;
+using Syncfusion.XlsIO.Implementation.Collections;
+using Syncfusion.XlsIO.Implementation.Shapes;
+using Syncfusion.XlsIO.Interfaces;
+using Syncfusion.XlsIO.Parser.Biff_Records;
+using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
+using Syncfusion.Pdf;
+
+namespace Syncfusion.XlsIO.Implementation
+{
+    public partial class WorksheetsCollection : IWorksheets
+    {
+        public IWorksheet AddCopy(IWorksheet sheet) => throw new NotImplementedException();
+        public int Count { get => throw new NotImplementedException(); }
+        public IWorksheet Create() => throw new NotImplementedException();
+        public IWorksheet Create(string name) => throw new NotImplementedException();
+        public void Remove(int index) => throw new NotImplementedException();
+        public IWorksheet this[int index] { get => throw new NotImplementedException(); }
+    }
+}

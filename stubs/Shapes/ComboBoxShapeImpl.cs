@@ -1,0 +1,32 @@
+// Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Syncfusion.Drawing;
+using Syncfusion.XlsIO;
+using Syncfusion.XlsIO.Implementation;
+using Syncfusion.XlsIO.Implementation.Charts;
+using Syncfusion.XlsIO.Implementation.Collections;
+using Syncfusion.XlsIO.Implementation.Shapes;
+using Syncfusion.XlsIO.Interfaces;
+using Syncfusion.XlsIO.Parser.Biff_Records;
+using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
+using Syncfusion.Pdf;
+
+namespace Syncfusion.XlsIO.Implementation.Shapes
+{
+    public partial class ComboBoxShapeImpl : ShapeImpl, IComboBoxShape
+    {
+        public string AlternativeText { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public int Height { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public int Left { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public string Name { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public void Remove() => throw new NotImplementedException();
+        public int Top { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public int Width { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public IRange LinkedCell { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public IRange ListFillRange { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        public int SelectedIndex { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+    }
+}
