@@ -425,14 +425,14 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 case "redft":
                 case "redt":
-                    return ColorTranslator.FromHtml("#9C0055");
+                    return ColorTranslator.FromHtml("#9C0006");
                 case "yellowft":
                     return ColorTranslator.FromHtml("#9C6500");
                 case "greenft":
                     return ColorTranslator.FromHtml("#006100");
                 default:
                     // Unknown keys without '#' get the default dark red font.
-                    return !string.IsNullOrEmpty(color) && color.Contains("#") ? ColorTranslator.FromHtml(color) : ColorTranslator.FromHtml("#9C0055");
+                    return !string.IsNullOrEmpty(color) && color.Contains("#") ? ColorTranslator.FromHtml(color) : ColorTranslator.FromHtml("#9C0006");
             }
         }
 

@@ -312,28 +312,28 @@ namespace Syncfusion.EJ2.Spreadsheet
                 case "Column":
                 case "ColumnClustered":
                     return ExcelChartType.Column_Clustered;
-                case "ColumnStacked":
+                case "StackingColumn":
                     return ExcelChartType.Column_Stacked;
-                case "ColumnStacked100":
+                case "StackingColumn100":
                     return ExcelChartType.Column_Stacked_100;
                 case "Bar":
                 case "BarClustered":
                     return ExcelChartType.Bar_Clustered;
-                case "BarStacked":
+                case "StackingBar":
                     return ExcelChartType.Bar_Stacked;
-                case "BarStacked100":
+                case "StackingBar100":
                     return ExcelChartType.Bar_Stacked_100;
                 case "Line":
                     return markerVisible ? ExcelChartType.Line_Markers : ExcelChartType.Line;
-                case "LineStacked":
+                case "StackingLine":
                     return markerVisible ? ExcelChartType.Line_Markers_Stacked : ExcelChartType.Line_Stacked;
-                case "LineStacked100":
+                case "StackingLine100":
                     return markerVisible ? ExcelChartType.Line_Markers_Stacked_100 : ExcelChartType.Line_Stacked_100;
                 case "Area":
                     return ExcelChartType.Area;
-                case "AreaStacked":
+                case "StackingArea":
                     return ExcelChartType.Area_Stacked;
-                case "AreaStacked100":
+                case "StackingArea100":
                     return ExcelChartType.Area_Stacked_100;
                 case "Pie":
                     return ExcelChartType.Pie;

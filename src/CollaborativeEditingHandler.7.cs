@@ -400,12 +400,6 @@ namespace Syncfusion.EJ2.Spreadsheet
             return sheetPrefix + ColIndexToLetters(col) + (row + 1);
         }
 
-        private class BorderProps
-        {
-            public ExcelLineStyle LineStyle { get; set; }
-            public Color Color { get; set; }
-        }
-
         private static readonly HashSet<string> AddressActions = new HashSet<string>(StringComparer.Ordinal)
         {
             "cellSave",

@@ -199,7 +199,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             if (openRequest.File != null || !string.IsNullOrEmpty(openRequest.SheetPassword))
             {
-                Workbook workbook = new Workbook();
+                Workbook workbook = Workbook.Instance;
                 string result = workbook.LoadRequest(openRequest);
                 serializedResult = result;
                 if (chunkHandle.ChunkSize != 0)

@@ -1349,7 +1349,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     CellStyleModel style = format.Style;
                     if (!string.IsNullOrEmpty(style.Color))
                     {
-                        conditionFormat.ColorRGB = ExtractColor(style.Color);
+                        conditionFormat.FontColorRGB = ExtractColor(style.Color);
                     }
                     if (!string.IsNullOrEmpty(style.BackgroundColor))
                     {
@@ -1442,7 +1442,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 CellStyleModel style = format.Style;
                 if (!string.IsNullOrEmpty(style.Color))
                 {
-                    conditionFormat.ColorRGB = ExtractColor(style.Color);
+                    conditionFormat.FontColorRGB = ExtractColor(style.Color);
                 }
                 if (!string.IsNullOrEmpty(style.BackgroundColor))
                 {
@@ -1483,7 +1483,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 case "redft":
                 case "redt":
-                    return ColorTranslator.FromHtml("#9C0055");
+                    return ColorTranslator.FromHtml("#9C0006");
                 case "yellowft":
                     return ColorTranslator.FromHtml("#9C6500");
                 case "greenft":
@@ -1493,7 +1493,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             if (color.IndexOf("#", StringComparison.Ordinal) > -1)
                 return ColorTranslator.FromHtml(color);
 
-            return ColorTranslator.FromHtml("#9C0055");
+            return ColorTranslator.FromHtml("#9C0006");
         }
 
         private void ApplyCfRule(SpreadsheetConditionalFormatType type, string range, ExcelCFType excelCFType, int index)
@@ -2308,7 +2308,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         var refers = name.RefersTo.Split(new string[] { "," }, StringSplitOptions.None);
                         for (int i = 0; i < refers.Length; i++)
                         {
-                            var rng = worksheet.Range[refers[i].Split(new string[] { "!" }, StringSplitOptions.None)[1]];
+                            var rng = workbook.Worksheets[getSheetIndex(refers[i].Split('!')[0].TrimStart('='))].Range[refers[i].Split(new string[] { "!" }, StringSplitOptions.None)[1]];
                             ranges.Add(rng);
                         }
                         if (name.Scope == "Workbook")

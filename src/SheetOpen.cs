@@ -476,6 +476,32 @@ namespace Syncfusion.EJ2.Spreadsheet
         }
 
         /// <summary>
+        /// Writes one object per workbook name into the "definedNames" array that the caller has
+        /// already opened: "name", "refersTo" (a formula starting with "=", for example
+        /// "=Sheet1!$A$1:$B$3") and "scope" ("Workbook", or the sheet name for a name that is
+        /// local to a sheet). The save path reads these keys back into DefinedNameModel.
+        /// </summary>
+        private void ProcessDefinedNameCore(IWorkbook workbook, Utf8JsonWriter writer)
+        {
+            INames names = workbook.Names;
+            for (int nameIdx = 0; nameIdx < names.Count; nameIdx++)
+            {
+                IName name = names[nameIdx];
+                // Built-in names (print areas, filter ranges) are not user names, and a name
+                // without a reference cannot be saved back.
+                if (string.IsNullOrEmpty(name.Name) || name.Name.StartsWith("_xlnm.", StringComparison.OrdinalIgnoreCase)) continue;
+                string refersTo = name.RefersTo;
+                if (string.IsNullOrEmpty(refersTo)) continue;
+
+                writer.WriteStartObject();
+                writer.WriteString("name", name.Name);
+                writer.WriteString("refersTo", refersTo.StartsWith("=", StringComparison.Ordinal) ? refersTo : "=" + refersTo);
+                writer.WriteString("scope", string.IsNullOrEmpty(name.Scope) ? "Workbook" : name.Scope);
+                writer.WriteEndObject();
+            }
+        }
+
+        /// <summary>
         /// Writes one sheet object. Property order matches the numbered sections and is not
         /// significant to JSON readers, but every section must close what it opens.
         /// </summary>
@@ -493,12 +519,16 @@ namespace Syncfusion.EJ2.Spreadsheet
             bool isChartEnabled = true;
             bool isImageEnabled = true;
             bool isConditionalFormatEnabled = true;
+            bool isMergedCellEnabled = true;
+            bool isValidationEnabled = true;
 
             if (openRequest?.ParseOptions != null)
             {
                 isChartEnabled = !openRequest.ParseOptions.IgnoreChart;
                 isImageEnabled = !openRequest.ParseOptions.IgnoreImage;
                 isConditionalFormatEnabled = !openRequest.ParseOptions.IgnoreConditionalFormat;
+                isMergedCellEnabled = !openRequest.ParseOptions.IgnoreMergedCell;
+                isValidationEnabled = !openRequest.ParseOptions.IgnoreValidation;
             }
 
             // 1. Used Range
@@ -630,7 +660,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             if (Math.Abs(sheetStdHgt - 26.67) > 0.01) writer.WriteNumber("standardHeight", sheetStdHgt);
 
             // 11. Validations
-            ProcessValidationsCore(writer, worksheetImpl);
+            if (isValidationEnabled) ProcessValidationsCore(writer, worksheetImpl);
 
             // 12. Chart
             if (isChartEnabled) ProcessChartCore(writer, worksheetImpl);
@@ -642,7 +672,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             // 14. Merged Cells
-            ProcessMergedCellsCore(writer, worksheetImpl);
+            if (isMergedCellEnabled) ProcessMergedCellsCore(writer, worksheetImpl);
 
             // 15. Note
             ProcessNotesCore(writer, worksheetImpl);

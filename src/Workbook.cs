@@ -469,11 +469,11 @@ namespace Syncfusion.EJ2.Spreadsheet
             return jsonData;
         }
 
-        internal async void GetResponse(Uri url)
+        internal void GetResponse(Uri url)
         {
             System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
             System.Net.Http.HttpResponseMessage getMessage = httpClient.GetAsync(url, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-            this.stream = await getMessage.Content.ReadAsStreamAsync().ConfigureAwait(false);
+            this.stream = getMessage.Content.ReadAsStreamAsync().Result;
             this.bytearray = new byte[stream.Length];
         }
 

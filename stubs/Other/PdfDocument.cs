@@ -1,23 +1,23 @@
-// Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
+// Plain stand-in for the renderer's PDF document of the external spreadsheet library (not a renderer): written from the calls that src/ makes, holding a PdfSharpCore document.
 using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.Pdf
 {
+    /// <summary>A PDF document made by the renderer stand-in; it wraps a PdfSharpCore document.</summary>
     public partial class PdfDocument
     {
-        public void Save(Stream stream) => throw new NotImplementedException();
+        private readonly PdfSharpCore.Pdf.PdfDocument document;
+
+        /// <summary>Wraps a PdfSharpCore document.</summary>
+        internal PdfDocument(PdfSharpCore.Pdf.PdfDocument document)
+        {
+            this.document = document;
+        }
+
+        /// <summary>Writes the PDF into the stream and leaves the stream open.</summary>
+        public void Save(Stream stream)
+        {
+            document.Save(stream, false);
+        }
     }
 }

@@ -1,24 +1,41 @@
-// Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
-
+// Plain stand-in for the renderer settings of the external spreadsheet library (not a renderer): written from the calls that src/ makes.
 namespace Syncfusion.XlsIORenderer
 {
+    /// <summary>The options of a PDF conversion.</summary>
     public partial class XlsIORendererSettings
     {
-        public GridLinesDisplayStyle DisplayGridLines { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public LayoutOptions LayoutOptions { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        private GridLinesDisplayStyle displayGridLines;
+        private LayoutOptions layoutOptions;
+
+        /// <summary>Whether DisplayGridLines was set: then the sheets whose page setup prints grid lines get them.</summary>
+        internal bool GridLinesSet { get; private set; }
+
+        /// <summary>Whether LayoutOptions was set.</summary>
+        internal bool LayoutSet { get; private set; }
+
+        /// <summary>Gets or sets how grid lines are drawn; once set, each sheet's printed grid lines are drawn.</summary>
+        public GridLinesDisplayStyle DisplayGridLines
+        {
+            get => displayGridLines;
+            set
+            {
+                displayGridLines = value;
+                GridLinesSet = true;
+            }
+        }
+
+        /// <summary>Gets or sets the page layout; FitSheetOnOnePage scales each sheet down to one page.</summary>
+        public LayoutOptions LayoutOptions
+        {
+            get => layoutOptions;
+            set
+            {
+                layoutOptions = value;
+                LayoutSet = true;
+            }
+        }
+
+        /// <summary>Whether each sheet is scaled down to fit on one page.</summary>
+        internal bool FitSheetOnOnePage => LayoutSet && layoutOptions == LayoutOptions.FitSheetOnOnePage;
     }
 }

@@ -1,38 +1,251 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
+// Base of pictures, charts and form controls. Positions are pixels from the sheet's top-left corner.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
+    /// <summary>A shape on a worksheet: its name, alternative text, position and size in pixels.</summary>
     public partial class ShapeImpl : IShape
     {
-        public string AlternativeText { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public IFill Fill { get => throw new NotImplementedException(); }
-        public double HeightDouble { get => throw new NotImplementedException(); }
-        public bool IsShapeVisible { get => throw new NotImplementedException(); }
-        public int LeftColumn { get => throw new NotImplementedException(); }
-        public double LeftDouble { get => throw new NotImplementedException(); }
-        public ExcelShapeType ShapeType { get => throw new NotImplementedException(); }
-        public double TopDouble { get => throw new NotImplementedException(); }
-        public int TopRow { get => throw new NotImplementedException(); }
-        public double WidthDouble { get => throw new NotImplementedException(); }
-        public int Height { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public int Left { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public string Name { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public void Remove() => throw new NotImplementedException();
-        public int Top { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public int Width { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>The kind given to shapes that are neither charts nor alternative-text shapes (pictures, form controls).</summary>
+        internal const ExcelShapeType OtherShapeType = (ExcelShapeType)(-1);
+
+        private double top;
+        private double left;
+        private double width;
+        private double height;
+        private string name;
+        private string alternativeText;
+
+        /// <summary>Makes a shape on the sheet, of the given kind.</summary>
+        internal ShapeImpl(WorksheetImpl sheet, ExcelShapeType shapeType)
+        {
+            Worksheet = sheet;
+            ShapeType = shapeType;
+        }
+
+        /// <summary>Gets the sheet the shape is on.</summary>
+        internal WorksheetImpl Worksheet { get; }
+
+        /// <summary>Gets or sets the pixel distance from the sheet's top edge to the shape's top edge.</summary>
+        internal virtual double TopPixels
+        {
+            get { return top; }
+            set { top = value; }
+        }
+
+        /// <summary>Gets or sets the pixel distance from the sheet's left edge to the shape's left edge.</summary>
+        internal virtual double LeftPixels
+        {
+            get { return left; }
+            set { left = value; }
+        }
+
+        /// <summary>Gets or sets the width in pixels.</summary>
+        internal virtual double WidthPixels
+        {
+            get { return width; }
+            set { width = value; }
+        }
+
+        /// <summary>Gets or sets the height in pixels.</summary>
+        internal virtual double HeightPixels
+        {
+            get { return height; }
+            set { height = value; }
+        }
+
+        /// <summary>Gets or sets the shape's name, kept on the stand-in.</summary>
+        internal virtual string StoredName
+        {
+            get { return name; }
+            set { name = value; }
+        }
+
+        /// <summary>Gets or sets the alternative text.</summary>
+        public string AlternativeText
+        {
+            get { return alternativeText; }
+            set { alternativeText = value; }
+        }
+
+        /// <summary>Gets the shape's fill: set for shapes filled with a picture, else null.</summary>
+        public IFill Fill { get; internal set; }
+
+        /// <summary>Gets the height in pixels.</summary>
+        public double HeightDouble
+        {
+            get { return HeightPixels; }
+        }
+
+        /// <summary>Gets whether the shape is shown.</summary>
+        public bool IsShapeVisible { get; internal set; } = true;
+
+        /// <summary>Gets the one-based column of the cell under the shape's top-left corner.</summary>
+        public int LeftColumn
+        {
+            get { return CellAt(LeftPixels, false); }
+        }
+
+        /// <summary>Gets the left position in pixels.</summary>
+        public double LeftDouble
+        {
+            get { return LeftPixels; }
+        }
+
+        /// <summary>Gets the kind of shape.</summary>
+        public ExcelShapeType ShapeType { get; }
+
+        /// <summary>Gets the top position in pixels.</summary>
+        public double TopDouble
+        {
+            get { return TopPixels; }
+        }
+
+        /// <summary>Gets the one-based row of the cell under the shape's top-left corner.</summary>
+        public int TopRow
+        {
+            get { return CellAt(TopPixels, true); }
+        }
+
+        /// <summary>Gets the width in pixels.</summary>
+        public double WidthDouble
+        {
+            get { return WidthPixels; }
+        }
+
+        /// <summary>Gets or sets the height in whole pixels.</summary>
+        public int Height
+        {
+            get { return (int)Math.Round(HeightPixels); }
+            set { HeightPixels = value; }
+        }
+
+        /// <summary>Gets or sets the left position in whole pixels.</summary>
+        public int Left
+        {
+            get { return (int)Math.Round(LeftPixels); }
+            set { LeftPixels = value; }
+        }
+
+        /// <summary>Gets or sets the name.</summary>
+        public string Name
+        {
+            get { return StoredName; }
+            set { StoredName = value; }
+        }
+
+        /// <summary>Removes the shape from its sheet.</summary>
+        public virtual void Remove()
+        {
+            Worksheet.ShapeList.Remove(this);
+        }
+
+        /// <summary>Gets or sets the top position in whole pixels.</summary>
+        public int Top
+        {
+            get { return (int)Math.Round(TopPixels); }
+            set { TopPixels = value; }
+        }
+
+        /// <summary>Gets or sets the width in whole pixels.</summary>
+        public int Width
+        {
+            get { return (int)Math.Round(WidthPixels); }
+            set { WidthPixels = value; }
+        }
+
+        /// <summary>Moves the shape's top-left corner to the top-left corner of the given one-based cell.</summary>
+        internal void PlaceAt(int row, int column)
+        {
+            TopPixels = Offset(Worksheet.Sheet, Math.Max(row, 1), true);
+            LeftPixels = Offset(Worksheet.Sheet, Math.Max(column, 1), false);
+        }
+
+        /// <summary>Gets the one-based row (or column) under the pixel position.</summary>
+        private int CellAt(double position, bool isRow)
+        {
+            return CellAt(Worksheet.Sheet, position, isRow, out _);
+        }
+
+        /// <summary>
+        /// Gets the one-based row (or column) under the pixel position, and the pixel offset inside it.
+        /// Hidden rows and columns take no room.
+        /// </summary>
+        internal static int CellAt(IXLWorksheet sheet, double position, bool isRow, out double offset)
+        {
+            Dictionary<int, double> sizes = DefinedSizes(sheet, isRow);
+            double standard = StandardSize(sheet, isRow);
+            int max = isRow ? 1048576 : 16384;
+            int index = 1;
+            double start = 0;
+            while (index < max)
+            {
+                double size = sizes.TryGetValue(index, out double s) ? s : standard;
+                if (position < start + size)
+                {
+                    break;
+                }
+                start += size;
+                index++;
+            }
+            offset = Math.Max(0, position - start);
+            return index;
+        }
+
+        /// <summary>Gets the pixel distance from the sheet's edge to the start of the one-based row (or column).</summary>
+        internal static double Offset(IXLWorksheet sheet, int index, bool isRow)
+        {
+            Dictionary<int, double> sizes = DefinedSizes(sheet, isRow);
+            double standard = StandardSize(sheet, isRow);
+            double start = 0;
+            for (int i = 1; i < index; i++)
+            {
+                start += sizes.TryGetValue(i, out double s) ? s : standard;
+            }
+            return start;
+        }
+
+        /// <summary>Gets the pixel size of the rows (or columns) that the sheet defines; other ones have the standard size.</summary>
+        private static Dictionary<int, double> DefinedSizes(IXLWorksheet sheet, bool isRow)
+        {
+            // Rows() and Columns() list only the rows and columns that exist, so nothing is created here.
+            Dictionary<int, double> sizes = new Dictionary<int, double>();
+            if (isRow)
+            {
+                foreach (IXLRow row in sheet.Rows())
+                {
+                    sizes[row.RowNumber()] = row.IsHidden ? 0 : PointsToPixels(row.Height);
+                }
+            }
+            else
+            {
+                foreach (IXLColumn column in sheet.Columns())
+                {
+                    sizes[column.ColumnNumber()] = column.IsHidden ? 0 : CharactersToPixels(column.Width);
+                }
+            }
+            return sizes;
+        }
+
+        private static double StandardSize(IXLWorksheet sheet, bool isRow)
+        {
+            return isRow ? PointsToPixels(sheet.RowHeight) : CharactersToPixels(sheet.ColumnWidth);
+        }
+
+        private static double PointsToPixels(double points)
+        {
+            return Math.Round(points * 96 / 72);
+        }
+
+        /// <summary>Converts a column width in characters of the default font (7 px digits) to pixels, with its 5 px padding.</summary>
+        private static double CharactersToPixels(double characters)
+        {
+            return characters <= 0 ? 0 : Math.Truncate(characters * 7 + 5);
+        }
     }
 }
