@@ -418,6 +418,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             if (!isRow && operation.Predicates != null)
             {
                 List<SpreadsheetFilterPredicate> predicates = operation.Predicates;
+                int predicateCount = predicates.Count;
                 for (int i = predicates.Count - 1; i >= 0; i--)
                 {
                     SpreadsheetFilterPredicate pred = predicates[i];
@@ -436,7 +437,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 }
                 // If the last predicate was deleted, the filter has no active criteria,
                 // so the operation is dropped.
-                if (predicates.Count == 0)
+                if (predicates.Count == 0 && predicateCount > 0)
                 {
                     removeOperation = true;
                     return true;

@@ -353,16 +353,16 @@ namespace Syncfusion.XlsIO
     public enum ExcelSheetProtection
     {
         None = 0,
-        FormattingCells = 1,
-        FormattingColumns = 2,
-        FormattingRows = 4,
-        InsertingHyperlinks = 8,
+        FormatCells = 1,
+        FormatColumns = 2,
+        FormatRows = 4,
+        InsertHyperlinks = 8,
         LockedCells = 16,
         UnLockedCells = 32,
-        FormatCells = FormattingCells,
-        FormatColumns = FormattingColumns,
-        FormatRows = FormattingRows,
-        InsertHyperlinks = InsertingHyperlinks
+        FormattingCells = FormatCells,
+        FormattingColumns = FormatColumns,
+        FormattingRows = FormatRows,
+        InsertingHyperlinks = InsertHyperlinks
     }
 
     public enum ExcelTickLabelPosition

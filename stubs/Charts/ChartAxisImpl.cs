@@ -1,31 +1,43 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+// Charts live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
+    /// <summary>A chart axis: the category axis or the value axis.</summary>
     public partial class ChartAxisImpl : IChartCategoryAxis, IChartValueAxis
     {
-        public bool IsSourceLinked { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public bool HasMajorGridLines { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public bool HasMinorGridLines { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public ExcelTickMark MajorTickMark { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public ExcelTickLabelPosition TickLabelPosition { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public string Title { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public bool Visible { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public IRange CategoryLabels { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public string NumberFormat { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>Makes an axis; a value axis shows major grid lines by default.</summary>
+        internal ChartAxisImpl(bool isValueAxis)
+        {
+            HasMajorGridLines = isValueAxis;
+        }
+
+        /// <summary>Gets or sets whether the number format comes from the source cells.</summary>
+        public bool IsSourceLinked { get; set; } = true;
+
+        /// <summary>Gets or sets whether major grid lines are drawn.</summary>
+        public bool HasMajorGridLines { get; set; }
+
+        /// <summary>Gets or sets whether minor grid lines are drawn.</summary>
+        public bool HasMinorGridLines { get; set; }
+
+        /// <summary>Gets or sets the major tick marks.</summary>
+        public ExcelTickMark MajorTickMark { get; set; } = ExcelTickMark.TickMark_Outside;
+
+        /// <summary>Gets or sets where the tick labels are drawn.</summary>
+        public ExcelTickLabelPosition TickLabelPosition { get; set; } = ExcelTickLabelPosition.TickLabelPosition_NextToAxis;
+
+        /// <summary>Gets or sets the axis title; null for none.</summary>
+        public string Title { get; set; }
+
+        /// <summary>Gets or sets whether the axis is shown.</summary>
+        public bool Visible { get; set; } = true;
+
+        /// <summary>Gets or sets the cells that hold the category labels.</summary>
+        public IRange CategoryLabels { get; set; }
+
+        /// <summary>Gets or sets the number format of the tick labels.</summary>
+        public string NumberFormat { get; set; } = "General";
     }
 }

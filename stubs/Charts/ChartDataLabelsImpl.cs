@@ -1,24 +1,15 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
+    /// <summary>The data labels of a series' points.</summary>
     public partial class ChartDataLabelsImpl : IChartDataLabels
     {
-        public bool IsValue { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public ExcelDataLabelPosition Position { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>Gets or sets whether the labels show the values.</summary>
+        public bool IsValue { get; set; }
+
+        /// <summary>Gets or sets where the labels are placed.</summary>
+        public ExcelDataLabelPosition Position { get; set; } = ExcelDataLabelPosition.Automatic;
     }
 }

@@ -1,23 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
-
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
+    /// <summary>The chart object behind a chart shape.</summary>
     public partial class ChartImpl
     {
-        public string PreservedPivotSource { get => throw new NotImplementedException(); }
+        /// <summary>Gets the name of the pivot table a pivot chart is made from; null for other charts.</summary>
+        public string PreservedPivotSource { get; internal set; }
     }
 }

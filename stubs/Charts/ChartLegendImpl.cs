@@ -1,23 +1,12 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
+    /// <summary>A chart's legend.</summary>
     public partial class ChartLegendImpl : IChartLegend
     {
-        public ExcelLegendPosition Position { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>Gets or sets where the legend is placed.</summary>
+        public ExcelLegendPosition Position { get; set; } = ExcelLegendPosition.Bottom;
     }
 }

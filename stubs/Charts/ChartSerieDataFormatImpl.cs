@@ -1,26 +1,35 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
+using Color = Syncfusion.Drawing.Color;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
+    /// <summary>The marker format of a series. Unset colours are empty (their name is "0").</summary>
     public partial class ChartSerieDataFormatImpl : IChartSerieDataFormat
     {
-        public Color MarkerBackgroundColor { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public Color MarkerForegroundColor { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public int MarkerSize { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public ExcelChartMarkerType MarkerStyle { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        private ExcelChartMarkerType markerStyle;
+
+        /// <summary>Gets or sets the marker's fill colour.</summary>
+        public Color MarkerBackgroundColor { get; set; }
+
+        /// <summary>Gets or sets the marker's border colour.</summary>
+        public Color MarkerForegroundColor { get; set; }
+
+        /// <summary>Gets or sets the marker size in points.</summary>
+        public int MarkerSize { get; set; } = 5;
+
+        /// <summary>Gets or sets the marker's shape.</summary>
+        public ExcelChartMarkerType MarkerStyle
+        {
+            get { return markerStyle; }
+            set
+            {
+                markerStyle = value;
+                HasMarkerStyle = true;
+            }
+        }
+
+        /// <summary>Gets whether a marker shape was chosen; otherwise the marker is automatic.</summary>
+        internal bool HasMarkerStyle { get; private set; }
     }
 }

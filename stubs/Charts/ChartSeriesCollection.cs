@@ -1,27 +1,51 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
 using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
+    /// <summary>The series of a chart, in order.</summary>
     public partial class ChartSeriesCollection : IChartSeries
     {
-        public IChartSerie Add() => throw new NotImplementedException();
-        public int Count { get => throw new NotImplementedException(); }
-        public IChartSerie this[int index] { get => throw new NotImplementedException(); }
-        public IEnumerator<IChartSerie> GetEnumerator() => throw new NotImplementedException();
+        private readonly ChartShapeImpl chart;
+
+        /// <summary>Makes the empty series list of the chart.</summary>
+        internal ChartSeriesCollection(ChartShapeImpl chart)
+        {
+            this.chart = chart;
+        }
+
+        /// <summary>Gets the series as a list.</summary>
+        internal List<ChartSerieImpl> Items { get; } = new List<ChartSerieImpl>();
+
+        /// <summary>Adds an empty series at the end.</summary>
+        public IChartSerie Add()
+        {
+            ChartSerieImpl serie = new ChartSerieImpl(chart);
+            Items.Add(serie);
+            return serie;
+        }
+
+        /// <summary>Gets the number of series.</summary>
+        public int Count
+        {
+            get { return Items.Count; }
+        }
+
+        /// <summary>Gets the series at the zero-based index.</summary>
+        public IChartSerie this[int index]
+        {
+            get { return Items[index]; }
+        }
+
+        /// <summary>Enumerates the series in order.</summary>
+        public IEnumerator<IChartSerie> GetEnumerator()
+        {
+            return Items.GetEnumerator();
+        }
+
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

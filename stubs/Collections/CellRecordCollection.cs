@@ -1,23 +1,32 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Collections
 {
+    /// <summary>Cell-level records of a sheet; here, the array formulas that cover cells.</summary>
     public partial class CellRecordCollection
     {
-        public ArrayRecord GetArrayRecord(int row, int column) => throw new NotImplementedException();
+        private readonly WorksheetImpl sheet;
+
+        /// <summary>Creates the records of a sheet.</summary>
+        internal CellRecordCollection(WorksheetImpl sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        /// <summary>Gets the array formula covering the one-based cell, or null when the cell is not in one.</summary>
+        public ArrayRecord GetArrayRecord(int row, int column)
+        {
+            IXLCell cell = sheet.Sheet.Cell(row, column);
+            if (!cell.HasArrayFormula || cell.FormulaReference == null)
+            {
+                return null;
+            }
+
+            IXLAddress first = cell.FormulaReference.FirstAddress;
+            return new ArrayRecord(first.RowNumber - 1, first.ColumnNumber - 1);
+        }
     }
 }

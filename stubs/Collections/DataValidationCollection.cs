@@ -1,5 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
+using ClosedXML.Excel;
+using System.Linq;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -16,10 +19,22 @@ using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Collections
 {
+    /// <summary>A collection of a sheet's data validation rules.</summary>
     public partial class DataValidationCollection : IEnumerable<IDataValidation>
     {
+        private readonly List<IDataValidation> rules;
 
-        public IEnumerator<IDataValidation> GetEnumerator() => throw new NotImplementedException();
+        /// <summary>Makes a collection of the given rules.</summary>
+        internal DataValidationCollection(IEnumerable<IDataValidation> rules)
+        {
+            this.rules = rules.ToList();
+        }
+
+        /// <summary>Gets the number of rules.</summary>
+        internal int Count => rules.Count;
+
+        /// <summary>Enumerates the rules.</summary>
+        public IEnumerator<IDataValidation> GetEnumerator() => rules.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -1,23 +1,26 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Collections
 {
+    /// <summary>The external workbooks that a workbook's formulas link to.</summary>
     public partial class ExternWorkbooksCollection
     {
-        public int Count { get => throw new NotImplementedException(); }
+        private readonly int count;
+
+        /// <summary>Creates the collection with the number of external links found in the file.</summary>
+        internal ExternWorkbooksCollection(int count)
+        {
+            this.count = count;
+        }
+
+        /// <summary>Gets the number of external workbooks.</summary>
+        public int Count
+        {
+            get
+            {
+                return count;
+            }
+        }
     }
 }

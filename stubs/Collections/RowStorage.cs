@@ -1,23 +1,26 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Collections
 {
+    /// <summary>The stored settings of one row.</summary>
     public partial class RowStorage
     {
-        public bool IsBadFontHeight { get => throw new NotImplementedException(); }
+        private readonly bool isBadFontHeight;
+
+        /// <summary>Creates the row settings; customHeight tells whether the row's height differs from the sheet's default.</summary>
+        internal RowStorage(bool customHeight)
+        {
+            isBadFontHeight = customHeight;
+        }
+
+        /// <summary>Gets whether the row has a custom height that differs from the sheet's default height.</summary>
+        public bool IsBadFontHeight
+        {
+            get
+            {
+                return isBadFontHeight;
+            }
+        }
     }
 }

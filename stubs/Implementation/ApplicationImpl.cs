@@ -1,26 +1,51 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The application: default file version, the workbooks collection and unit conversion.</summary>
     public partial class ApplicationImpl : IApplication
     {
-        public IApplication Application { get => throw new NotImplementedException(); }
-        public double ConvertUnits(double value, MeasureUnits from, MeasureUnits to) => throw new NotImplementedException();
-        public ExcelVersion DefaultVersion { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public IWorkbooks Workbooks { get => throw new NotImplementedException(); }
+        /// <summary>Creates an application with an empty workbooks collection.</summary>
+        internal ApplicationImpl()
+        {
+            WorkbookList = new WorkbooksCollection(this);
+        }
+
+        /// <summary>Gets the workbooks collection as its concrete type.</summary>
+        internal WorkbooksCollection WorkbookList { get; }
+
+        /// <summary>Gets this application.</summary>
+        public IApplication Application
+        {
+            get
+            {
+                return this;
+            }
+        }
+
+        /// <summary>Converts between points and pixels at 96 dpi (1 pixel = 0.75 point).</summary>
+        public double ConvertUnits(double value, MeasureUnits from, MeasureUnits to)
+        {
+            if (from == to)
+            {
+                return value;
+            }
+
+            return from == MeasureUnits.Point ? value / 0.75 : value * 0.75;
+        }
+
+        /// <summary>Gets or sets the file version given to workbooks created or opened after it is set.</summary>
+        public ExcelVersion DefaultVersion { get; set; } = ExcelVersion.Excel2016;
+
+        /// <summary>Gets the workbooks collection.</summary>
+        public IWorkbooks Workbooks
+        {
+            get
+            {
+                return WorkbookList;
+            }
+        }
     }
 }

@@ -1,23 +1,29 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The four edge borders of a style's cells.</summary>
     public partial class BordersCollection : IBorders
     {
-        public IBorder this[ExcelBordersIndex index] { get => throw new NotImplementedException(); }
+        private readonly XLWorkbook book;
+        private readonly Func<IXLStyle> read;
+        private readonly Action<Action<IXLStyle>> write;
+
+        /// <summary>The borders of the style read through <paramref name="read"/> and changed through <paramref name="write"/>.</summary>
+        internal BordersCollection(XLWorkbook book, Func<IXLStyle> read, Action<Action<IXLStyle>> write)
+        {
+            this.book = book;
+            this.read = read;
+            this.write = write;
+        }
+
+        /// <summary>Gets one edge's border.</summary>
+        public IBorder this[ExcelBordersIndex index]
+        {
+            get { return new BorderImpl(book, read, write, index); }
+        }
     }
 }

@@ -1,27 +1,64 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The note (ClosedXML cell comment) of one cell.</summary>
     public partial class CommentShapeImpl : ICommentShape
     {
-        public bool IsVisible { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public void Remove() => throw new NotImplementedException();
-        public string Text { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public int Column { get => throw new NotImplementedException(); }
-        public int Row { get => throw new NotImplementedException(); }
+        private readonly IXLCell cell;
+
+        /// <summary>The note of <paramref name="cell"/>; it is made when first written if the cell has none.</summary>
+        internal CommentShapeImpl(IXLCell cell)
+        {
+            this.cell = cell;
+        }
+
+        private IXLComment Note
+        {
+            get { return cell.HasComment ? cell.GetComment() : cell.CreateComment(); }
+        }
+
+        /// <summary>Gets or sets whether the note is always shown.</summary>
+        public bool IsVisible
+        {
+            get { return cell.HasComment && cell.GetComment().Visible; }
+            set { Note.Visible = value; }
+        }
+
+        /// <summary>Removes the note from its cell.</summary>
+        public void Remove()
+        {
+            if (cell.HasComment)
+            {
+                cell.GetComment().Delete();
+            }
+        }
+
+        /// <summary>Gets the note's text (null once removed) or replaces it.</summary>
+        public string Text
+        {
+            get { return cell.HasComment ? cell.GetComment().Text : null; }
+            set
+            {
+                IXLComment note = Note;
+                note.ClearText();
+                note.AddText(value ?? string.Empty);
+            }
+        }
+
+        /// <summary>Gets the note's column (one-based).</summary>
+        public int Column
+        {
+            get { return cell.Address.ColumnNumber; }
+        }
+
+        /// <summary>Gets the note's row (one-based).</summary>
+        public int Row
+        {
+            get { return cell.Address.RowNumber; }
+        }
     }
 }

@@ -1,24 +1,42 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using System.Linq;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The notes of a sheet, in row and then column order.</summary>
     public partial class CommentsCollection : IComments
     {
-        public int Count { get => throw new NotImplementedException(); }
-        public ICommentShape this[int index] { get => throw new NotImplementedException(); }
+        private readonly WorksheetImpl sheet;
+
+        /// <summary>The notes of <paramref name="sheet"/>.</summary>
+        internal CommentsCollection(WorksheetImpl sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        private List<IXLCell> Cells()
+        {
+            return sheet.Sheet.CellsUsed(XLCellsUsedOptions.Comments)
+                .Where(c => c.HasComment)
+                .OrderBy(c => c.Address.RowNumber)
+                .ThenBy(c => c.Address.ColumnNumber)
+                .ToList();
+        }
+
+        /// <summary>Gets the number of notes.</summary>
+        public int Count
+        {
+            get { return Cells().Count; }
+        }
+
+        /// <summary>Gets a note by position.</summary>
+        public ICommentShape this[int index]
+        {
+            get { return new CommentShapeImpl(Cells()[index]); }
+        }
     }
 }

@@ -1,5 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
+using ClosedXML.Excel;
+using System.Linq;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -16,10 +19,25 @@ using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>A date shown by a column's filter, matched by its year, month or day.</summary>
     public partial class DateTimeFilter : IMultipleFilter
     {
-        public DateTime DateTimeValue { get => throw new NotImplementedException(); }
-        public DateTimeGroupingType GroupingType { get => throw new NotImplementedException(); }
-        public ExcelCombinationFilterType CombinationFilterType { get => throw new NotImplementedException(); }
+        // ExcelCombinationFilterType names only the text kind; a date item is the kind after it.
+        private const ExcelCombinationFilterType DateTimeKind = (ExcelCombinationFilterType)(ExcelCombinationFilterType.StringValue + 1);
+
+        internal DateTimeFilter(DateTime value, DateTimeGroupingType groupingType)
+        {
+            DateTimeValue = value;
+            GroupingType = groupingType;
+        }
+
+        /// <summary>Gets the date of this item.</summary>
+        public DateTime DateTimeValue { get; }
+
+        /// <summary>Gets the part of the date that cells must match.</summary>
+        public DateTimeGroupingType GroupingType { get; }
+
+        /// <summary>Gets the kind of item: a date (not a text value).</summary>
+        public ExcelCombinationFilterType CombinationFilterType { get => DateTimeKind; }
     }
 }

@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using ClosedXML.Excel;
 using ExcelDataReader;
@@ -18,6 +20,8 @@ namespace Syncfusion.XlsIO.Implementation
     /// <summary>Reads and writes the file formats other than plain xlsx.</summary>
     internal static class FileFormats
     {
+        private const int XlsMaxRows = 65536;
+        private const int XlsMaxColumns = 256;
         private static readonly byte[] OleSignature = { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 };
 
         /// <summary>Reads a csv stream split by the separator into a new workbook with one sheet.</summary>
@@ -46,8 +50,8 @@ namespace Syncfusion.XlsIO.Implementation
                     }
                     IXLCell cell = sheet.Cell(row, i + 1);
                     double number;
-                    if (double.TryParse(field, NumberStyles.Float, CultureInfo.InvariantCulture, out number)
-                        || double.TryParse(field, NumberStyles.Float, CultureInfo.CurrentCulture, out number))
+                    if ((double.TryParse(field, NumberStyles.Float, CultureInfo.InvariantCulture, out number)
+                        || double.TryParse(field, NumberStyles.Float, CultureInfo.CurrentCulture, out number)) && double.IsFinite(number))
                     {
                         cell.Value = number;
                     }
@@ -128,13 +132,24 @@ namespace Syncfusion.XlsIO.Implementation
             return records;
         }
 
-        /// <summary>Reads an xls or xlsb stream into a new workbook.</summary>
+        /// <summary>Reads an xls stream (through ExcelDataReader) or an xlsb stream (ExcelDataReader 3.6.0 has no xlsb reader: read here) into a new workbook.</summary>
         internal static XLWorkbook ReadWithDataReader(Stream stream)
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             MemoryStream data = new MemoryStream();
             stream.CopyTo(data);
             data.Position = 0;
+            if (data.Length > 4 && data.GetBuffer()[0] == (byte)'P' && data.GetBuffer()[1] == (byte)'K')
+            {
+                using (ZipArchive zip = new ZipArchive(data, ZipArchiveMode.Read, true))
+                {
+                    if (zip.GetEntry("xl/workbook.bin") != null)
+                    {
+                        return XlsbReader.Read(zip);
+                    }
+                }
+                data.Position = 0;
+            }
             XLWorkbook book = new XLWorkbook();
             using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(data))
             {
@@ -157,7 +172,11 @@ namespace Syncfusion.XlsIO.Implementation
                         heights.Add(reader.RowHeight);
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            SetReadValue(sheet.Cell(row, i + 1), reader.GetValue(i), reader.GetNumberFormatIndex(i), reader.GetNumberFormatString(i));
+                            object value = reader.GetValue(i);
+                            if (value != null)
+                            {
+                                SetReadValue(sheet.Cell(row, i + 1), value, reader.GetNumberFormatIndex(i), reader.GetNumberFormatString(i));
+                            }
                         }
                     }
                     ApplyRowHeights(sheet, heights);
@@ -187,10 +206,6 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Puts a value read by ExcelDataReader into a cell, with its number format.</summary>
         private static void SetReadValue(IXLCell cell, object value, int formatIndex, string format)
         {
-            if (value == null)
-            {
-                return;
-            }
             switch (value)
             {
                 case double d:
@@ -216,14 +231,19 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 return;
             }
-            if (formatIndex < 164)
+            ApplyFormat(cell, formatIndex, format);
+        }
+
+        /// <summary>Gives a cell its number format: a common built-in one by its number (it then shows as built in), any other by its code.</summary>
+        internal static void ApplyFormat(IXLCell cell, int formatId, string code)
+        {
+            if (formatId <= 22 || (formatId >= 37 && formatId <= 49) || string.IsNullOrEmpty(code))
             {
-                // A built-in format keeps its number, so it shows as the built-in format does.
-                cell.Style.NumberFormat.NumberFormatId = formatIndex;
+                cell.Style.NumberFormat.NumberFormatId = formatId;
             }
-            else if (!string.IsNullOrEmpty(format))
+            else
             {
-                cell.Style.NumberFormat.Format = format;
+                cell.Style.NumberFormat.Format = code;
             }
         }
 
@@ -281,10 +301,7 @@ namespace Syncfusion.XlsIO.Implementation
                 throw new Exception("Workbook is protected and password wasn't specified.");
             }
             // NPOI looks the agile (and standard xlsx) crypto types up among the loaded assemblies: load NPOI.OOXML first.
-            if (typeof(NPOI.POIFS.Crypt.Agile.AgileDecryptor).Assembly == null)
-            {
-                throw new InvalidOperationException("NPOI.OOXML is not loaded.");
-            }
+            RuntimeHelpers.RunClassConstructor(typeof(NPOI.POIFS.Crypt.Agile.AgileDecryptor).TypeHandle);
             POIFSFileSystem fs = new POIFSFileSystem(CopyFromStart(stream));
             EncryptionInfo info = new EncryptionInfo(fs);
             Decryptor decryptor = Decryptor.GetInstance(info);
@@ -335,7 +352,11 @@ namespace Syncfusion.XlsIO.Implementation
                 separator = ",";
             }
             XLWorkbook book = workbook.Book;
-            IXLWorksheet sheet = book.Worksheets.FirstOrDefault(w => w.TabActive) ?? book.Worksheets.First();
+            IXLWorksheet sheet = book.Worksheets.FirstOrDefault(w => w.TabActive) ?? book.Worksheets.FirstOrDefault();
+            if (sheet == null)
+            {
+                return;
+            }
             using (StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false), 4096, true))
             {
                 IXLCell last = sheet.LastCellUsed(XLCellsUsedOptions.Contents);
@@ -370,10 +391,16 @@ namespace Syncfusion.XlsIO.Implementation
         {
             HSSFWorkbook xls = new HSSFWorkbook();
             Dictionary<string, ICellStyle> formatStyles = new Dictionary<string, ICellStyle>();
-            foreach (IXLWorksheet sheet in workbook.Book.Worksheets)
+            List<IXLWorksheet> sheets = workbook.Book.Worksheets.ToList();
+            // All sheets first, so that formulas can refer to any of them.
+            foreach (IXLWorksheet sheet in sheets)
             {
-                ISheet target = xls.CreateSheet(sheet.Name);
-                int index = xls.GetSheetIndex(target);
+                xls.CreateSheet(sheet.Name);
+            }
+            for (int index = 0; index < sheets.Count; index++)
+            {
+                IXLWorksheet sheet = sheets[index];
+                ISheet target = xls.GetSheetAt(index);
                 if (sheet.Visibility == XLWorksheetVisibility.Hidden)
                 {
                     xls.SetSheetHidden(index, SheetState.Hidden);
@@ -388,37 +415,40 @@ namespace Syncfusion.XlsIO.Implementation
                 }
                 target.DefaultColumnWidth = (int)Math.Round(sheet.ColumnWidth);
                 target.DefaultRowHeightInPoints = (float)sheet.RowHeight;
+                // An xls sheet holds 65536 rows and 256 columns: what lies beyond is not written.
                 foreach (IXLCell cell in sheet.CellsUsed(XLCellsUsedOptions.Contents))
                 {
-                    IRow row = target.GetRow(cell.Address.RowNumber - 1) ?? target.CreateRow(cell.Address.RowNumber - 1);
-                    ICell xlsCell = row.CreateCell(cell.Address.ColumnNumber - 1);
-                    WriteXlsCell(xls, cell, xlsCell, formatStyles);
+                    if (cell.Address.RowNumber <= XlsMaxRows && cell.Address.ColumnNumber <= XlsMaxColumns)
+                    {
+                        IRow row = target.GetRow(cell.Address.RowNumber - 1) ?? target.CreateRow(cell.Address.RowNumber - 1);
+                        WriteXlsCell(xls, cell, row.CreateCell(cell.Address.ColumnNumber - 1), formatStyles);
+                    }
                 }
                 foreach (IXLRange merge in sheet.MergedRanges)
                 {
-                    target.AddMergedRegion(new CellRangeAddress(merge.RangeAddress.FirstAddress.RowNumber - 1, merge.RangeAddress.LastAddress.RowNumber - 1,
-                        merge.RangeAddress.FirstAddress.ColumnNumber - 1, merge.RangeAddress.LastAddress.ColumnNumber - 1));
+                    IXLRangeAddress address = merge.RangeAddress;
+                    if (address.LastAddress.RowNumber <= XlsMaxRows && address.LastAddress.ColumnNumber <= XlsMaxColumns)
+                    {
+                        target.AddMergedRegion(new CellRangeAddress(address.FirstAddress.RowNumber - 1, address.LastAddress.RowNumber - 1,
+                            address.FirstAddress.ColumnNumber - 1, address.LastAddress.ColumnNumber - 1));
+                    }
                 }
-                IXLColumn lastColumn = sheet.LastColumnUsed(XLCellsUsedOptions.All);
-                int columns = lastColumn == null ? 0 : lastColumn.ColumnNumber();
-                for (int c = 1; c <= columns; c++)
+                foreach (IXLColumn column in sheet.Columns())
                 {
-                    IXLColumn column = sheet.Column(c);
-                    if (column.Width != sheet.ColumnWidth)
+                    int c = column.ColumnNumber();
+                    if (c <= XlsMaxColumns && column.Width != sheet.ColumnWidth)
                     {
                         target.SetColumnWidth(c - 1, (int)Math.Min(255 * 256, Math.Round(column.Width * 256)));
                     }
-                    if (column.IsHidden)
+                    if (c <= XlsMaxColumns && column.IsHidden)
                     {
                         target.SetColumnHidden(c - 1, true);
                     }
                 }
-                IXLRow lastRow = sheet.LastRowUsed(XLCellsUsedOptions.All);
-                int rows = lastRow == null ? 0 : lastRow.RowNumber();
-                for (int r = 1; r <= rows; r++)
+                foreach (IXLRow source in sheet.Rows())
                 {
-                    IXLRow source = sheet.Row(r);
-                    if (source.Height != sheet.RowHeight || source.IsHidden)
+                    int r = source.RowNumber();
+                    if (r <= XlsMaxRows && (source.Height != sheet.RowHeight || source.IsHidden))
                     {
                         IRow row = target.GetRow(r - 1) ?? target.CreateRow(r - 1);
                         row.HeightInPoints = (float)source.Height;
@@ -506,6 +536,338 @@ namespace Syncfusion.XlsIO.Implementation
                 }
                 target.CellStyle = style;
             }
+        }
+    }
+
+    /// <summary>A small reader of xlsb (binary records in a zip): sheet names and visibility, cell values (formulas as their last values), number formats, merges, column widths and row heights.</summary>
+    internal static class XlsbReader
+    {
+        private const int RowHeader = 0;
+        private const int CellBlank = 1;
+        private const int CellRk = 2;
+        private const int CellError = 3;
+        private const int CellBool = 4;
+        private const int CellReal = 5;
+        private const int CellString = 6;
+        private const int CellSharedString = 7;
+        private const int FormulaString = 8;
+        private const int FormulaNumber = 9;
+        private const int FormulaBool = 10;
+        private const int FormulaError = 11;
+        private const int CellShortBlank = 12;
+        private const int CellShortSharedString = 18;
+        private const int SharedStringItem = 19;
+        private const int NumberFormat = 44;
+        private const int CellFormat = 47;
+        private const int ColumnInfo = 60;
+        private const int SheetEntry = 156;
+        private const int MergeCell = 176;
+        private const int SheetFormatInfo = 485;
+        private const int BeginCellFormats = 617;
+        private const int EndCellFormats = 618;
+
+        /// <summary>Reads the workbook in the zip into a new ClosedXML workbook.</summary>
+        internal static XLWorkbook Read(ZipArchive zip)
+        {
+            List<(string Id, string Type, string Target)> rels = ReadRelationships(zip, "xl/_rels/workbook.bin.rels");
+            List<string> strings = new List<string>();
+            foreach (byte[] data in Records(zip, Target(rels, "/sharedStrings"), SharedStringItem))
+            {
+                int offset = 1;
+                strings.Add(WideString(data, ref offset));
+            }
+            Dictionary<int, string> formats = new Dictionary<int, string>();
+            List<int> cellFormats = new List<int>();
+            bool inCellFormats = false;
+            foreach ((int type, byte[] data) in AllRecords(zip, Target(rels, "/styles")))
+            {
+                if (type == NumberFormat)
+                {
+                    int offset = 2;
+                    formats[BitConverter.ToUInt16(data, 0)] = WideString(data, ref offset);
+                }
+                inCellFormats = type == BeginCellFormats || (inCellFormats && type != EndCellFormats);
+                if (type == CellFormat && inCellFormats)
+                {
+                    cellFormats.Add(BitConverter.ToUInt16(data, 2));
+                }
+            }
+            XLWorkbook book = new XLWorkbook();
+            foreach (byte[] data in Records(zip, "xl/workbook.bin", SheetEntry))
+            {
+                int offset = 8;
+                string id = WideString(data, ref offset);
+                string name = WideString(data, ref offset);
+                IXLWorksheet sheet = book.AddWorksheet(name);
+                uint state = BitConverter.ToUInt32(data, 0);
+                sheet.Visibility = state == 1 ? XLWorksheetVisibility.Hidden : state == 2 ? XLWorksheetVisibility.VeryHidden : XLWorksheetVisibility.Visible;
+                string path = rels.Where(r => r.Id == id).Select(r => r.Target).FirstOrDefault();
+                ReadSheet(zip, path, sheet, strings, formats, cellFormats);
+            }
+            if (book.Worksheets.Count == 0)
+            {
+                book.AddWorksheet("Sheet1");
+            }
+            return book;
+        }
+
+        /// <summary>Reads one sheet part's rows, cells, column widths and merges into the sheet.</summary>
+        private static void ReadSheet(ZipArchive zip, string path, IXLWorksheet sheet, List<string> strings, Dictionary<int, string> formats, List<int> cellFormats)
+        {
+            int row = 0;
+            int column = 0;
+            foreach ((int recordType, byte[] record) in AllRecords(zip, path))
+            {
+                int type = recordType;
+                byte[] data = record;
+                if (type >= CellShortBlank && type <= CellShortSharedString)
+                {
+                    // A short cell record leaves out its column: the one after the previous cell's.
+                    type = type - CellShortBlank + CellBlank;
+                    data = new byte[record.Length + 4];
+                    BitConverter.GetBytes(column).CopyTo(data, 0);
+                    record.CopyTo(data, 4);
+                }
+                if (type >= CellBlank && type <= FormulaError)
+                {
+                    column = (int)BitConverter.ToUInt32(data, 0) + 1;
+                }
+                switch (type)
+                {
+                    case RowHeader:
+                        row = (int)BitConverter.ToUInt32(data, 0) + 1;
+                        column = 0;
+                        if ((data[11] & 0x10) != 0)
+                        {
+                            sheet.Row(row).Hide();
+                        }
+                        else if ((data[11] & 0x20) != 0)
+                        {
+                            sheet.Row(row).Height = BitConverter.ToUInt16(data, 8) / 20.0;
+                        }
+                        break;
+                    case SheetFormatInfo:
+                        uint defaultWidth = BitConverter.ToUInt32(data, 0);
+                        if (defaultWidth != uint.MaxValue)
+                        {
+                            sheet.ColumnWidth = defaultWidth / 256.0;
+                        }
+                        if (BitConverter.ToUInt16(data, 6) > 0)
+                        {
+                            sheet.RowHeight = BitConverter.ToUInt16(data, 6) / 20.0;
+                        }
+                        break;
+                    case ColumnInfo:
+                        int first = (int)BitConverter.ToUInt32(data, 0) + 1;
+                        int last = Math.Min((int)BitConverter.ToUInt32(data, 4) + 1, XLHelper.MaxColumnNumber);
+                        IXLColumns columns = sheet.Columns(first, last);
+                        columns.Width = BitConverter.ToUInt32(data, 8) / 256.0;
+                        if ((BitConverter.ToUInt16(data, 16) & 1) != 0)
+                        {
+                            columns.Hide();
+                        }
+                        break;
+                    case MergeCell:
+                        sheet.Range((int)BitConverter.ToUInt32(data, 0) + 1, (int)BitConverter.ToUInt32(data, 8) + 1,
+                            (int)BitConverter.ToUInt32(data, 4) + 1, (int)BitConverter.ToUInt32(data, 12) + 1).Merge();
+                        break;
+                    case CellRk:
+                    case CellError:
+                    case CellBool:
+                    case CellReal:
+                    case CellString:
+                    case CellSharedString:
+                    case FormulaString:
+                    case FormulaNumber:
+                    case FormulaBool:
+                    case FormulaError:
+                        IXLCell cell = sheet.Cell(row, (int)BitConverter.ToUInt32(data, 0) + 1);
+                        int style = (int)(BitConverter.ToUInt32(data, 4) & 0xFFFFFF);
+                        int formatId = style < cellFormats.Count ? cellFormats[style] : 0;
+                        string code;
+                        formats.TryGetValue(formatId, out code);
+                        SetValue(cell, type, data, strings, formatId, code);
+                        break;
+                }
+            }
+        }
+
+        /// <summary>Puts one cell record's value into the cell, a number with its format (a date when the format shows a date).</summary>
+        private static void SetValue(IXLCell cell, int type, byte[] data, List<string> strings, int formatId, string code)
+        {
+            int offset = 8;
+            switch (type)
+            {
+                case CellString:
+                case FormulaString:
+                    cell.Value = WideString(data, ref offset);
+                    return;
+                case CellSharedString:
+                    int index = (int)BitConverter.ToUInt32(data, 8);
+                    cell.Value = index < strings.Count ? strings[index] : string.Empty;
+                    return;
+                case CellBool:
+                case FormulaBool:
+                    cell.Value = data[8] != 0;
+                    return;
+                case CellError:
+                case FormulaError:
+                    cell.Value = ErrorValue(data[8]);
+                    return;
+            }
+            double number = type == CellRk ? RkNumber(BitConverter.ToUInt32(data, 8)) : BitConverter.ToDouble(data, 8);
+            if (formatId > 0 && IsDateFormat(formatId, code) && number >= 0 && number < 2958466)
+            {
+                cell.Value = DateTime.FromOADate(number);
+            }
+            else
+            {
+                cell.Value = number;
+            }
+            if (formatId > 0)
+            {
+                FileFormats.ApplyFormat(cell, formatId, code);
+            }
+        }
+
+        /// <summary>Decodes a packed RK number: an integer or the high 30 bits of a double, maybe times 100.</summary>
+        private static double RkNumber(uint rk)
+        {
+            double value = (rk & 2) != 0 ? (int)rk >> 2 : BitConverter.Int64BitsToDouble((long)(rk & 0xFFFFFFFC) << 32);
+            return (rk & 1) != 0 ? value / 100 : value;
+        }
+
+        /// <summary>Maps an error code of the binary format to the error value.</summary>
+        private static XLError ErrorValue(byte code)
+        {
+            switch (code)
+            {
+                case 0x00:
+                    return XLError.NullValue;
+                case 0x07:
+                    return XLError.DivisionByZero;
+                case 0x17:
+                    return XLError.CellReference;
+                case 0x1D:
+                    return XLError.NameNotRecognized;
+                case 0x24:
+                    return XLError.NumberInvalid;
+                case 0x2A:
+                    return XLError.NoValueAvailable;
+                default:
+                    return XLError.IncompatibleValue;
+            }
+        }
+
+        /// <summary>Whether a number format shows a date or time: the built-in date formats, or a code with date or time letters outside quotes and brackets.</summary>
+        private static bool IsDateFormat(int id, string code)
+        {
+            if ((id >= 14 && id <= 22) || (id >= 45 && id <= 47))
+            {
+                return true;
+            }
+            if (string.IsNullOrEmpty(code))
+            {
+                return false;
+            }
+            string plain = System.Text.RegularExpressions.Regex.Replace(code, "\"[^\"]*\"|\\[[^\\]]*\\]|\\\\.", string.Empty).ToLowerInvariant();
+            return plain.IndexOfAny(new[] { 'y', 'd', 'm', 'h', 's' }) >= 0 && !plain.Contains("general");
+        }
+
+        /// <summary>Reads a length-prefixed UTF-16 string (a length of 0xFFFFFFFF is no string).</summary>
+        private static string WideString(byte[] data, ref int offset)
+        {
+            uint length = BitConverter.ToUInt32(data, offset);
+            offset += 4;
+            if (length == uint.MaxValue)
+            {
+                return null;
+            }
+            string text = Encoding.Unicode.GetString(data, offset, (int)length * 2);
+            offset += (int)length * 2;
+            return text;
+        }
+
+        /// <summary>Gets the zip path of the workbook relationship whose type ends with the suffix.</summary>
+        private static string Target(List<(string Id, string Type, string Target)> rels, string typeSuffix)
+        {
+            return rels.Where(r => r.Type.EndsWith(typeSuffix, StringComparison.Ordinal)).Select(r => r.Target).FirstOrDefault();
+        }
+
+        /// <summary>Reads the workbook's relationships: id, type and zip path of each.</summary>
+        private static List<(string Id, string Type, string Target)> ReadRelationships(ZipArchive zip, string path)
+        {
+            ZipArchiveEntry entry = zip.GetEntry(path);
+            if (entry == null)
+            {
+                return new List<(string Id, string Type, string Target)>();
+            }
+            using (Stream stream = entry.Open())
+            {
+                return System.Xml.Linq.XDocument.Load(stream).Root.Elements()
+                    .Select(e => ((string)e.Attribute("Id"), (string)e.Attribute("Type") ?? string.Empty, FullPath((string)e.Attribute("Target"))))
+                    .ToList();
+            }
+        }
+
+        /// <summary>Turns a target relative to xl/ (or absolute from the zip root) into a zip path.</summary>
+        private static string FullPath(string target)
+        {
+            return target == null ? null : target.StartsWith("/", StringComparison.Ordinal) ? target.Substring(1) : "xl/" + target;
+        }
+
+        /// <summary>Gets the data of the part's records of one type.</summary>
+        private static IEnumerable<byte[]> Records(ZipArchive zip, string path, int recordType)
+        {
+            return AllRecords(zip, path).Where(r => r.Type == recordType).Select(r => r.Data);
+        }
+
+        /// <summary>Reads a part as binary records: a type and a size (each 7 bits a byte, the high bit meaning more), then the data.</summary>
+        private static IEnumerable<(int Type, byte[] Data)> AllRecords(ZipArchive zip, string path)
+        {
+            ZipArchiveEntry entry = path == null ? null : zip.GetEntry(path);
+            if (entry == null)
+            {
+                yield break;
+            }
+            MemoryStream part = new MemoryStream();
+            using (Stream stream = entry.Open())
+            {
+                stream.CopyTo(part);
+            }
+            part.Position = 0;
+            while (true)
+            {
+                int type = ReadNumber(part, 2);
+                int size = ReadNumber(part, 4);
+                if (type < 0 || size < 0)
+                {
+                    yield break;
+                }
+                byte[] data = new byte[size];
+                part.ReadExactly(data, 0, size);
+                yield return (type, data);
+            }
+        }
+
+        /// <summary>Reads a number stored 7 bits a byte over at most the given bytes; -1 at the end of the part.</summary>
+        private static int ReadNumber(Stream stream, int maxBytes)
+        {
+            int value = 0;
+            for (int i = 0; i < maxBytes; i++)
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                {
+                    return -1;
+                }
+                value |= (b & 0x7F) << (7 * i);
+                if ((b & 0x80) == 0)
+                {
+                    break;
+                }
+            }
+            return value;
         }
     }
 }

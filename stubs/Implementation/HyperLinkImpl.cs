@@ -1,25 +1,70 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>A hyperlink of a cell: a URL, or a place in this workbook.</summary>
     public partial class HyperLinkImpl : IHyperLink
     {
-        public string Address { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public IRange Range { get => throw new NotImplementedException(); }
-        public ExcelHyperLinkType Type { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        private readonly WorksheetImpl sheet;
+        private readonly XLHyperlink link;
+        private ExcelHyperLinkType type;
+
+        /// <summary>Wraps the ClosedXML hyperlink <paramref name="link"/> of a cell of <paramref name="sheet"/>.</summary>
+        internal HyperLinkImpl(WorksheetImpl sheet, XLHyperlink link)
+        {
+            this.sheet = sheet;
+            this.link = link;
+            type = link.IsExternal ? ExcelHyperLinkType.Url : ExcelHyperLinkType.Workbook;
+        }
+
+        /// <summary>Gets or sets the target: the URL, or the place in this workbook such as "Sheet1!A1".</summary>
+        public string Address
+        {
+            get { return link.IsExternal ? link.ExternalAddress?.OriginalString : link.InternalAddress; }
+            set
+            {
+                if (type == ExcelHyperLinkType.Url)
+                {
+                    link.ExternalAddress = new Uri(value ?? string.Empty, UriKind.RelativeOrAbsolute);
+                }
+                else
+                {
+                    link.InternalAddress = value ?? string.Empty;
+                }
+            }
+        }
+
+        /// <summary>Gets the cell the hyperlink is on.</summary>
+        public IRange Range
+        {
+            get
+            {
+                IXLCell cell = link.Cell;
+                if (cell == null)
+                {
+                    return null;
+                }
+                int row = cell.Address.RowNumber, column = cell.Address.ColumnNumber;
+                return new RangeImpl(sheet, row, column, row, column);
+            }
+        }
+
+        /// <summary>Gets or sets the kind of target; changing it moves a target already set to the new kind.</summary>
+        public ExcelHyperLinkType Type
+        {
+            get { return type; }
+            set
+            {
+                string address = Address;
+                type = value;
+                if (!string.IsNullOrEmpty(address))
+                {
+                    Address = address;
+                }
+            }
+        }
     }
 }

@@ -1,24 +1,38 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using System.Linq;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The tables of a sheet, held by ClosedXML.</summary>
     public partial class ListObjectsCollection : IListObjects
     {
-        public int Count { get => throw new NotImplementedException(); }
-        public IListObject this[int index] { get => throw new NotImplementedException(); }
+        private readonly WorksheetImpl sheet;
+
+        /// <summary>Creates the tables collection of a sheet.</summary>
+        internal ListObjectsCollection(WorksheetImpl sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        /// <summary>Gets the number of tables.</summary>
+        public int Count
+        {
+            get
+            {
+                return sheet.Sheet.Tables.Count();
+            }
+        }
+
+        /// <summary>Gets the table at the zero-based index.</summary>
+        public IListObject this[int index]
+        {
+            get
+            {
+                return new ListObjectImpl(sheet, sheet.Sheet.Tables.ElementAt(index));
+            }
+        }
     }
 }

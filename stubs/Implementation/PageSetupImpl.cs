@@ -1,24 +1,45 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The print settings of a sheet, held by the ClosedXML sheet's page setup.</summary>
     public partial class PageSetupImpl : IPageSetup
     {
-        public ExcelPageOrientation Orientation { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public bool PrintGridlines { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        private readonly WorksheetImpl sheet;
+
+        /// <summary>Creates the page setup of a sheet.</summary>
+        internal PageSetupImpl(WorksheetImpl sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        /// <summary>Gets or sets the page orientation.</summary>
+        public ExcelPageOrientation Orientation
+        {
+            get
+            {
+                return sheet.Sheet.PageSetup.PageOrientation == XLPageOrientation.Landscape ? ExcelPageOrientation.Landscape : ExcelPageOrientation.Portrait;
+            }
+            set
+            {
+                sheet.Sheet.PageSetup.PageOrientation = value == ExcelPageOrientation.Landscape ? XLPageOrientation.Landscape : XLPageOrientation.Portrait;
+            }
+        }
+
+        /// <summary>Gets or sets whether grid lines are printed.</summary>
+        public bool PrintGridlines
+        {
+            get
+            {
+                return sheet.Sheet.PageSetup.ShowGridlines;
+            }
+            set
+            {
+                sheet.Sheet.PageSetup.ShowGridlines = value;
+            }
+        }
     }
 }

@@ -1,24 +1,69 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using ClosedXML.Excel;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The text of one cell with a font for each part of it (ClosedXML rich text).</summary>
     public partial class RangeRichTextString : IRichTextString
     {
-        public void SetFont(int startIndex, int endIndex, IFont font) => throw new NotImplementedException();
-        public string Text { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>The rich text of <paramref name="cell"/>.</summary>
+        internal RangeRichTextString(IXLCell cell)
+        {
+            Cell = cell;
+        }
+
+        /// <summary>Gets the cell that holds the text.</summary>
+        internal IXLCell Cell { get; }
+
+        /// <summary>Gives the characters <paramref name="startIndex"/> to <paramref name="endIndex"/> (both included) the settings of <paramref name="font"/>.</summary>
+        public void SetFont(int startIndex, int endIndex, IFont font)
+        {
+            string text = Text;
+            int start = Math.Max(0, startIndex);
+            int end = Math.Min(endIndex, text.Length - 1);
+            if (font == null || start > end)
+            {
+                return;
+            }
+            IXLFormattedText<IXLRichText> part = Cell.GetRichText().Substring(start, end - start + 1);
+            foreach (IXLRichString run in part)
+            {
+                if (font is FontImpl known)
+                {
+                    known.ApplyTo(run);
+                }
+                else
+                {
+                    run.FontName = font.FontName;
+                    run.FontSize = font.Size;
+                    run.Bold = font.Bold;
+                    run.Italic = font.Italic;
+                    run.Strikethrough = font.Strikethrough;
+                    run.Underline = font.Underline == ExcelUnderline.Single ? XLFontUnderlineValues.Single : XLFontUnderlineValues.None;
+                    run.VerticalAlignment = font.Superscript ? XLFontVerticalTextAlignmentValues.Superscript
+                        : font.Subscript ? XLFontVerticalTextAlignmentValues.Subscript : XLFontVerticalTextAlignmentValues.Baseline;
+                    run.FontColor = XLColorConvert.FromColor(font.RGBColor);
+                }
+            }
+        }
+
+        /// <summary>Gets the cell's text, or sets it as plain text (dropping the fonts of its parts).</summary>
+        public string Text
+        {
+            get
+            {
+                if (Cell.HasRichText)
+                {
+                    return Cell.GetRichText().Text;
+                }
+                return Cell.GetFormattedString();
+            }
+            set
+            {
+                Cell.SetValue(value ?? string.Empty);
+            }
+        }
     }
 }

@@ -1,5 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
+using ClosedXML.Excel;
+using System.Linq;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -16,10 +19,32 @@ using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The keys of a sort, the first one first.</summary>
     public partial class SortFieldsCollection : ISortFields
     {
-        public ISortField Add(int key, SortOn sortBasedOn, OrderBy orderBy) => throw new NotImplementedException();
-        public int Count { get => throw new NotImplementedException(); }
-        public ISortField this[int index] { get => throw new NotImplementedException(); }
+        private readonly List<SortFieldImpl> fields = new List<SortFieldImpl>();
+
+        /// <summary>Adds a key after the existing ones.</summary>
+        public ISortField Add(int key, SortOn sortBasedOn, OrderBy orderBy)
+        {
+            var field = new SortFieldImpl(key, sortBasedOn, orderBy);
+            fields.Add(field);
+            return field;
+        }
+
+        /// <summary>Gets the number of keys.</summary>
+        public int Count { get => fields.Count; }
+
+        /// <summary>Gets a key by its position.</summary>
+        public ISortField this[int index] { get => fields[index]; }
+
+        /// <summary>Removes all keys.</summary>
+        internal void Clear()
+        {
+            fields.Clear();
+        }
+
+        /// <summary>Gets the keys.</summary>
+        internal IEnumerable<SortFieldImpl> Fields => fields;
     }
 }

@@ -1,5 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
+using ClosedXML.Excel;
+using System.Linq;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -16,9 +19,18 @@ using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>A text shown by a column's filter.</summary>
     public partial class TextFilter : IMultipleFilter
     {
-        public string Text { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public ExcelCombinationFilterType CombinationFilterType { get => throw new NotImplementedException(); }
+        internal TextFilter(string text)
+        {
+            Text = text;
+        }
+
+        /// <summary>Gets or sets the text of this item.</summary>
+        public string Text { get; set; }
+
+        /// <summary>Gets the kind of item: a text value.</summary>
+        public ExcelCombinationFilterType CombinationFilterType { get => ExcelCombinationFilterType.StringValue; }
     }
 }

@@ -1,31 +1,72 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
+// Threaded comments live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>A threaded comment on a cell (a thread), or a reply in a thread.</summary>
     public partial class ThreadedCommentImpl : IThreadedComment
     {
-        public void AddReply(string text, string author, DateTime createdTime) => throw new NotImplementedException();
-        public string Author { get => throw new NotImplementedException(); }
-        public int ColumnIndex { get => throw new NotImplementedException(); }
-        public DateTime CreatedTime { get => throw new NotImplementedException(); }
-        public void Delete() => throw new NotImplementedException();
-        public bool IsResolved { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public IThreadedComments Replies { get => throw new NotImplementedException(); }
-        public int RowIndex { get => throw new NotImplementedException(); }
-        public string Text { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        private readonly ThreadedCommentsCollection owner;
+        private readonly ThreadedCommentsCollection replies;
+
+        /// <summary>Makes a comment at the one-based cell; parent is the thread of a reply, null for a thread.</summary>
+        internal ThreadedCommentImpl(WorksheetImpl sheet, ThreadedCommentsCollection owner, ThreadedCommentImpl parent, int row, int column, string text, string author, DateTime createdTime)
+        {
+            this.owner = owner;
+            Parent = parent;
+            RowIndex = row;
+            ColumnIndex = column;
+            Text = text;
+            Author = author;
+            CreatedTime = createdTime;
+            replies = new ThreadedCommentsCollection(sheet, this);
+        }
+
+        /// <summary>Gets the thread of a reply; null for a thread.</summary>
+        internal ThreadedCommentImpl Parent { get; }
+
+        /// <summary>Adds a reply at the end of the thread.</summary>
+        public void AddReply(string text, string author, DateTime createdTime)
+        {
+            replies.Add(RowIndex, ColumnIndex, text, author, createdTime);
+        }
+
+        /// <summary>Gets the author's name.</summary>
+        public string Author { get; internal set; }
+
+        /// <summary>Gets the one-based column of the comment's cell.</summary>
+        public int ColumnIndex { get; internal set; }
+
+        /// <summary>Gets the time the comment was written.</summary>
+        public DateTime CreatedTime { get; internal set; }
+
+        /// <summary>Deletes the comment (a thread with its replies).</summary>
+        public void Delete()
+        {
+            owner.Items.Remove(this);
+        }
+
+        /// <summary>Gets or sets whether the thread is resolved.</summary>
+        public bool IsResolved { get; set; }
+
+        /// <summary>Gets the replies of the thread.</summary>
+        public IThreadedComments Replies
+        {
+            get { return replies; }
+        }
+
+        /// <summary>Gets the replies of the thread as their collection.</summary>
+        internal ThreadedCommentsCollection ReplyList
+        {
+            get { return replies; }
+        }
+
+        /// <summary>Gets the one-based row of the comment's cell.</summary>
+        public int RowIndex { get; internal set; }
+
+        /// <summary>Gets or sets the text.</summary>
+        public string Text { get; set; }
     }
 }

@@ -1,24 +1,51 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
+// Threaded comments live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+using System.Linq;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The threads of a sheet, or the replies of one thread.</summary>
     public partial class ThreadedCommentsCollection : IThreadedComments
     {
-        public int Count { get => throw new NotImplementedException(); }
-        public IThreadedComment this[int index] { get => throw new NotImplementedException(); }
+        private readonly WorksheetImpl sheet;
+        private readonly ThreadedCommentImpl parent;
+
+        /// <summary>Makes the thread list of a sheet (parent null) or the reply list of a thread.</summary>
+        internal ThreadedCommentsCollection(WorksheetImpl sheet, ThreadedCommentImpl parent)
+        {
+            this.sheet = sheet;
+            this.parent = parent;
+        }
+
+        /// <summary>Gets the comments in order.</summary>
+        internal List<ThreadedCommentImpl> Items { get; } = new List<ThreadedCommentImpl>();
+
+        /// <summary>Gets the number of comments.</summary>
+        public int Count
+        {
+            get { return Items.Count; }
+        }
+
+        /// <summary>Gets the comment at the zero-based index.</summary>
+        public IThreadedComment this[int index]
+        {
+            get { return Items[index]; }
+        }
+
+        /// <summary>Adds a comment at the one-based cell, after the existing ones.</summary>
+        internal ThreadedCommentImpl Add(int row, int column, string text, string author, System.DateTime createdTime)
+        {
+            ThreadedCommentImpl comment = new ThreadedCommentImpl(sheet, this, parent, row, column, text, author, createdTime);
+            Items.Add(comment);
+            return comment;
+        }
+
+        /// <summary>Gets the thread at the one-based cell, or null.</summary>
+        internal ThreadedCommentImpl At(int row, int column)
+        {
+            return Items.FirstOrDefault(c => c.RowIndex == row && c.ColumnIndex == column);
+        }
     }
 }

@@ -1,5 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
+using ClosedXML.Excel;
+using System.Linq;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +21,10 @@ namespace Syncfusion.XlsIO.Implementation
 {
     public partial class WorkbookImpl
     {
-        public IDataSort CreateDataSorter() => throw new NotImplementedException();
+        /// <summary>Makes a sorter that is not tied to an auto filter; the caller sets its SortRange.</summary>
+        public IDataSort CreateDataSorter()
+        {
+            return new DataSorter(null);
+        }
     }
 }

@@ -1,25 +1,18 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>The base of a sheet: the hash of its protection password, kept here and written into the saved xlsx.</summary>
     public partial class WorksheetBaseImpl
     {
-        public byte[] HashValue { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public byte[] SaltValue { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public uint SpinCount { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>Gets or sets the hash of the sheet protection password.</summary>
+        public byte[] HashValue { get; set; }
+
+        /// <summary>Gets or sets the salt of the sheet protection password hash.</summary>
+        public byte[] SaltValue { get; set; }
+
+        /// <summary>Gets or sets the number of hashing rounds of the sheet protection password hash.</summary>
+        public uint SpinCount { get; set; }
     }
 }

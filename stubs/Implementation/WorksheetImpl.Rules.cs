@@ -1,5 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
+using ClosedXML.Excel;
+using System.Linq;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -18,8 +21,56 @@ namespace Syncfusion.XlsIO.Implementation
 {
     public partial class WorksheetImpl
     {
-        public WorksheetConditionalFormats ConditionalFormats { get => throw new NotImplementedException(); }
-        public DataValidationTable DVTable { get => throw new NotImplementedException(); }
-        public IAutoFilters AutoFilters { get => throw new NotImplementedException(); }
+        // The stand-in object of each ClosedXML conditional format rule, so that settings ClosedXML does not
+        // hold stay with the rule between calls.
+        private readonly Dictionary<IXLConditionalFormat, ConditionalFormatImpl> ruleObjects =
+            new Dictionary<IXLConditionalFormat, ConditionalFormatImpl>(ReferenceEqualityComparer.Instance);
+        private AutoFiltersCollection autoFilters;
+
+        /// <summary>Gets the sheet's conditional format rules, grouped by the ranges they cover.</summary>
+        public WorksheetConditionalFormats ConditionalFormats { get => new WorksheetConditionalFormats(this); }
+
+        /// <summary>Gets the sheet's data validation rules.</summary>
+        public DataValidationTable DVTable { get => new DataValidationTable(this); }
+
+        /// <summary>Gets the sheet's auto filter.</summary>
+        public IAutoFilters AutoFilters { get => autoFilters ??= new AutoFiltersCollection(this); }
+
+        /// <summary>Gets the stand-in object of one of the sheet's ClosedXML conditional format rules.</summary>
+        internal ConditionalFormatImpl RuleObject(IXLConditionalFormat rule)
+        {
+            if (!ruleObjects.TryGetValue(rule, out ConditionalFormatImpl found))
+            {
+                found = new ConditionalFormatImpl(this, rule);
+                ruleObjects[rule] = found;
+                // A rule read in a form ClosedXML cannot save is written again at once.
+                found.Write();
+            }
+            return found;
+        }
+
+        /// <summary>Records that a stand-in rule object now stands for another ClosedXML rule (or for none).</summary>
+        internal void KeepRuleObject(IXLConditionalFormat old, IXLConditionalFormat rule, ConditionalFormatImpl ruleObject)
+        {
+            if (old != null)
+            {
+                ruleObjects.Remove(old);
+            }
+            if (rule != null)
+            {
+                ruleObjects[rule] = ruleObject;
+            }
+        }
+
+        /// <summary>Gets the group of rules that cover exactly the given areas (a new group when there are none yet).</summary>
+        internal Collections.ConditionalFormats RuleGroup(List<IXLRange> areas)
+        {
+            string key = string.Join(",", areas.Select(Collections.ConditionalFormats.AddressOf));
+            var rules = Sheet.ConditionalFormats.ToList()
+                .Where(r => WorksheetConditionalFormats.RangesKey(r) == key)
+                .Select(RuleObject)
+                .ToList();
+            return new Collections.ConditionalFormats(this, areas, rules);
+        }
     }
 }

@@ -1,24 +1,37 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Parser.Biff_Records
 {
+    /// <summary>The top-left corner (zero-based) of an array formula's range.</summary>
     public partial class ArrayRecord
     {
-        public int FirstColumn { get => throw new NotImplementedException(); }
-        public int FirstRow { get => throw new NotImplementedException(); }
+        private readonly int firstRow;
+        private readonly int firstColumn;
+
+        /// <summary>Creates the record from the zero-based first row and column of the array range.</summary>
+        internal ArrayRecord(int firstRow, int firstColumn)
+        {
+            this.firstRow = firstRow;
+            this.firstColumn = firstColumn;
+        }
+
+        /// <summary>Gets the zero-based first column of the array range.</summary>
+        public int FirstColumn
+        {
+            get
+            {
+                return firstColumn;
+            }
+        }
+
+        /// <summary>Gets the zero-based first row of the array range.</summary>
+        public int FirstRow
+        {
+            get
+            {
+                return firstRow;
+            }
+        }
     }
 }

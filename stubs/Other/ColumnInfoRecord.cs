@@ -1,23 +1,26 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Parser.Biff_Records
 {
+    /// <summary>The stored settings of one column.</summary>
     public partial class ColumnInfoRecord
     {
-        public bool IsHidden { get => throw new NotImplementedException(); }
+        private readonly bool isHidden;
+
+        /// <summary>Creates the column settings.</summary>
+        internal ColumnInfoRecord(bool isHidden)
+        {
+            this.isHidden = isHidden;
+        }
+
+        /// <summary>Gets whether the column is hidden.</summary>
+        public bool IsHidden
+        {
+            get
+            {
+                return isHidden;
+            }
+        }
     }
 }

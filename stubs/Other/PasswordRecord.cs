@@ -1,23 +1,12 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Parser.Biff_Records
 {
+    /// <summary>The workbook's legacy 16-bit protection password value (0 when there is none).</summary>
     public partial class PasswordRecord
     {
-        public ushort IsPassword { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>Gets or sets the legacy 16-bit password value; 0 means no legacy password.</summary>
+        public ushort IsPassword { get; set; }
     }
 }

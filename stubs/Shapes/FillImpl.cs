@@ -1,24 +1,23 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
+using Image = Syncfusion.Drawing.Image;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
+    /// <summary>The fill of a shape that is filled with a picture.</summary>
     public partial class FillImpl : IFill
     {
-        public ExcelFillType FillType { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public Image Picture { get => throw new NotImplementedException(); }
+        /// <summary>Makes a picture fill with the image.</summary>
+        internal FillImpl(Image picture)
+        {
+            Picture = picture;
+            FillType = ExcelFillType.Picture;
+        }
+
+        /// <summary>Gets or sets the kind of fill.</summary>
+        public ExcelFillType FillType { get; set; }
+
+        /// <summary>Gets the image of a picture fill.</summary>
+        public Image Picture { get; }
     }
 }

@@ -1,32 +1,26 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
+// Form controls are a plain stand-in: they live in memory on the worksheet only and are not written to files.
 using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
+    /// <summary>An option (radio) button form control.</summary>
     public partial class OptionButtonShapeImpl : ShapeImpl, IOptionButtonShape
     {
-        public string AlternativeText { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public int Height { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public int Left { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public string Name { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public void Remove() => throw new NotImplementedException();
-        public int Top { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public int Width { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public ExcelCheckState CheckState { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public IRange LinkedCell { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public string Text { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>Makes the control on the sheet.</summary>
+        internal OptionButtonShapeImpl(WorksheetImpl sheet)
+            : base(sheet, OtherShapeType)
+        {
+        }
+
+        /// <summary>Gets or sets whether the button is selected.</summary>
+        public ExcelCheckState CheckState { get; set; }
+
+        /// <summary>Gets or sets the cell that holds the selection.</summary>
+        public IRange LinkedCell { get; set; }
+
+        /// <summary>Gets or sets the caption.</summary>
+        public string Text { get; set; }
     }
 }

@@ -1,24 +1,30 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
+    /// <summary>All shapes of a worksheet (pictures, charts and form controls), in the order they were added.</summary>
     public partial class ShapesCollection : IShapes
     {
-        public int Count { get => throw new NotImplementedException(); }
-        public IShape this[int index] { get => throw new NotImplementedException(); }
+        private readonly WorksheetImpl sheet;
+
+        /// <summary>Makes the shape collection of the sheet.</summary>
+        internal ShapesCollection(WorksheetImpl sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        /// <summary>Gets the number of shapes.</summary>
+        public int Count
+        {
+            get { return sheet.ShapeList.Count; }
+        }
+
+        /// <summary>Gets the shape at the zero-based index.</summary>
+        public IShape this[int index]
+        {
+            get { return sheet.ShapeList[index]; }
+        }
     }
 }

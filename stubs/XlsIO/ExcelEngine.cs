@@ -1,24 +1,27 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO
 {
+    /// <summary>The entry point that owns one application and the workbooks it opens or creates.</summary>
     public partial class ExcelEngine : IDisposable
     {
-        public void Dispose() => throw new NotImplementedException();
-        public IApplication Excel { get => throw new NotImplementedException(); }
+        private readonly ApplicationImpl application = new ApplicationImpl();
+
+        /// <summary>Releases the engine's list of workbooks. The workbook objects stay readable for callers that still hold them.</summary>
+        public void Dispose()
+        {
+            application.WorkbookList.Release();
+        }
+
+        /// <summary>Gets the application of this engine.</summary>
+        public IApplication Excel
+        {
+            get
+            {
+                return application;
+            }
+        }
     }
 }
