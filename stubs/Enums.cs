@@ -129,7 +129,8 @@ namespace Syncfusion.XlsIO
 
     public enum ExcelCombinationFilterType
     {
-        StringValue
+        StringValue,
+        DateTimeValue
     }
 
     public enum ExcelComparisonOperator

@@ -243,6 +243,11 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 return book.Theme.ResolveThemeColor(color.ThemeColor).Color;
             }
+            if (color.ColorType == XLColorType.Indexed && !XLColor.IndexedColors.ContainsKey(color.Indexed))
+            {
+                // The system colours (64 and up) have no RGB value of their own.
+                return Color.Black;
+            }
             return color.Color;
         }
 

@@ -22,8 +22,7 @@ namespace Syncfusion.XlsIO.Implementation
     /// <summary>A date shown by a column's filter, matched by its year, month or day.</summary>
     public partial class DateTimeFilter : IMultipleFilter
     {
-        // ExcelCombinationFilterType names only the text kind; a date item is the kind after it.
-        private const ExcelCombinationFilterType DateTimeKind = (ExcelCombinationFilterType)(ExcelCombinationFilterType.StringValue + 1);
+        private const ExcelCombinationFilterType DateTimeKind = ExcelCombinationFilterType.DateTimeValue;
 
         internal DateTimeFilter(DateTime value, DateTimeGroupingType groupingType)
         {

@@ -29,12 +29,14 @@ namespace Syncfusion.XlsIO.Implementation
                 .ToList();
         }
 
-        /// <summary>Puts a new hyperlink on the first cell of <paramref name="range"/> (replacing one already there); its target is set next.</summary>
+        /// <summary>Puts a new hyperlink on the first cell of <paramref name="range"/> (replacing one already there); it points at its own cell until its target is set.</summary>
         public IHyperLink Add(IRange range)
         {
             IXLWorksheet target = range is RangeImpl known ? known.Sheet.Sheet : sheet.Sheet;
-            var link = new XLHyperlink(string.Empty);
-            target.Cell(range.Row, range.Column).SetHyperlink(link);
+            IXLCell cell = target.Cell(range.Row, range.Column);
+            // Until its target is set, the new link points at its own cell.
+            var link = new XLHyperlink(cell);
+            cell.SetHyperlink(link);
             return new HyperLinkImpl(range is RangeImpl owner ? owner.Sheet : sheet, link);
         }
 

@@ -172,13 +172,7 @@ namespace Syncfusion.XlsIO.Implementation
                 bytes = WritePackage(saved.ToArray());
             }
 
-            try
-            {
-                bytes = OpenXmlParts.Write(this, bytes);
-            }
-            catch (NotImplementedException)
-            {
-            }
+            bytes = OpenXmlParts.Write(this, bytes);
 
             stream.Write(bytes, 0, bytes.Length);
         }

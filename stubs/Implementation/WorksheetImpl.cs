@@ -55,7 +55,7 @@ namespace Syncfusion.XlsIO.Implementation
                 if (columnInfo == null)
                 {
                     List<IXLColumn> columns = Sheet.Columns().ToList();
-                    int last = columns.Count == 0 ? 0 : columns.Max(c => c.ColumnNumber());
+                    int last = Math.Max(columns.Count == 0 ? 0 : columns.Max(c => c.ColumnNumber()), UsedRange.LastColumn);
                     var records = new ColumnInfoRecord[last + 2];
                     foreach (IXLColumn column in columns)
                     {
