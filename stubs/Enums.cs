@@ -243,7 +243,8 @@ namespace Syncfusion.XlsIO
 
     public enum ExcelFormatType
     {
-        DateTime
+        DateTime,
+        Number
     }
 
     public enum ExcelHAlign
@@ -347,7 +348,9 @@ namespace Syncfusion.XlsIO
     public enum ExcelShapeType
     {
         AltText,
-        Chart
+        Chart,
+        Picture,
+        FormControl
     }
 
     [Flags]

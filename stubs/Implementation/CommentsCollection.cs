@@ -7,10 +7,11 @@ using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
-    /// <summary>The notes of a sheet, in row and then column order.</summary>
+    /// <summary>The notes of a sheet as they are when the collection is first read, in row and then column order.</summary>
     public partial class CommentsCollection : IComments
     {
         private readonly WorksheetImpl sheet;
+        private List<IXLCell> cells;
 
         /// <summary>The notes of <paramref name="sheet"/>.</summary>
         internal CommentsCollection(WorksheetImpl sheet)
@@ -18,13 +19,18 @@ namespace Syncfusion.XlsIO.Implementation
             this.sheet = sheet;
         }
 
+        // The cells with notes, found once per collection: finding them walks every used cell.
         private List<IXLCell> Cells()
         {
-            return sheet.Sheet.CellsUsed(XLCellsUsedOptions.Comments)
-                .Where(c => c.HasComment)
-                .OrderBy(c => c.Address.RowNumber)
-                .ThenBy(c => c.Address.ColumnNumber)
-                .ToList();
+            if (cells == null)
+            {
+                cells = sheet.Sheet.CellsUsed(XLCellsUsedOptions.Comments)
+                    .Where(c => c.HasComment)
+                    .OrderBy(c => c.Address.RowNumber)
+                    .ThenBy(c => c.Address.ColumnNumber)
+                    .ToList();
+            }
+            return cells;
         }
 
         /// <summary>Gets the number of notes.</summary>

@@ -10,10 +10,6 @@ namespace Syncfusion.XlsIO.Implementation
     /// <summary>A cell's number format: its format code and whether it shows a date or time.</summary>
     public partial class NumberFormatImpl : INumberFormat
     {
-        // ExcelFormatType names only DateTime (the one value src/ tests for); every other format
-        // reads as this other value.
-        private const ExcelFormatType NotDateTime = (ExcelFormatType)1;
-
         // The built-in formats a file may name by number only (as Excel shows them in en-US).
         private static readonly Dictionary<int, string> BuiltIn = new Dictionary<int, string>
         {
@@ -45,7 +41,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets DateTime when the format shows a date or a time.</summary>
         public ExcelFormatType FormatType
         {
-            get { return IsDateTime(code) ? ExcelFormatType.DateTime : NotDateTime; }
+            get { return IsDateTime(code) ? ExcelFormatType.DateTime : ExcelFormatType.Number; }
         }
 
         /// <summary>Gets the format code of a ClosedXML number format, looking up built-in formats by number.</summary>

@@ -917,7 +917,7 @@ namespace Syncfusion.XlsIO.Implementation
                 {
                     using (Stream data = imagePart.GetStream())
                     {
-                        ShapeImpl shape = new ShapeImpl(sheet, ShapeImpl.OtherShapeType);
+                        ShapeImpl shape = new ShapeImpl(sheet, ExcelShapeType.Picture);
                         shape.Fill = new FillImpl(Syncfusion.Drawing.Image.FromStream(data));
                         ReadShape(sheet, shape, anchor, autoShape.Descendants<Xdr.NonVisualDrawingProperties>().FirstOrDefault());
                         sheet.ShapeList.Add(shape);

@@ -165,12 +165,11 @@ namespace Syncfusion.XlsIO.Implementation
                 return;
             }
 
-            byte[] bytes;
-            using (var saved = new MemoryStream())
-            {
-                Book.SaveAs(saved);
-                bytes = WritePackage(saved.ToArray());
-            }
+            // ClosedXML keeps the stream it last saved to as the base of its next save, so this
+            // stream is left open for a later SaveAs.
+            var saved = new MemoryStream();
+            Book.SaveAs(saved);
+            byte[] bytes = WritePackage(saved.ToArray());
 
             bytes = OpenXmlParts.Write(this, bytes);
 

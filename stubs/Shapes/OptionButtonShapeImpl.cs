@@ -10,7 +10,7 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
     {
         /// <summary>Makes the control on the sheet.</summary>
         internal OptionButtonShapeImpl(WorksheetImpl sheet)
-            : base(sheet, OtherShapeType)
+            : base(sheet, ExcelShapeType.FormControl)
         {
         }
 

@@ -18,7 +18,7 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
 
         /// <summary>Wraps a ClosedXML picture of the sheet.</summary>
         internal PictureShapeImpl(WorksheetImpl sheet, IXLPicture picture)
-            : base(sheet, OtherShapeType)
+            : base(sheet, ExcelShapeType.Picture)
         {
             XLPicture = picture;
         }

@@ -11,9 +11,6 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
     /// <summary>A shape on a worksheet: its name, alternative text, position and size in pixels.</summary>
     public partial class ShapeImpl : IShape
     {
-        /// <summary>The kind given to shapes that are neither charts nor alternative-text shapes (pictures, form controls).</summary>
-        internal const ExcelShapeType OtherShapeType = (ExcelShapeType)(-1);
-
         private double top;
         private double left;
         private double width;

@@ -38,6 +38,26 @@ namespace Spreadsheet.Tests
             return stream.ToArray();
         }
 
+        /// <summary>
+        /// The bytes opened by the stand-in's engine, as a host does for collaborative editing.
+        /// </summary>
+        internal static Syncfusion.XlsIO.IWorkbook OpenWithEngine(byte[] bytes)
+        {
+            var engine = new Syncfusion.XlsIO.ExcelEngine();
+            return engine.Excel.Workbooks.Open(new MemoryStream(bytes), Syncfusion.XlsIO.ExcelOpenType.Automatic);
+        }
+
+        /// <summary>
+        /// The workbook saved (xlsx) and opened again with ClosedXML.
+        /// </summary>
+        internal static XLWorkbook Reopen(Syncfusion.XlsIO.IWorkbook workbook)
+        {
+            var stream = new MemoryStream();
+            workbook.SaveAs(stream, Syncfusion.XlsIO.ExcelSaveType.SaveAsXLS);
+            stream.Position = 0;
+            return new XLWorkbook(stream);
+        }
+
         internal static IFormFile FormFile(byte[] bytes, string fileName, string contentType = "application/octet-stream")
         {
             return new FormFile(new MemoryStream(bytes), 0, bytes.Length, "file", fileName) { Headers = new HeaderDictionary(), ContentType = contentType };
