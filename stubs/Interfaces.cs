@@ -210,7 +210,6 @@ namespace Syncfusion.XlsIO
     {
         IAboveBelowAverage AboveBelowAverage { get; }
         Color BackColorRGB { get; set; }
-        Color ColorRGB { get; set; }
         IColorScale ColorScale { get; }
         IDataBar DataBar { get; }
         string FirstFormula { get; set; }

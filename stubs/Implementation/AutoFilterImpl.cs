@@ -57,6 +57,14 @@ namespace Syncfusion.XlsIO.Implementation
             ResetConditions();
             XLDateTimeGrouping grouping = groupingType == DateTimeGroupingType.year ? XLDateTimeGrouping.Year
                 : groupingType == DateTimeGroupingType.month ? XLDateTimeGrouping.Month : XLDateTimeGrouping.Day;
+            // ClosedXML matches dates only against date values: numbers shown in a date format become dates (same serial).
+            foreach (IXLCell cell in owner.Filter.Range.Column(index + 1).CellsUsed())
+            {
+                if (cell.DataType == XLDataType.Number && !cell.HasFormula && cell.GetDouble() >= 0 && cell.GetDouble() < 2958466 && NumberFormatImpl.IsDateTime(NumberFormatImpl.CodeOf(cell.Style.NumberFormat)))
+                {
+                    cell.Value = DateTime.FromOADate(cell.GetDouble());
+                }
+            }
             owner.Filter.Column(index + 1).AddDateGroupFilter(new DateTime(year, month, day, hour, minute, second), grouping, true);
         }
 

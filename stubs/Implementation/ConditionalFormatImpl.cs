@@ -202,13 +202,6 @@ namespace Syncfusion.XlsIO.Implementation
             }
         }
 
-        /// <summary>Gets or sets the text colour of the highlighted cells (the same colour as FontColorRGB).</summary>
-        public Color ColorRGB
-        {
-            get => fontColor;
-            set => FontColorRGB = value;
-        }
-
         /// <summary>Notes a change of the settings and writes the rule unless the group's batch of changes is open.</summary>
         internal void Changed()
         {

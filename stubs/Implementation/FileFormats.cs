@@ -309,13 +309,11 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 throw new Exception("The password is incorrect.");
             }
-            MemoryStream result = new MemoryStream();
+            // Read to the package's length: the standard (non-agile) decryptor's stream breaks Stream.CopyTo.
             using (Stream plain = decryptor.GetDataStream(fs))
             {
-                plain.CopyTo(result);
+                return new MemoryStream(NPOI.Util.IOUtils.ToByteArray(plain, (int)decryptor.GetLength()));
             }
-            result.Position = 0;
-            return result;
         }
 
         /// <summary>Whether the stream is an OLE compound file holding an EncryptionInfo stream.</summary>

@@ -285,13 +285,13 @@ namespace Syncfusion.XlsIO.Implementation
             get { return new RangeImpl(Sheet, 1, Column, MaxRow, LastColumn); }
         }
 
-        /// <summary>Gets the first cell's formula with "=" (null when it has none), or sets a formula on every cell.</summary>
+        /// <summary>Gets the first cell's formula with "=" (null when it has none), or sets a formula on every cell (one that can't be parsed, or calls an unknown function while the workbook throws on unknown names, throws).</summary>
         public string Formula
         {
             get
             {
                 IXLCell cell = FirstCell();
-                return cell.HasFormula ? "=" + cell.FormulaA1 : null;
+                return cell.HasFormula ? "=" + FormulaText(cell) : null;
             }
             set
             {
@@ -300,6 +300,7 @@ namespace Syncfusion.XlsIO.Implementation
                     Value = value;
                     return;
                 }
+                FormulaCheck.Check(value.Substring(1), Sheet.ParentWorkbook.ThrowOnUnknownNames);
                 foreach (IXLRange area in Areas)
                 {
                     area.FormulaA1 = value.Substring(1);
@@ -313,7 +314,7 @@ namespace Syncfusion.XlsIO.Implementation
             get
             {
                 IXLCell cell = FirstCell();
-                return cell.HasArrayFormula ? "=" + cell.FormulaA1 : null;
+                return cell.HasArrayFormula ? "=" + FormulaText(cell) : null;
             }
             set
             {
@@ -461,7 +462,7 @@ namespace Syncfusion.XlsIO.Implementation
             get
             {
                 IXLCell cell = FirstCell();
-                return cell.HasFormula ? "=" + cell.FormulaA1 : ToText(cell.Value);
+                return cell.HasFormula ? "=" + FormulaText(cell) : ToText(cell.Value);
             }
             set
             {
@@ -678,6 +679,12 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 return cell.CachedValue;
             }
+        }
+
+        /// <summary>Gets a cell's formula without the prefixes that files store before newer functions (_xlfn._xlws.SORT is SORT).</summary>
+        private static string FormulaText(IXLCell cell)
+        {
+            return cell.FormulaA1.Replace("_xlfn._xlws.", string.Empty).Replace("_xlfn.", string.Empty);
         }
 
         private static string ToText(XLCellValue value)

@@ -23,12 +23,13 @@ namespace Syncfusion.XlsIO.Implementation
             styles[NormalName] = new StyleImpl(book, () => book.Style, WriteNormal, ReplaceNormal);
         }
 
-        /// <summary>Adds a named style (or gives the one of that name already there).</summary>
+        /// <summary>Adds a named style, which starts from the Normal style (or gives the one of that name already there).</summary>
         public IStyle Add(string name)
         {
             if (!styles.TryGetValue(name, out StyleImpl style))
             {
                 style = StyleImpl.Detached(book);
+                style.CopyFrom(styles[NormalName]);
                 styles[name] = style;
             }
             return style;

@@ -319,6 +319,11 @@ namespace Syncfusion.XlsIO.Implementation
                 {
                     Sheet.Column(column).Style = Sheet.Column(index - 1).Style;
                     Sheet.Column(column).Width = Sheet.Column(index - 1).Width;
+                    // Each formatted cell of the column on the left gives its format to the cell beside it.
+                    foreach (IXLCell cell in Sheet.Column(index - 1).CellsUsed(XLCellsUsedOptions.NormalFormats))
+                    {
+                        Sheet.Cell(cell.Address.RowNumber, column).Style = cell.Style;
+                    }
                 }
                 else
                 {
@@ -341,6 +346,11 @@ namespace Syncfusion.XlsIO.Implementation
                 {
                     Sheet.Row(row).Style = Sheet.Row(index - 1).Style;
                     Sheet.Row(row).Height = Sheet.Row(index - 1).Height;
+                    // Each formatted cell of the row above gives its format to the cell below it.
+                    foreach (IXLCell cell in Sheet.Row(index - 1).CellsUsed(XLCellsUsedOptions.NormalFormats))
+                    {
+                        Sheet.Cell(row, cell.Address.ColumnNumber).Style = cell.Style;
+                    }
                 }
                 else
                 {
@@ -707,6 +717,18 @@ namespace Syncfusion.XlsIO.Implementation
                 SaltValue = Convert.FromBase64String(protection.SaltValue.Value);
                 SpinCount = protection.SpinCount?.Value ?? 0;
                 protectionAlgorithm = protection.AlgorithmName?.Value;
+            }
+
+            // ClosedXML reads an above-average rule without its above or below flag: the part's rules, in order, say which are below.
+            List<bool> below = part.Elements<ConditionalFormatting>().SelectMany(f => f.Elements<ConditionalFormattingRule>())
+                .Where(r => r.Type?.Value == ConditionalFormatValues.AboveAverage).Select(r => r.AboveAverage?.Value == false).ToList();
+            List<IXLConditionalFormat> averages = Sheet.ConditionalFormats.Where(r => r.ConditionalFormatType == XLConditionalFormatType.AboveAverage).ToList();
+            for (int i = 0; i < averages.Count && i < below.Count; i++)
+            {
+                if (below[i])
+                {
+                    RuleObject(averages[i]).AboveBelowAverage.AverageType = ExcelCFAverageType.BelowAverage;
+                }
             }
         }
 
