@@ -2300,7 +2300,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         if (name.Scope == "Workbook")
                             workbook.Names.Add(name.Name, workbook.Worksheets[getSheetIndex(sheetName)].Range[reference[1]]);
                         else
-                            nameSheet.Names.Add(name.Name, nameSheet.Range[reference[1]]);
+                            nameSheet.Names.Add(name.Name, workbook.Worksheets[getSheetIndex(sheetName)].Range[reference[1]]);
                     }
                     else
                     {

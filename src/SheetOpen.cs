@@ -4091,6 +4091,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     chartType = SpreadsheetChartType.StackingArea100;
                     break;
                 case ExcelChartType.Scatter_Markers:
+                case ExcelChartType.Scatter_Line:
                     chartType = SpreadsheetChartType.Scatter;
                     break;
                 case ExcelChartType.Pie:

@@ -1067,6 +1067,7 @@ namespace Syncfusion.XlsIO.Implementation
                 }
             }
             chart.IsSeriesInRows = seriesInRows;
+            chart.FindDataRange();
         }
 
         private static ExcelChartType ReadChartType(OpenXmlCompositeElement group, List<OpenXmlCompositeElement> series)
@@ -1105,7 +1106,8 @@ namespace Syncfusion.XlsIO.Implementation
                 case C.OfPieChart _:
                     return ExcelChartType.Pie;
                 case C.DoughnutChart _:
-                    return ExcelChartType.Doughnut;
+                    // src's open path reads a doughnut from a file under this name.
+                    return ExcelChartType.Pie_Doughnut;
                 case C.RadarChart _:
                     return ExcelChartType.Radar;
                 case C.ScatterChart _:

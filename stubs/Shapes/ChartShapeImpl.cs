@@ -1,6 +1,7 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Charts live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
 using System.Collections.Generic;
+using System.Linq;
 using ClosedXML.Excel;
 using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation;
@@ -178,6 +179,49 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
                     AddSeries(range.Sheet, old, labelColumn ? new RangeImpl(range.Sheet, r, c1, r, c1) : null, new RangeImpl(range.Sheet, r, dataColumn, r, c2));
                 }
             }
+        }
+
+        /// <summary>
+        /// Takes as the data range the block of cells that the series' names and values and the category labels
+        /// cover, when making the series from that block (in columns or in rows) gives the same series; otherwise
+        /// the chart keeps its series and has no data range. Used for charts read from a file.
+        /// </summary>
+        internal void FindDataRange()
+        {
+            List<ChartSerieImpl> read = new List<ChartSerieImpl>(series.Items);
+            IRange categories = categoryAxis.CategoryLabels;
+            List<RangeImpl> parts = read.SelectMany(s => new[] { s.Values, s.NameRange }).Append(categories).OfType<RangeImpl>().ToList();
+            List<IXLRange> areas = parts.SelectMany(p => p.Areas).ToList();
+            if (read.Count == 0 || areas.Count == 0 || areas.Select(a => a.Worksheet).Distinct().Count() != 1)
+            {
+                return;
+            }
+            RangeImpl block = new RangeImpl(parts[0].Sheet,
+                areas.Min(a => a.RangeAddress.FirstAddress.RowNumber), areas.Min(a => a.RangeAddress.FirstAddress.ColumnNumber),
+                areas.Max(a => a.RangeAddress.LastAddress.RowNumber), areas.Max(a => a.RangeAddress.LastAddress.ColumnNumber));
+            string expected = Layout(read, categories);
+            bool inRows = isSeriesInRows;
+            foreach (bool orientation in new[] { inRows, !inRows })
+            {
+                isSeriesInRows = orientation;
+                dataRange = block;
+                BuildSeries();
+                if (Layout(series.Items, categoryAxis.CategoryLabels) == expected)
+                {
+                    return;
+                }
+            }
+            isSeriesInRows = inRows;
+            dataRange = null;
+            series.Items.Clear();
+            series.Items.AddRange(read);
+            categoryAxis.CategoryLabels = categories;
+        }
+
+        /// <summary>Writes the category, name and value references of the series as one text, to compare layouts.</summary>
+        private static string Layout(List<ChartSerieImpl> list, IRange categories)
+        {
+            return ChartRanges.Format(categories) + "|" + string.Join("|", list.Select(s => s.TypedName + ";" + ChartRanges.Format(s.NameRange) + ";" + ChartRanges.Format(s.Values)));
         }
 
         private void AddSeries(WorksheetImpl sheet, List<ChartSerieImpl> old, RangeImpl name, RangeImpl values)
