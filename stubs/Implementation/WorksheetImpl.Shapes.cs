@@ -68,6 +68,38 @@ namespace Syncfusion.XlsIO.Implementation
         }
 
         /// <summary>
+        /// Moves the threads at or after the one-based row (or column) index by count, which is negative after a delete;
+        /// the threads on deleted rows (or columns) are removed.
+        /// </summary>
+        internal void ShiftThreads(bool rows, int index, int count)
+        {
+            foreach (ThreadedCommentImpl thread in ThreadList.Items.ToList())
+            {
+                int position = rows ? thread.RowIndex : thread.ColumnIndex;
+                if (position < index)
+                {
+                    continue;
+                }
+                if (position < index - count)
+                {
+                    thread.Delete();
+                    continue;
+                }
+                foreach (ThreadedCommentImpl comment in thread.ReplyList.Items.Append(thread))
+                {
+                    if (rows)
+                    {
+                        comment.RowIndex += count;
+                    }
+                    else
+                    {
+                        comment.ColumnIndex += count;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Gets the shapes of the sheet in order. ClosedXML's pictures are matched first: a picture that ClosedXML
         /// holds but the list does not is added, and one that ClosedXML no longer holds is dropped.
         /// </summary>

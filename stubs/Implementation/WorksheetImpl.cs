@@ -216,6 +216,7 @@ namespace Syncfusion.XlsIO.Implementation
         public void DeleteColumn(int index, int count)
         {
             Sheet.Columns(index, index + Math.Max(1, count) - 1).Delete();
+            ShiftThreads(false, index, -Math.Max(1, count));
             columnInfo = null;
         }
 
@@ -223,6 +224,7 @@ namespace Syncfusion.XlsIO.Implementation
         public void DeleteRow(int index, int count)
         {
             Sheet.Rows(index, index + Math.Max(1, count) - 1).Delete();
+            ShiftThreads(true, index, -Math.Max(1, count));
         }
 
         /// <summary>Turns on formula calculation for the workbook, so formula values are calculated when read.</summary>
@@ -313,6 +315,7 @@ namespace Syncfusion.XlsIO.Implementation
         {
             count = Math.Max(1, count);
             Sheet.Column(index).InsertColumnsBefore(count);
+            ShiftThreads(false, index, count);
             for (int column = index; column < index + count; column++)
             {
                 if (options == ExcelInsertOptions.FormatAsBefore && index > 1)
@@ -340,6 +343,7 @@ namespace Syncfusion.XlsIO.Implementation
         {
             count = Math.Max(1, count);
             Sheet.Row(index).InsertRowsAbove(count);
+            ShiftThreads(true, index, count);
             for (int row = index; row < index + count; row++)
             {
                 if (options == ExcelInsertOptions.FormatAsBefore && index > 1)

@@ -1,53 +1,312 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Newtonsoft.Json;
+using AxisPosition = NPOI.SS.UserModel.Charts.AxisPosition;
+using NPOI.SS.UserModel.Charts;
+using NPOI.SS.Util;
+using NPOI.XSSF.UserModel;
 using Syncfusion.EJ2.Spreadsheet;
 using Syncfusion.XlsIO;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Spreadsheet.Tests
 {
+    /// <summary>
+    /// Charts, pictures and threaded comments: UpdateAction on TestFiles.SmallWorkbook (Data!A1:B3 holds a header row
+    /// and a label column) opened by the stand-in, the workbook saved and read back through Workbook.Open, and
+    /// Workbook.Save of the client's JSON.
+    /// </summary>
     public class ChartTests
     {
-        private readonly ITestOutputHelper output;
-        public ChartTests(ITestOutputHelper output) { this.output = output; }
-        private readonly IWorkbook book = TestFiles.OpenWithEngine(TestFiles.SmallWorkbook());
-        private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
+        private const string Png = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
 
+        private const string Chart = "{'action':'insertChart','chartArgs':{'id':'c1','type':'Column','range':'Data!A1:B3','posRange':'Data!D5','title':'First','height':300,'width':400}}";
+
+        private const string Thread = "{'action':'addComment','address':'Data!A2','comment':{'text':'Check','author':'Ann','createdTime':'2024-05-01T10:00:00Z','replies':[{'text':'Done','author':'Bob','createdTime':'2024-05-02T10:00:00Z'}]}}";
+
+        private readonly IWorkbook book = TestFiles.OpenWithEngine(TestFiles.SmallWorkbook());
+
+        // Applies one batch, each operation written as JSON with ' for ".
         private void Apply(params string[] operations)
         {
             var action = JsonConvert.DeserializeObject<ActionInfo>(("{'operations':[" + string.Join(",", operations) + "]}").Replace('\'', '"'));
             new CollaborativeEditingHandler(book).UpdateAction(action);
         }
 
+        // The workbook saved as a host saves it, then opened by Workbook.Open: the JSON of its first sheet.
         private JsonElement Opened()
         {
             var stream = new MemoryStream();
             book.SaveAs(stream, ExcelSaveType.SaveAsXLS);
-            return TestFiles.Open(stream.ToArray(), "book.xlsx").GetProperty("sheets")[0];
+            return TestFiles.Open(stream.ToArray(), "Book.xlsx").GetProperty("sheets")[0];
+        }
+
+        // The opened sheet's charts, or none.
+        private JsonElement[] Charts() => Opened().TryGetProperty("chartColl", out var charts) ? charts.EnumerateArray().ToArray() : new JsonElement[0];
+
+        // The JSON saved by Workbook.Save as xlsx, then opened by Workbook.Open: the JSON of its first sheet.
+        private static JsonElement SavedAndOpened(string json)
+        {
+            var result = Workbook.Save(new SaveSettings { JSONData = json.Replace('\'', '"'), FileName = "Book", SaveType = SaveType.Xlsx });
+            var bytes = new MemoryStream();
+            result.FileStream.CopyTo(bytes);
+            return TestFiles.Open(bytes.ToArray(), "Book.xlsx").GetProperty("sheets")[0];
+        }
+
+        private static string Text(JsonElement element, string name) => element.TryGetProperty(name, out var value) ? value.ToString() : null;
+
+        private static double[] Box(JsonElement element) => new[] { "top", "left", "height", "width" }.Select(n => element.TryGetProperty(n, out var v) ? v.GetDouble() : 0).ToArray();
+
+        // A thread as text: author: text, resolved mark, then the replies.
+        private static string Summary(JsonElement comment)
+        {
+            string replies = comment.TryGetProperty("replies", out var list) ? string.Join(" | ", list.EnumerateArray().Select(r => Text(r, "author") + ": " + Text(r, "text"))) : "";
+            return Text(comment, "author") + ": " + Text(comment, "text") + (Text(comment, "isResolved") == "True" ? " (resolved)" : "") + " [" + replies + "]";
         }
 
         [Fact]
-        public void Explore()
+        public void ChartImageAndThreadAddedByUpdateActionComeBackThroughOpen()
         {
-            Apply("{'action':'insertChart','chartArgs':{'id':'c1','type':'StackingColumn','range':'Data!A1:B3','posRange':'Data!D5','height':300,'width':400,'title':'Sales','primaryXAxis':{'title':'Item'},'primaryYAxis':{'title':'Price'},'legendSettings':{'visible':true,'position':'Top'},'dataLabelSettings':{'visible':true,'position':'Outer'}}}",
-                "{'action':'insertImage','imageData':'data:image/png;base64," + Png + "','range':'Data!F2','imageArgs':{'id':'img1','currentHeight':40,'currentWidth':50,'currentTop':30,'currentLeft':200}}",
-                "{'action':'addComment','address':'Data!A2','comment':{'text':'Check this','author':'Ann','createdTime':'2024-05-01T10:00:00Z','replies':[{'text':'Done','author':'Bob','createdTime':'2024-05-02T10:00:00Z'}]}}");
-            output.WriteLine(Opened().ToString());
-            Apply("{'action':'chartDesign','chartDesignArgs':{'id':'c1_overlay','chartType':'Line','switchRowColumn':true}}",
-                "{'action':'chartRefresh','chartRefreshArgs':{'id':'zz','sheetIdx':0,'prevTop':80,'prevLeft':192,'prevHeight':300,'prevWidth':400,'currentTop':100,'currentLeft':10,'currentHeight':200,'currentWidth':250}}",
-                "{'action':'imageRefresh','imageArgs':{'id':'img1','sheetIdx':0,'currentTop':0,'currentLeft':0,'currentHeight':60,'currentWidth':70}}",
-                "{'action':'addReply','address':'Data!A2','comment':{'replies':[{'text':'Done','author':'Bob'},{'text':'Thanks','author':'Ann'}]}}",
-                "{'action':'resolveComment','address':'Data!A2','comment':{}}",
-                "{'action':'editComment','address':'Data!A2','comment':{'text':'Edited','isResolved':true}}");
-            var json = TestFiles.Open(TestFiles.Save(TestFiles.Reopen(book)), "x.xlsx");
+            Apply("{'action':'insertChart','chartArgs':{'id':'c1','type':'StackingColumn','range':'Data!A1:B3','posRange':'Data!D5','height':300.7,'width':400,'title':'Sales'," +
+                    "'primaryXAxis':{'title':'Item'},'primaryYAxis':{'title':'Price'},'legendSettings':{'visible':true,'position':'Top'}}}",
+                "{'action':'insertImage','imageData':'" + Png + "','range':'Data!F2','imageArgs':{'id':'img1','currentHeight':40,'currentWidth':50}}",
+                Thread);
             var sheet = Opened();
-            output.WriteLine(sheet.ToString());
-            var saved = Workbook.Save(new SaveSettings { JSONData = "{\"sheets\":[" + sheet.GetRawText() + "]}", FileName = "B", SaveType = SaveType.Xlsx });
-            var ms = new MemoryStream(); saved.FileStream.CopyTo(ms);
-            output.WriteLine(TestFiles.Open(ms.ToArray(), "b.xlsx").GetProperty("sheets")[0].ToString());
+
+            var chart = sheet.GetProperty("chartColl")[0];
+            Assert.Equal(("StackingColumn", "Data!A1:B3", "Sales"), (Text(chart, "type"), Text(chart, "range"), Text(chart, "title")));
+            Assert.Equal(new double[] { 80, 192, 300, 400 }, Box(chart));
+            Assert.Equal("[4,3]", Text(chart, "address"));
+            Assert.Equal(("Item", "Price"), (Text(chart.GetProperty("primaryXAxis"), "title"), Text(chart.GetProperty("primaryYAxis"), "title")));
+            Assert.Equal("Top", Text(chart.GetProperty("legendSettings"), "position"));
+
+            var image = sheet.GetProperty("imageColl")[0];
+            Assert.Equal(new double[] { 20, 320, 40, 50 }, Box(image));
+            Assert.Equal("[1,5]", Text(image, "address"));
+            Assert.Equal(Png.Split(',')[1], Text(image, "src").Split(',')[1]);
+
+            var comment = sheet.GetProperty("comments")[0];
+            Assert.Equal("Ann: Check [Bob: Done]", Summary(comment));
+            Assert.Equal("[1,0]", Text(comment, "address"));
+            Assert.Equal(new DateTime(2024, 5, 2, 10, 0, 0, DateTimeKind.Utc), comment.GetProperty("replies")[0].GetProperty("createdTime").GetDateTime().ToUniversalTime());
+        }
+
+        [Theory]
+        [InlineData("Column", false, "Column")]
+        [InlineData("StackingColumn", false, "StackingColumn")]
+        [InlineData("StackingColumn100", false, "StackingColumn100")]
+        [InlineData("Bar", false, "Bar")]
+        [InlineData("StackingBar", false, "StackingBar")]
+        [InlineData("StackingBar100", false, "StackingBar100")]
+        [InlineData("Line", false, "Line")]
+        [InlineData("Line", true, "Line")]
+        [InlineData("StackingLine", false, "StackingLine")]
+        [InlineData("StackingLine", true, "StackingLine")]
+        [InlineData("StackingLine100", false, "StackingLine100")]
+        [InlineData("StackingLine100", true, "StackingLine100")]
+        [InlineData("Area", false, "Area")]
+        [InlineData("StackingArea", false, "StackingArea")]
+        [InlineData("StackingArea100", false, "StackingArea100")]
+        [InlineData("Pie", false, "Pie")]
+        [InlineData("Doughnut", false, "Doughnut")]
+        [InlineData("Scatter", false, "Scatter")]
+        [InlineData("Scatter", true, "Scatter")]
+        public void InsertChartKeepsEachTypeThroughSaveAndOpen(string type, bool markers, string opened)
+        {
+            string markerSettings = markers ? ",'markerSettings':{'visible':true,'shape':'Diamond','size':7}" : "";
+            Apply("{'action':'insertChart','chartArgs':{'id':'c1','type':'" + type + "','range':'Data!A1:B3'" + markerSettings + "}}");
+            var chart = Charts().Single();
+            Assert.Equal(opened, Text(chart, "type"));
+            // Markers come back for line types only.
+            Assert.Equal(markers && type.Contains("Line"), chart.TryGetProperty("markerSettings", out _));
+        }
+
+        [Fact]
+        public void InsertChartAppliesLabelsMarkersAxesAndSeriesInRows()
+        {
+            Apply("{'action':'insertChart','chartArgs':{'id':'c1','type':'Line','range':'Data!A1:B3','isSeriesInRows':true,'legendSettings':{'visible':false}," +
+                "'dataLabelSettings':{'visible':true,'position':'Top'},'markerSettings':{'visible':true,'shape':'Triangle','size':9,'fill':'#FF0000','border':{'color':'#0000FF'}}," +
+                "'primaryXAxis':{'visible':false,'majorGridLines':{'width':1},'majorTickLines':{'width':0}},'primaryYAxis':{'labelStyle':{'size':'0px'},'majorGridLines':{'width':0}}}}");
+            var chart = Charts().Single();
+            Assert.Equal(("Data!A1:B3", "True"), (Text(chart, "range"), Text(chart, "isSeriesInRows")));
+            Assert.Equal("False", Text(chart.GetProperty("legendSettings"), "visible"));
+            Assert.Equal("Top", Text(chart.GetProperty("dataLabelSettings"), "position"));
+            var marker = chart.GetProperty("markerSettings");
+            Assert.Equal(("Triangle", "9", "#FF0000", "#0000FF"), (Text(marker, "shape"), Text(marker, "size"), Text(marker, "fill"), Text(marker.GetProperty("border"), "color")));
+            var x = chart.GetProperty("primaryXAxis");
+            Assert.Equal(("False", "1", "0"), (Text(x, "visible"), Text(x.GetProperty("majorGridLines"), "width"), Text(x.GetProperty("majorTickLines"), "width")));
+            var y = chart.GetProperty("primaryYAxis");
+            Assert.Equal("0px", Text(y.GetProperty("labelStyle"), "size"));
+            Assert.False(y.TryGetProperty("majorGridLines", out _));
+        }
+
+        [Theory]
+        [InlineData("'id':'C2'", "First")]
+        [InlineData("'id':'other','top':82,'left':190,'height':301,'width':402", "Second")]
+        [InlineData("'id':'other','top':95,'left':192", "First,Second")]
+        [InlineData("'id':'other','posRange':'Notes!A1'", "First,Second")]
+        public void DeleteChartFindsTheChartByIdThenByPosition(string args, string left)
+        {
+            Apply(Chart, Chart.Replace("'c1'", "'c2'").Replace("First", "Second").Replace("D5", "D20"));
+            Apply("{'action':'deleteChart','chartArgs':{" + args + "}}");
+            Assert.Equal(left, string.Join(",", Charts().Select(c => Text(c, "title"))));
+        }
+
+        [Fact]
+        public void DeleteChartRemovesTheOnlyChartWhenNothingMatches()
+        {
+            Apply(Chart, "{'action':'deleteChart','chartArgs':{'id':'other'}}");
+            Assert.Empty(Charts());
+        }
+
+        [Theory]
+        [InlineData("'id':'c1'")]
+        [InlineData("'id':'other','prevTop':84,'prevLeft':190,'prevHeight':300,'prevWidth':400")]
+        public void ChartRefreshMovesAndResizesTheChartFoundByIdOrPreviousPlace(string find)
+        {
+            Apply(Chart, Chart.Replace("'c1'", "'c2'").Replace("First", "Second").Replace("D5", "D20"));
+            Apply("{'action':'chartRefresh','chartRefreshArgs':{" + find + ",'sheetIdx':0,'currentTop':0,'currentLeft':10.6,'currentHeight':150,'currentWidth':0}}");
+            var chart = Charts().Single(c => Text(c, "title") == "First");
+            Assert.Equal(new double[] { 0, 11, 150, 400 }, Box(chart));
+            Assert.Equal("[0,0]", Text(chart, "address"));
+        }
+
+        [Theory]
+        [InlineData("'chartType':'StackingBar','switchRowColumn':true", "StackingBar", "True")]
+        [InlineData("'chartType':'barstacked100'", "StackingBar100", null)]
+        [InlineData("'chartType':'unknown','switchRowColumn':false", "Column", null)]
+        public void ChartDesignChangesTypeAndSwitchesRowsAndColumns(string args, string type, string inRows)
+        {
+            Apply(Chart, "{'action':'chartDesign','chartDesignArgs':{'id':' C1_overlay '," + args + "}}");
+            var chart = Charts().Single();
+            Assert.Equal((type, "Data!A1:B3", inRows), (Text(chart, "type"), Text(chart, "range"), Text(chart, "isSeriesInRows")));
+        }
+
+        [Theory]
+        [InlineData("{'action':'deleteImage','id':'IMG1'}", 1)]
+        [InlineData("{'action':'deleteImage','id':'other','imageTop':44,'imageLeft':130}", 1)]
+        [InlineData("{'action':'deleteImage','id':'other','imageTop':60,'imageLeft':130}", 2)]
+        public void DeleteImageFindsThePictureByIdThenByPosition(string operation, int left)
+        {
+            Apply("{'action':'insertImage','imageData':'" + Png + "','imageArgs':{'id':'img1','currentTop':40,'currentLeft':128,'currentHeight':10,'currentWidth':10}}",
+                "{'action':'insertImage','imageData':'" + Png + "','imageArgs':{'id':'img2','currentTop':200,'currentLeft':128,'currentHeight':10,'currentWidth':10}}",
+                operation);
+            Assert.Equal(left, Opened().GetProperty("imageColl").GetArrayLength());
+        }
+
+        [Theory]
+        [InlineData("'id':'img1'")]
+        [InlineData("'id':'other','prevTop':40,'prevLeft':130")]
+        public void ImageRefreshMovesAndResizesThePicture(string find)
+        {
+            Apply("{'action':'insertImage','imageData':'" + Png + "','imageArgs':{'id':'img1','currentTop':40,'currentLeft':128,'currentHeight':10,'currentWidth':10}}",
+                "{'action':'insertImage','imageData':'" + Png + "','imageArgs':{'id':'img2','currentTop':200,'currentLeft':128,'currentHeight':10,'currentWidth':10}}",
+                "{'action':'imageRefresh','imageArgs':{" + find + ",'sheetIdx':0,'currentTop':100,'currentLeft':70,'currentHeight':30,'currentWidth':0}}");
+            var image = Opened().GetProperty("imageColl").EnumerateArray().Single(i => Box(i)[2] == 30);
+            Assert.Equal(new double[] { 100, 70, 30, 10 }, Box(image));
+        }
+
+        [Fact]
+        public void InsertImageWithoutADataUriOrIdAddsNothing()
+        {
+            Apply("{'action':'insertImage','imageData':'" + Png + "'}",
+                "{'action':'insertImage','imageData':'not an image','imageArgs':{'id':'img1'}}");
+            Assert.False(Opened().TryGetProperty("imageColl", out _));
+        }
+
+        [Theory]
+        [InlineData("{'action':'editComment','address':'Data!A2','comment':{'text':'Changed'}}", "Ann: Changed [Bob: Done]")]
+        [InlineData("{'action':'resolveComment','address':'Data!A2','comment':{}}", "Ann: Check (resolved) [Bob: Done]")]
+        [InlineData("{'action':'resolveComment','address':'Data!A2','comment':{}},{'action':'reopenComment','address':'Data!A2','comment':{}}", "Ann: Check [Bob: Done]")]
+        [InlineData("{'action':'addReply','address':'Data!A2','comment':{'replies':[{'text':'Done','author':'Bob'},{'text':'Thanks','author':'Ann'}]}}", "Ann: Check [Bob: Done | Ann: Thanks]")]
+        [InlineData("{'action':'editReply','address':'Data!A2','comment':{'isResolved':true,'replies':[{'text':'Not yet','author':'Bob'}]}}", "Ann: Check (resolved) [Bob: Not yet]")]
+        [InlineData("{'action':'deleteReply','address':'Data!A2','comment':{'replies':[]}}", "Ann: Check []")]
+        [InlineData("{'action':'addComment','address':'Data!A2','comment':{'text':'New','author':'Cy'}}", "Cy: New []")]
+        [InlineData("{'action':'deleteComment','address':'Data!A2'}", null)]
+        [InlineData("{'action':'addReply','address':'Data!B2','comment':{'replies':[{'text':'x','author':'y'}]}}", "Ann: Check [Bob: Done]")]
+        public void CommentActionsChangeTheThread(string operation, string expected)
+        {
+            Apply(Thread);
+            Apply(operation);
+            var sheet = Opened();
+            Assert.Equal(expected, sheet.TryGetProperty("comments", out var comments) ? Summary(comments.EnumerateArray().Single()) : null);
+        }
+
+        [Theory]
+        [InlineData("{'action':'insert','modelType':'Row','index':0,'modelCount':2}", "[3,0]")]
+        [InlineData("{'action':'insert','modelType':'Column','index':0}", "[1,1]")]
+        [InlineData("{'action':'delete','modelType':'Row','startIndex':0,'endIndex':0}", "[0,0]")]
+        [InlineData("{'action':'delete','modelType':'Column','startIndex':0,'endIndex':0}", null)]
+        public void ThreadsMoveWithInsertedAndDeletedRowsAndColumns(string operation, string address)
+        {
+            Apply(Thread, operation);
+            var sheet = Opened();
+            Assert.Equal(address, sheet.TryGetProperty("comments", out var comments) ? Text(comments.EnumerateArray().Single(), "address") : null);
+        }
+
+        [Fact]
+        public void SaveWritesChartsAndThreadsOfTheJsonThatOpenReadsBack()
+        {
+            var sheet = SavedAndOpened("{'sheets':[{'name':'Data','rows':[{'cells':[{'value':'Item'},{'value':'Q1'},{'value':'Q2'}]},{'cells':[{'value':'Pen'},{'value':'3'},{'value':'4'}]}," +
+                "{'cells':[{'value':'Ink','comment':{'text':'cell note','author':'Dee'},'chart':[{'type':'Pie','range':'Data!A1:B3','top':200,'left':20,'height':100,'width':120,'title':'Share'}]},{'value':'5'},{'value':'6'}]}]," +
+                "'chartColl':[{'type':'StackingBar','range':'Data!A1:C3','address':[4,1],'top':80,'left':64,'height':250,'width':350,'isSeriesInRows':true,'title':'Bars'," +
+                "'primaryXAxis':{'title':'Items'},'legendSettings':{'position':'Right'},'dataLabelSettings':{'visible':true,'position':'Middle'}}]," +
+                "'comments':[{'text':'Look','author':'Ann','isResolved':true,'address':[1,1],'replies':[{'text':'Seen','author':'Bob'}]}]}]}");
+
+            var charts = sheet.GetProperty("chartColl").EnumerateArray().ToArray();
+            var bars = charts.Single(c => Text(c, "title") == "Bars");
+            Assert.Equal(("StackingBar", "Data!A1:C3", "True"), (Text(bars, "type"), Text(bars, "range"), Text(bars, "isSeriesInRows")));
+            Assert.Equal(new double[] { 80, 64, 250, 350 }, Box(bars));
+            Assert.Equal(("Items", "Right", "Middle"), (Text(bars.GetProperty("primaryXAxis"), "title"), Text(bars.GetProperty("legendSettings"), "position"), Text(bars.GetProperty("dataLabelSettings"), "position")));
+            var pie = charts.Single(c => Text(c, "title") == "Share");
+            Assert.Equal(("Pie", "Data!A1:B3"), (Text(pie, "type"), Text(pie, "range")));
+            Assert.Equal(new double[] { 200, 20, 100, 120 }, Box(pie));
+
+            // A cell's comment is written only when the sheet has no comment list.
+            Assert.Equal("Ann: Look (resolved) [Bob: Seen]", Summary(sheet.GetProperty("comments").EnumerateArray().Single()));
+            Assert.Equal("[1,1]", Text(sheet.GetProperty("comments")[0], "address"));
+        }
+
+        [Fact]
+        public void SaveWritesACellsThreadWhenTheSheetHasNoCommentList()
+        {
+            var sheet = SavedAndOpened("{'sheets':[{'name':'S','rows':[{'cells':[{},{'value':'x','comment':{'text':'cell note','author':'Dee','replies':[{'text':'ok','author':'Eve'}]}}]}]}]}");
+            var comment = sheet.GetProperty("comments").EnumerateArray().Single();
+            Assert.Equal(("Dee: cell note [Eve: ok]", "[0,1]"), (Summary(comment), Text(comment, "address")));
+        }
+
+        [Fact]
+        public void OpenReadsAChartWrittenByAnotherLibrary()
+        {
+            var workbook = new XSSFWorkbook();
+            var sheet = (XSSFSheet)workbook.CreateSheet("Data");
+            string[][] cells = { new[] { "", "Q1", "Q2" }, new[] { "Pen", "3", "4" }, new[] { "Ink", "5", "6" } };
+            for (int r = 0; r < cells.Length; r++)
+            {
+                var row = sheet.CreateRow(r);
+                for (int c = 0; c < 3; c++)
+                {
+                    if (r > 0 && c > 0) row.CreateCell(c).SetCellValue(double.Parse(cells[r][c]));
+                    else if (cells[r][c] != "") row.CreateCell(c).SetCellValue(cells[r][c]);
+                }
+            }
+            var drawing = (XSSFDrawing)sheet.CreateDrawingPatriarch();
+            var chart = (XSSFChart)drawing.CreateChart(drawing.CreateAnchor(0, 0, 0, 0, 4, 1, 10, 15));
+            chart.SetTitle("Made elsewhere");
+            var data = chart.ChartDataFactory.CreateLineChartData<string, double>();
+            var categories = DataSources.FromStringCellRange(sheet, new CellRangeAddress(1, 2, 0, 0));
+            for (int c = 1; c <= 2; c++)
+            {
+                data.AddSeries(categories, DataSources.FromNumericCellRange(sheet, new CellRangeAddress(1, 2, c, c))).SetTitle(new CellReference(sheet.SheetName, 0, c, true, true));
+            }
+            chart.Plot(data, chart.ChartAxisFactory.CreateCategoryAxis(AxisPosition.Bottom), chart.ChartAxisFactory.CreateValueAxis(AxisPosition.Left));
+            var bytes = new MemoryStream();
+            workbook.Write(bytes, true);
+
+            var opened = TestFiles.Open(bytes.ToArray(), "Other.xlsx").GetProperty("sheets")[0].GetProperty("chartColl").EnumerateArray().Single();
+            Assert.Equal(("Line", "Data!A1:C3", "Made elsewhere", "[1,4]"), (Text(opened, "type"), Text(opened, "range"), Text(opened, "title"), Text(opened, "address")));
         }
     }
 }
