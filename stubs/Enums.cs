@@ -1,11 +1,5 @@
 // Stand-in for the external spreadsheet library's enumerations: written from the calls that src/ makes, not from the library.
 using System;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
 
 namespace Syncfusion.XlsIO
 {
@@ -213,11 +207,7 @@ namespace Syncfusion.XlsIO
     {
         NotUsed,
         String,
-        FloatingPoint,
-        Boolean,
-        ErrorCode,
-        MatchAllBlanks,
-        MatchAllNonBlanks
+        FloatingPoint
     }
 
     public enum ExcelFilterType
@@ -399,8 +389,6 @@ namespace Syncfusion.XlsIO
         Excel2013,
         Excel2016,
         Excel97to2003,
-        Excel2007,
-        Excel2010,
         Xlsx
     }
 

@@ -3,9 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Syncfusion.Drawing;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
 
 namespace Syncfusion.XlsIO
 {

@@ -1,7 +1,5 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Charts live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
-using Syncfusion.XlsIO;
-
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
     /// <summary>A chart axis: the category axis or the value axis.</summary>

@@ -1,10 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using Syncfusion.XlsIO;
-
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
     /// <summary>The data labels of a series' points.</summary>
-    public partial class ChartDataLabelsImpl : IChartDataLabels
+    internal partial class ChartDataLabelsImpl : IChartDataLabels
     {
         /// <summary>Gets or sets whether the labels show the values.</summary>
         public bool IsValue { get; set; }

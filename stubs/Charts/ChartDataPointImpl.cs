@@ -1,10 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using Syncfusion.XlsIO;
-
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
     /// <summary>A data point's settings (here: the default point of a series).</summary>
-    public partial class ChartDataPointImpl : IChartDataPoint
+    internal partial class ChartDataPointImpl : IChartDataPoint
     {
         /// <summary>Gets the point's data labels.</summary>
         public IChartDataLabels DataLabels { get; } = new ChartDataLabelsImpl();

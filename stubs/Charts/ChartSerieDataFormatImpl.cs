@@ -1,11 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using Syncfusion.XlsIO;
 using Color = Syncfusion.Drawing.Color;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
     /// <summary>The marker format of a series. Unset colours are empty (their name is "0").</summary>
-    public partial class ChartSerieDataFormatImpl : IChartSerieDataFormat
+    internal partial class ChartSerieDataFormatImpl : IChartSerieDataFormat
     {
         private ExcelChartMarkerType markerStyle;
 

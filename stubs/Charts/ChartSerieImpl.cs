@@ -1,12 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using Syncfusion.XlsIO.Implementation.Shapes;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
     /// <summary>A series of a chart: its name (text or a cell) and its value cells.</summary>
-    public partial class ChartSerieImpl : IChartSerie
+    internal partial class ChartSerieImpl : IChartSerie
     {
         private readonly ChartShapeImpl chart;
         private string name;
@@ -41,7 +39,7 @@ namespace Syncfusion.XlsIO.Implementation.Charts
                 name = value;
                 if (value != null && value.StartsWith("="))
                 {
-                    NameRange = ChartRanges.Parse(chart.Worksheet.ParentWorkbook, chart.Worksheet, value);
+                    NameRange = ChartRanges.Parse(chart.Worksheet, value);
                 }
             }
         }

@@ -1,13 +1,12 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System.Collections;
 using System.Collections.Generic;
-using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation.Shapes;
 
 namespace Syncfusion.XlsIO.Implementation.Charts
 {
     /// <summary>The series of a chart, in order.</summary>
-    public partial class ChartSeriesCollection : IChartSeries
+    internal partial class ChartSeriesCollection : IChartSeries
     {
         private readonly ChartShapeImpl chart;
 

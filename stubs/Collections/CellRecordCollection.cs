@@ -1,5 +1,4 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
 using Syncfusion.XlsIO.Parser.Biff_Records;
 

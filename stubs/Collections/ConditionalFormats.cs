@@ -1,21 +1,7 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
 using System.Linq;
-using System.Globalization;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Collections
 {
@@ -43,7 +29,7 @@ namespace Syncfusion.XlsIO.Implementation.Collections
         internal bool Updating => updateDepth > 0;
 
         /// <summary>Gets the addresses of the covered ranges, like "A1:B3".</summary>
-        public string[] CellsList { get => Areas.Select(AddressOf).ToArray(); }
+        public string[] CellsList { get => Areas.Select(WorksheetHelper.LocalReference).ToArray(); }
 
         /// <summary>Gets the number of rules.</summary>
         public int Count { get => rules.Count; }
@@ -79,15 +65,6 @@ namespace Syncfusion.XlsIO.Implementation.Collections
             var rule = new ConditionalFormatImpl(this);
             rules.Add(rule);
             return rule;
-        }
-
-        /// <summary>Gets a range's address: "A1" for one cell, else "A1:B3".</summary>
-        internal static string AddressOf(IXLRange range)
-        {
-            IXLRangeAddress address = range.RangeAddress;
-            string first = address.FirstAddress.ToStringRelative();
-            string last = address.LastAddress.ToStringRelative();
-            return first == last ? first : first + ":" + last;
         }
     }
 }

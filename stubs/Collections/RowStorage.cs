@@ -1,6 +1,4 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-
 namespace Syncfusion.XlsIO.Implementation.Collections
 {
     /// <summary>The stored settings of one row.</summary>

@@ -1,21 +1,7 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
 using System.Linq;
-using System.Globalization;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation.Collections
 {
@@ -43,7 +29,7 @@ namespace Syncfusion.XlsIO.Implementation.Collections
         /// <summary>Gets the key that rules covering the same ranges share.</summary>
         internal static string RangesKey(IXLConditionalFormat rule)
         {
-            return string.Join(",", rule.Ranges.Select(ConditionalFormats.AddressOf));
+            return string.Join(",", rule.Ranges.Select(WorksheetHelper.LocalReference));
         }
     }
 }

@@ -1,11 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using Syncfusion.XlsIO;
-
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The application: default file version, the workbooks collection and unit conversion.</summary>
-    public partial class ApplicationImpl : IApplication
+    internal partial class ApplicationImpl : IApplication
     {
         /// <summary>Creates an application with an empty workbooks collection.</summary>
         internal ApplicationImpl()
@@ -33,7 +30,7 @@ namespace Syncfusion.XlsIO.Implementation
                 return value;
             }
 
-            return from == MeasureUnits.Point ? value / 0.75 : value * 0.75;
+            return from == MeasureUnits.Point ? WorksheetHelper.PointsToPixels(value) : WorksheetHelper.PixelsToPoints(value);
         }
 
         /// <summary>Gets or sets the file version given to workbooks created or opened after it is set.</summary>

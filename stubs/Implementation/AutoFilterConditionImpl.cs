@@ -1,26 +1,12 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
 using ClosedXML.Excel;
-using System.Linq;
 using System.Globalization;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>One condition of a column's custom filter: a comparison and a text or number to compare with.</summary>
-    public partial class AutoFilterConditionImpl : IAutoFilterCondition
+    internal partial class AutoFilterConditionImpl : IAutoFilterCondition
     {
         private readonly AutoFilterImpl owner;
         private ExcelFilterCondition conditionOperator = ExcelFilterCondition.Equal;

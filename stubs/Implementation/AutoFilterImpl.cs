@@ -5,22 +5,11 @@ using System.Linq;
 using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The filter of one column of an auto filter range: up to two conditions, or a list of values and dates.</summary>
-    public partial class AutoFilterImpl : IAutoFilter
+    internal partial class AutoFilterImpl : IAutoFilter
     {
         private readonly AutoFiltersCollection owner;
         private readonly int index;

@@ -1,26 +1,13 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
 using ClosedXML.Excel;
-using System.Linq;
-using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>A sheet's auto filter: its range, one filter per column of the range, and its sort.</summary>
-    public partial class AutoFiltersCollection : IAutoFilters
+    internal partial class AutoFiltersCollection : IAutoFilters
     {
         private readonly WorksheetImpl sheet;
         private readonly Dictionary<int, AutoFilterImpl> columns = new Dictionary<int, AutoFilterImpl>();
@@ -53,8 +40,7 @@ namespace Syncfusion.XlsIO.Implementation
                 {
                     return null;
                 }
-                IXLRangeAddress address = area.RangeAddress;
-                return new RangeImpl(sheet, address.FirstAddress.RowNumber, address.FirstAddress.ColumnNumber, address.LastAddress.RowNumber, address.LastAddress.ColumnNumber);
+                return new RangeImpl(sheet, area.RangeAddress);
             }
             set
             {

@@ -2,12 +2,11 @@
 using System;
 using ClosedXML.Excel;
 using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>One edge's border of a style's cells.</summary>
-    public partial class BorderImpl : IBorder
+    internal partial class BorderImpl : IBorder
     {
         private readonly XLWorkbook book;
         private readonly Func<IXLStyle> read;

@@ -1,12 +1,11 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The four edge borders of a style's cells.</summary>
-    public partial class BordersCollection : IBorders
+    internal partial class BordersCollection : IBorders
     {
         private readonly XLWorkbook book;
         private readonly Func<IXLStyle> read;

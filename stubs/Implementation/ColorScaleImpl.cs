@@ -1,26 +1,14 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
 using System.Linq;
 using System.Globalization;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The colour scale settings of a conditional format rule: its points from the lowest to the highest.</summary>
-    public partial class ColorScaleImpl : IColorScale
+    internal partial class ColorScaleImpl : IColorScale
     {
         private readonly ConditionalFormatImpl owner;
         private readonly List<IColorConditionValue> criteria = new List<IColorConditionValue>();
@@ -54,8 +42,7 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 XLCFContentType type = rule.ContentTypes.ContainsKey(key) ? rule.ContentTypes[key] : XLCFContentType.Percentile;
                 string value = rule.Values.ContainsKey(key) ? rule.Values[key]?.Value : null;
-                XLColor color = rule.Colors[key];
-                Color rgb = color != null ? ConditionalFormatImpl.ToColor(color, book) : Color.Black;
+                Color rgb = XLColorConvert.ToColor(rule.Colors[key], book, System.Drawing.Color.Black);
                 criteria.Add(new ColorConditionValueImpl(owner, type, value, rgb));
             }
         }
@@ -65,13 +52,13 @@ namespace Syncfusion.XlsIO.Implementation
         {
             var points = criteria.Cast<ColorConditionValueImpl>().ToList();
             IXLCFColorScaleMid middle = points[0].ContentType == XLCFContentType.Minimum
-                ? rule.ColorScale().LowestValue(XLColor.FromColor(points[0].FormatColorRGB))
-                : rule.ColorScale().Minimum(points[0].ContentType, points[0].Value ?? "0", XLColor.FromColor(points[0].FormatColorRGB));
+                ? rule.ColorScale().LowestValue(XLColorConvert.FromColor(points[0].FormatColorRGB))
+                : rule.ColorScale().Minimum(points[0].ContentType, points[0].Value ?? "0", XLColorConvert.FromColor(points[0].FormatColorRGB));
             ColorConditionValueImpl last = points[points.Count - 1];
-            XLColor lastColor = XLColor.FromColor(last.FormatColorRGB);
+            XLColor lastColor = XLColorConvert.FromColor(last.FormatColorRGB);
             if (points.Count == 3)
             {
-                IXLCFColorScaleMax max = middle.Midpoint(points[1].ContentType, points[1].Value ?? "50", XLColor.FromColor(points[1].FormatColorRGB));
+                IXLCFColorScaleMax max = middle.Midpoint(points[1].ContentType, points[1].Value ?? "50", XLColorConvert.FromColor(points[1].FormatColorRGB));
                 if (last.ContentType == XLCFContentType.Maximum)
                 {
                     max.HighestValue(lastColor);

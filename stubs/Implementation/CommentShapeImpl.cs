@@ -1,12 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The note (ClosedXML cell comment) of one cell.</summary>
-    public partial class CommentShapeImpl : ICommentShape
+    internal partial class CommentShapeImpl : ICommentShape
     {
         private readonly IXLCell cell;
 

@@ -1,14 +1,12 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The notes of a sheet as they are when the collection is first read, in row and then column order.</summary>
-    public partial class CommentsCollection : IComments
+    internal partial class CommentsCollection : IComments
     {
         private readonly WorksheetImpl sheet;
         private List<IXLCell> cells;

@@ -1,21 +1,9 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
 using System.Linq;
 using System.Globalization;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
 using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
 using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -229,21 +217,6 @@ namespace Syncfusion.XlsIO.Implementation
             group.Sheet.KeepRuleObject(old, rule, this);
         }
 
-        /// <summary>Converts a ClosedXML colour (theme colours through the workbook's theme).</summary>
-        internal static Color ToColor(XLColor color, IXLWorkbook book)
-        {
-            if (color.ColorType == XLColorType.Theme)
-            {
-                return book.Theme.ResolveThemeColor(color.ThemeColor).Color;
-            }
-            if (color.ColorType == XLColorType.Indexed && !XLColor.IndexedColors.ContainsKey(color.Indexed))
-            {
-                // The system colours (64 and up) have no RGB value of their own.
-                return Color.Black;
-            }
-            return color.Color;
-        }
-
         private bool IsWhole()
         {
             switch (formatType)
@@ -325,7 +298,7 @@ namespace Syncfusion.XlsIO.Implementation
                     colorScale.WriteTo(created);
                     break;
                 case ExcelCFType.DataBar:
-                    created.DataBar(XLColor.FromColor(dataBar.BarColor), false).LowestValue().HighestValue();
+                    created.DataBar(XLColorConvert.FromColor(dataBar.BarColor), false).LowestValue().HighestValue();
                     break;
                 case ExcelCFType.IconSet:
                     iconSet.WriteTo(created);
@@ -335,11 +308,11 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 if (backColorSet)
                 {
-                    style.Fill.SetBackgroundColor(XLColor.FromColor(backColor));
+                    style.Fill.SetBackgroundColor(XLColorConvert.FromColor(backColor));
                 }
                 if (fontColorSet)
                 {
-                    style.Font.SetFontColor(XLColor.FromColor(fontColor));
+                    style.Font.SetFontColor(XLColorConvert.FromColor(fontColor));
                 }
                 if (bold)
                 {
@@ -410,7 +383,7 @@ namespace Syncfusion.XlsIO.Implementation
                     break;
                 case XLConditionalFormatType.DataBar:
                     formatType = ExcelCFType.DataBar;
-                    dataBar.Load(rule.Colors.ContainsKey(1) && rule.Colors[1] != null ? ToColor(rule.Colors[1], book) : Color.Black);
+                    dataBar.Load(XLColorConvert.ToColor(rule.Colors.ContainsKey(1) ? rule.Colors[1] : null, book, System.Drawing.Color.Black));
                     break;
                 case XLConditionalFormatType.IconSet:
                     formatType = ExcelCFType.IconSet;
@@ -425,14 +398,14 @@ namespace Syncfusion.XlsIO.Implementation
             backColorSet = style.Fill.PatternType != XLFillPatternValues.None;
             if (backColorSet)
             {
-                backColor = ToColor(style.Fill.BackgroundColor, book);
+                backColor = XLColorConvert.ToColor(style.Fill.BackgroundColor, book, System.Drawing.Color.Black);
             }
             // ClosedXML reads a rule without a text colour as plain black, so black counts as none.
             XLColor font = style.Font.FontColor;
             fontColorSet = !(font.ColorType == XLColorType.Color && font.Color.ToArgb() == System.Drawing.Color.Black.ToArgb());
             if (fontColorSet)
             {
-                fontColor = ToColor(font, book);
+                fontColor = XLColorConvert.ToColor(font, book, System.Drawing.Color.Black);
             }
             bold = style.Font.Bold;
             italic = style.Font.Italic;

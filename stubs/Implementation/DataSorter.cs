@@ -1,21 +1,5 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
-using System.Linq;
-using System.Globalization;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -24,7 +8,7 @@ namespace Syncfusion.XlsIO.Implementation
     /// first column and keeps its first key as the filter's saved sort state; a sorter made by the workbook counts key
     /// columns from the sheet's first column (column A is 0). Both start at 0.
     /// </summary>
-    public partial class DataSorter : IDataSort
+    internal partial class DataSorter : IDataSort
     {
         private readonly AutoFiltersCollection filter;
         private readonly SortFieldsCollection fields = new SortFieldsCollection();

@@ -3,19 +3,8 @@ using System;
 using ClosedXML.Excel;
 using System.Linq;
 using System.Globalization;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -116,7 +105,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets the addresses of the cells that the rule covers, like "A1:A5".</summary>
         public string[] DVRanges
         {
-            get { return (validation?.Ranges ?? areas).Select(r => ConditionalFormats.AddressOf(r)).ToArray(); }
+            get { return (validation?.Ranges ?? areas).Select(WorksheetHelper.LocalReference).ToArray(); }
         }
 
         /// <summary>Gets or sets the first formula (a list, a bound or a custom formula), without "=".</summary>

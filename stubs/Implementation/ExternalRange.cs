@@ -1,27 +1,15 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
-
 namespace Syncfusion.XlsIO.Implementation
 {
+    /// <summary>
+    /// A range that points into another workbook. src/ only tests a range's type against it: the stand-in reads a
+    /// reference into another workbook as no range at all (ChartRanges.Parse gives null), so none is ever made.
+    /// </summary>
     public partial class ExternalRange : RangeImpl
     {
-        /// <summary>A range that points into another workbook.</summary>
-        public ExternalRange(WorksheetImpl sheet) : base(sheet)
+        private ExternalRange()
+            : base(null)
         {
         }
-
     }
 }

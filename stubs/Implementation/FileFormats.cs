@@ -132,26 +132,12 @@ namespace Syncfusion.XlsIO.Implementation
             return records;
         }
 
-        /// <summary>Reads an xls stream (through ExcelDataReader) or an xlsb stream (ExcelDataReader 3.6.0 has no xlsb reader: read here) into a new workbook.</summary>
+        /// <summary>Reads an xls stream through ExcelDataReader into a new workbook (an xlsb file is read by XlsbReader: ExcelDataReader 3.6.0 has none).</summary>
         internal static XLWorkbook ReadWithDataReader(Stream stream)
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-            MemoryStream data = new MemoryStream();
-            stream.CopyTo(data);
-            data.Position = 0;
-            if (data.Length > 4 && data.GetBuffer()[0] == (byte)'P' && data.GetBuffer()[1] == (byte)'K')
-            {
-                using (ZipArchive zip = new ZipArchive(data, ZipArchiveMode.Read, true))
-                {
-                    if (zip.GetEntry("xl/workbook.bin") != null)
-                    {
-                        return XlsbReader.Read(zip);
-                    }
-                }
-                data.Position = 0;
-            }
             XLWorkbook book = new XLWorkbook();
-            using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(data))
+            using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(stream))
             {
                 do
                 {
@@ -179,13 +165,13 @@ namespace Syncfusion.XlsIO.Implementation
                             }
                         }
                     }
-                    ApplyRowHeights(sheet, heights);
+                    ApplySizes(heights, common => sheet.RowHeight = common, i => sheet.Row(i).Hide(), (i, height) => sheet.Row(i).Height = height);
                     List<double> widths = new List<double>();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
                         widths.Add(reader.GetColumnWidth(i));
                     }
-                    ApplyColumnWidths(sheet, widths);
+                    ApplySizes(widths, common => sheet.ColumnWidth = common, i => sheet.Column(i).Hide(), (i, width) => sheet.Column(i).Width = width);
                     if (reader.MergeCells != null)
                     {
                         foreach (CellRange merge in reader.MergeCells)
@@ -247,48 +233,28 @@ namespace Syncfusion.XlsIO.Implementation
             }
         }
 
-        /// <summary>Takes the most common row height as the sheet's default and sets the other rows' heights.</summary>
-        private static void ApplyRowHeights(IXLWorksheet sheet, List<double> heights)
+        /// <summary>
+        /// Takes the most common row height (or column width) of <paramref name="sizes"/> as the sheet's default, hides
+        /// the rows (columns) of size 0 and sets the other sizes; the actions take one-based numbers.
+        /// </summary>
+        private static void ApplySizes(List<double> sizes, Action<double> setDefault, Action<int> hide, Action<int, double> set)
         {
-            List<double> used = heights.Where(h => h > 0).ToList();
+            List<double> used = sizes.Where(s => s > 0).ToList();
             if (used.Count == 0)
             {
                 return;
             }
-            double common = used.GroupBy(h => h).OrderByDescending(g => g.Count()).First().Key;
-            sheet.RowHeight = common;
-            for (int i = 0; i < heights.Count; i++)
+            double common = used.GroupBy(s => s).OrderByDescending(g => g.Count()).First().Key;
+            setDefault(common);
+            for (int i = 0; i < sizes.Count; i++)
             {
-                if (heights[i] == 0)
+                if (sizes[i] == 0)
                 {
-                    sheet.Row(i + 1).Hide();
+                    hide(i + 1);
                 }
-                else if (heights[i] != common)
+                else if (sizes[i] != common)
                 {
-                    sheet.Row(i + 1).Height = heights[i];
-                }
-            }
-        }
-
-        /// <summary>Takes the most common column width as the sheet's default and sets the other columns' widths.</summary>
-        private static void ApplyColumnWidths(IXLWorksheet sheet, List<double> widths)
-        {
-            List<double> used = widths.Where(w => w > 0).ToList();
-            if (used.Count == 0)
-            {
-                return;
-            }
-            double common = used.GroupBy(w => w).OrderByDescending(g => g.Count()).First().Key;
-            sheet.ColumnWidth = common;
-            for (int i = 0; i < widths.Count; i++)
-            {
-                if (widths[i] == 0)
-                {
-                    sheet.Column(i + 1).Hide();
-                }
-                else if (widths[i] != common)
-                {
-                    sheet.Column(i + 1).Width = widths[i];
+                    set(i + 1, sizes[i]);
                 }
             }
         }
@@ -316,17 +282,15 @@ namespace Syncfusion.XlsIO.Implementation
             }
         }
 
-        /// <summary>Whether the stream is an OLE compound file holding an EncryptionInfo stream.</summary>
+        /// <summary>Whether the bytes start as an OLE compound file (an xls file, or an encrypted xlsx).</summary>
+        internal static bool IsCompoundFile(byte[] bytes)
+        {
+            return bytes.Length >= OleSignature.Length && bytes.Take(OleSignature.Length).SequenceEqual(OleSignature);
+        }
+
+        /// <summary>Whether the compound file holds an EncryptionInfo stream.</summary>
         internal static bool IsEncrypted(Stream stream)
         {
-            stream.Position = 0;
-            byte[] head = new byte[OleSignature.Length];
-            int read = stream.Read(head, 0, head.Length);
-            stream.Position = 0;
-            if (read < head.Length || !head.SequenceEqual(OleSignature))
-            {
-                return false;
-            }
             POIFSFileSystem fs = new POIFSFileSystem(CopyFromStart(stream));
             return fs.Root.HasEntry("EncryptionInfo");
         }
@@ -714,7 +678,8 @@ namespace Syncfusion.XlsIO.Implementation
                     return;
             }
             double number = type == CellRk ? RkNumber(BitConverter.ToUInt32(data, 8)) : BitConverter.ToDouble(data, 8);
-            if (formatId > 0 && IsDateFormat(formatId, code) && number >= 0 && number < 2958466)
+            bool dateFormat = (formatId >= 14 && formatId <= 22) || (formatId >= 45 && formatId <= 47) || NumberFormatImpl.IsDateTime(code);
+            if (formatId > 0 && dateFormat && number >= 0 && number < 2958466)
             {
                 cell.Value = DateTime.FromOADate(number);
             }
@@ -755,21 +720,6 @@ namespace Syncfusion.XlsIO.Implementation
                 default:
                     return XLError.IncompatibleValue;
             }
-        }
-
-        /// <summary>Whether a number format shows a date or time: the built-in date formats, or a code with date or time letters outside quotes and brackets.</summary>
-        private static bool IsDateFormat(int id, string code)
-        {
-            if ((id >= 14 && id <= 22) || (id >= 45 && id <= 47))
-            {
-                return true;
-            }
-            if (string.IsNullOrEmpty(code))
-            {
-                return false;
-            }
-            string plain = System.Text.RegularExpressions.Regex.Replace(code, "\"[^\"]*\"|\\[[^\\]]*\\]|\\\\.", string.Empty).ToLowerInvariant();
-            return plain.IndexOfAny(new[] { 'y', 'd', 'm', 'h', 's' }) >= 0 && !plain.Contains("general");
         }
 
         /// <summary>Reads a length-prefixed UTF-16 string (a length of 0xFFFFFFFF is no string).</summary>

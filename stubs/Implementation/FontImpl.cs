@@ -2,7 +2,6 @@
 using System;
 using ClosedXML.Excel;
 using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -10,7 +9,7 @@ namespace Syncfusion.XlsIO.Implementation
     /// A font: the font of a style's cells, of one run of rich text, or one made by
     /// IWorkbook.CreateFont that belongs to no cell and keeps its values in memory.
     /// </summary>
-    public partial class FontImpl : IFont
+    internal partial class FontImpl : IFont
     {
         private readonly XLWorkbook book;
         private readonly Func<IXLFontBase> read;
@@ -29,20 +28,6 @@ namespace Syncfusion.XlsIO.Implementation
         {
             IXLStyle style = XLWorkbook.DefaultStyle;
             return new FontImpl(book, () => style.Font, apply => apply(style.Font));
-        }
-
-        /// <summary>Gives <paramref name="to"/> every setting of <paramref name="from"/>.</summary>
-        internal static void Copy(IFont from, IFont to)
-        {
-            to.FontName = from.FontName;
-            to.Size = from.Size;
-            to.Bold = from.Bold;
-            to.Italic = from.Italic;
-            to.Underline = from.Underline;
-            to.Strikethrough = from.Strikethrough;
-            to.Superscript = from.Superscript;
-            to.Subscript = from.Subscript;
-            to.RGBColor = from.RGBColor;
         }
 
         /// <summary>Writes every setting of this font onto a ClosedXML font (a run of rich text).</summary>

@@ -1,12 +1,11 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>A hyperlink of a cell: a URL, or a place in this workbook.</summary>
-    public partial class HyperLinkImpl : IHyperLink
+    internal partial class HyperLinkImpl : IHyperLink
     {
         private readonly WorksheetImpl sheet;
         private readonly XLHyperlink link;

@@ -1,14 +1,12 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The hyperlinks of a sheet, or of the cells of one range, in row and then column order.</summary>
-    public partial class HyperLinksCollection : IHyperLinks
+    internal partial class HyperLinksCollection : IHyperLinks
     {
         private readonly WorksheetImpl sheet;
         private readonly RangeImpl within;

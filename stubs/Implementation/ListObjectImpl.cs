@@ -1,12 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>One table of a sheet, held by ClosedXML.</summary>
-    public partial class ListObjectImpl : IListObject
+    internal partial class ListObjectImpl : IListObject
     {
         private readonly WorksheetImpl sheet;
         private readonly IXLTable table;
@@ -23,8 +21,7 @@ namespace Syncfusion.XlsIO.Implementation
         {
             get
             {
-                IXLRangeAddress address = table.RangeAddress;
-                return new RangeImpl(sheet, address.FirstAddress.RowNumber, address.FirstAddress.ColumnNumber, address.LastAddress.RowNumber, address.LastAddress.ColumnNumber);
+                return new RangeImpl(sheet, table.RangeAddress);
             }
         }
 

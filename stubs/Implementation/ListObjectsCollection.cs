@@ -1,13 +1,11 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
 using System.Linq;
-using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The tables of a sheet, held by ClosedXML.</summary>
-    public partial class ListObjectsCollection : IListObjects
+    internal partial class ListObjectsCollection : IListObjects
     {
         private readonly WorksheetImpl sheet;
 

@@ -1,13 +1,11 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using System.Linq;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>One defined name, held by ClosedXML.</summary>
-    public partial class NameImpl : IName
+    internal partial class NameImpl : IName
     {
         private readonly WorkbookImpl workbook;
         private readonly IXLDefinedName definedName;

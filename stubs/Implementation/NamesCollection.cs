@@ -3,12 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>Defined names over ClosedXML's: a workbook's collection lists its own names and then each sheet's, a sheet's lists the names scoped to it.</summary>
-    public partial class NamesCollection : INames
+    internal partial class NamesCollection : INames
     {
         private readonly WorkbookImpl workbook;
         private readonly WorksheetImpl sheet;

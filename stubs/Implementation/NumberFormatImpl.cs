@@ -3,12 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>A cell's number format: its format code and whether it shows a date or time.</summary>
-    public partial class NumberFormatImpl : INumberFormat
+    internal partial class NumberFormatImpl : INumberFormat
     {
         // The built-in formats a file may name by number only (as Excel shows them in en-US).
         private static readonly Dictionary<int, string> BuiltIn = new Dictionary<int, string>

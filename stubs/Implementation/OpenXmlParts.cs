@@ -111,7 +111,7 @@ namespace Syncfusion.XlsIO.Implementation
             List<KeyValuePair<WorksheetImpl, WorksheetPart>> result = new List<KeyValuePair<WorksheetImpl, WorksheetPart>>();
             foreach (S.Sheet sheet in workbookPart.Workbook.Sheets.Elements<S.Sheet>())
             {
-                WorksheetImpl impl = ChartRanges.FindSheet(workbook, sheet.Name?.Value);
+                WorksheetImpl impl = WorksheetHelper.FindSheet(workbook, sheet.Name?.Value);
                 if (impl != null && sheet.Id?.Value != null && workbookPart.GetPartById(sheet.Id.Value) is WorksheetPart part)
                 {
                     result.Add(new KeyValuePair<WorksheetImpl, WorksheetPart>(impl, part));
@@ -128,7 +128,7 @@ namespace Syncfusion.XlsIO.Implementation
             Dictionary<ThreadedCommentImpl, string> ids = new Dictionary<ThreadedCommentImpl, string>();
             foreach (ThreadedCommentImpl thread in sheet.ThreadList.Items.OrderBy(t => t.RowIndex).ThenBy(t => t.ColumnIndex))
             {
-                string reference = XLHelper.GetColumnLetterFromNumber(thread.ColumnIndex) + thread.RowIndex;
+                string reference = WorksheetHelper.CellName(thread.RowIndex, thread.ColumnIndex);
                 string threadId = NewId();
                 ids[thread] = threadId;
                 TC.ThreadedComment element = ThreadElement(thread, reference, threadId, null, people);
@@ -182,17 +182,9 @@ namespace Syncfusion.XlsIO.Implementation
                     new XAttribute(XNamespace.Xmlns + "o", o.NamespaceName),
                     new XAttribute(XNamespace.Xmlns + "x", x.NamespaceName)));
                 legacy = new S.LegacyDrawing { Id = worksheetPart.GetIdOfPart(vmlPart) };
-                OpenXmlElement before = worksheet.ChildElements.FirstOrDefault(e =>
+                InsertInOrder(worksheet, legacy, e =>
                     e is S.LegacyDrawingHeaderFooter || e is S.DrawingHeaderFooter || e is S.Picture || e is S.OleObjects
                     || e is S.Controls || e is S.WebPublishItems || e is S.TableParts || e is S.WorksheetExtensionList);
-                if (before != null)
-                {
-                    worksheet.InsertBefore(legacy, before);
-                }
-                else
-                {
-                    worksheet.Append(legacy);
-                }
             }
             XElement rootElement = vml.Root;
             if (!rootElement.Elements(v + "shapetype").Any(e => (string)e.Attribute("id") == "_x0000_t202"))
@@ -210,7 +202,7 @@ namespace Syncfusion.XlsIO.Implementation
             foreach (KeyValuePair<ThreadedCommentImpl, string> pair in ids)
             {
                 ThreadedCommentImpl thread = pair.Key;
-                string reference = XLHelper.GetColumnLetterFromNumber(thread.ColumnIndex) + thread.RowIndex;
+                string reference = WorksheetHelper.CellName(thread.RowIndex, thread.ColumnIndex);
                 if (!taken.Add(reference))
                 {
                     continue;
@@ -358,10 +350,15 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Adds the drawing element to the worksheet, before the elements that the schema places after it.</summary>
         private static void AddDrawingReference(S.Worksheet worksheet, string relationshipId)
         {
-            S.Drawing element = new S.Drawing { Id = relationshipId };
-            OpenXmlElement next = worksheet.ChildElements.FirstOrDefault(e =>
+            InsertInOrder(worksheet, new S.Drawing { Id = relationshipId }, e =>
                 e is S.LegacyDrawing || e is S.LegacyDrawingHeaderFooter || e is S.DrawingHeaderFooter || e is S.Picture
                 || e is S.OleObjects || e is S.Controls || e is S.WebPublishItems || e is S.TableParts || e is S.WorksheetExtensionList);
+        }
+
+        /// <summary>Adds an element to the worksheet before its first child that the schema places after it (<paramref name="comesAfter"/>), else at the end.</summary>
+        private static void InsertInOrder(S.Worksheet worksheet, OpenXmlElement element, Func<OpenXmlElement, bool> comesAfter)
+        {
+            OpenXmlElement next = worksheet.ChildElements.FirstOrDefault(comesAfter);
             if (next != null)
             {
                 worksheet.InsertBefore(element, next);
@@ -1018,7 +1015,6 @@ namespace Syncfusion.XlsIO.Implementation
                 ReadAxis(valueAxis, second);
             }
 
-            WorkbookImpl workbook = sheet.ParentWorkbook;
             bool seriesInRows = false;
             for (int i = 0; i < series.Count; i++)
             {
@@ -1028,7 +1024,7 @@ namespace Syncfusion.XlsIO.Implementation
                 string nameFormula = text?.StringReference?.Formula?.Text;
                 if (nameFormula != null)
                 {
-                    serie.NameRange = ChartRanges.Parse(workbook, sheet, nameFormula);
+                    serie.NameRange = ChartRanges.Parse(sheet, nameFormula);
                 }
                 if (serie.NameRange == null && text != null)
                 {
@@ -1038,7 +1034,7 @@ namespace Syncfusion.XlsIO.Implementation
                 string valuesFormula = values?.Descendants<C.Formula>().FirstOrDefault()?.Text;
                 if (valuesFormula != null)
                 {
-                    serie.Values = ChartRanges.Parse(workbook, sheet, valuesFormula);
+                    serie.Values = ChartRanges.Parse(sheet, valuesFormula);
                 }
                 RangeImpl valueRange = serie.Values as RangeImpl;
                 if (i == 0 && valueRange != null && valueRange.Areas.Count == 1)
@@ -1052,7 +1048,7 @@ namespace Syncfusion.XlsIO.Implementation
                     string categoryFormula = categories?.Descendants<C.Formula>().FirstOrDefault()?.Text;
                     if (categoryFormula != null)
                     {
-                        categoryAxis.CategoryLabels = ChartRanges.Parse(workbook, sheet, categoryFormula);
+                        categoryAxis.CategoryLabels = ChartRanges.Parse(sheet, categoryFormula);
                     }
                 }
                 C.DataLabels labels = ser.GetFirstChild<C.DataLabels>() ?? group.GetFirstChild<C.DataLabels>();

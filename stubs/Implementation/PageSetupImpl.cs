@@ -1,12 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The print settings of a sheet, held by the ClosedXML sheet's page setup.</summary>
-    public partial class PageSetupImpl : IPageSetup
+    internal partial class PageSetupImpl : IPageSetup
     {
         private readonly WorksheetImpl sheet;
 

@@ -1,7 +1,6 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Threaded comments of a range: they live in memory on the range's worksheet.
 using System;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -19,20 +18,25 @@ namespace Syncfusion.XlsIO.Implementation
     {
         private const int MaxRow = 1048576;
         private const int MaxColumn = 16384;
-        private static readonly Regex CellRef = new Regex(@"^([A-Z]{1,3})([0-9]+)$", RegexOptions.Compiled);
         private static readonly Regex ColumnRef = new Regex(@"^[A-Z]{1,3}$", RegexOptions.Compiled);
         private static readonly Regex RowRef = new Regex(@"^[0-9]+$", RegexOptions.Compiled);
         private static readonly Regex TrailingNumber = new Regex(@"^(.*?)([0-9]+)$", RegexOptions.Compiled);
 
         /// <summary>A range of one area; rows and columns are one-based.</summary>
-        public RangeImpl(WorksheetImpl sheet, int firstRow, int firstColumn, int lastRow, int lastColumn)
+        internal RangeImpl(WorksheetImpl sheet, int firstRow, int firstColumn, int lastRow, int lastColumn)
         {
             Sheet = sheet;
             Areas.Add(sheet.Sheet.Range(firstRow, firstColumn, lastRow, lastColumn));
         }
 
+        /// <summary>A range of one area, given by its address on the sheet.</summary>
+        internal RangeImpl(WorksheetImpl sheet, IXLRangeAddress address)
+            : this(sheet, address.FirstAddress.RowNumber, address.FirstAddress.ColumnNumber, address.LastAddress.RowNumber, address.LastAddress.ColumnNumber)
+        {
+        }
+
         /// <summary>An empty collection of ranges, filled by Add.</summary>
-        public RangeImpl(WorksheetImpl sheet)
+        internal RangeImpl(WorksheetImpl sheet)
         {
             Sheet = sheet;
         }
@@ -46,7 +50,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gives the A1 name of a cell, such as "C5" for column 3, row 5.</summary>
         public static string GetCellName(int column, int row)
         {
-            return ColumnName(column) + row.ToString(CultureInfo.InvariantCulture);
+            return WorksheetHelper.ColumnName(column) + row.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>Gives the note of the first cell, making an empty one if it has none.</summary>
@@ -63,7 +67,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets the address with the sheet name and absolute references, such as "Sheet1!$A$1:$B$2"; areas are joined by commas.</summary>
         public string Address
         {
-            get { return string.Join(",", Areas.Select(a => SheetPrefix(a.Worksheet.Name) + "!" + AreaAddress(a, true))); }
+            get { return string.Join(",", Areas.Select(WorksheetHelper.AbsoluteReference)); }
         }
 
         /// <summary>Gets the address with the sheet name (quoted where needed) and absolute references, such as "'Sheet 1'!$A$1:$B$2".</summary>
@@ -75,7 +79,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets the address without the sheet name or "$", such as "A1:B2"; areas are joined by commas.</summary>
         public string AddressLocal
         {
-            get { return string.Join(",", Areas.Select(a => AreaAddress(a, false))); }
+            get { return string.Join(",", Areas.Select(WorksheetHelper.LocalReference)); }
         }
 
         /// <summary>
@@ -632,27 +636,6 @@ namespace Syncfusion.XlsIO.Implementation
             return result;
         }
 
-        /// <summary>Gives the letters of a column, such as "AB" for 28.</summary>
-        internal static string ColumnName(int column)
-        {
-            var name = new StringBuilder();
-            while (column > 0)
-            {
-                int rest = (column - 1) % 26;
-                name.Insert(0, (char)('A' + rest));
-                column = (column - 1) / 26;
-            }
-            return name.ToString();
-        }
-
-        /// <summary>Gives a sheet name as written before "!": quoted (with quotes doubled) unless it is a plain word.</summary>
-        internal static string SheetPrefix(string name)
-        {
-            bool plain = Regex.IsMatch(name, @"^[A-Za-z_][A-Za-z0-9_.]*$") && !CellRef.IsMatch(name.ToUpperInvariant())
-                && !Regex.IsMatch(name, @"^[Rr][0-9]*[Cc][0-9]*$");
-            return plain ? name : "'" + name.Replace("'", "''") + "'";
-        }
-
         private IXLCell FirstCell()
         {
             return Areas[0].FirstCell();
@@ -730,23 +713,6 @@ namespace Syncfusion.XlsIO.Implementation
             return text;
         }
 
-        private static string AreaAddress(IXLRange area, bool absolute)
-        {
-            IXLAddress first = area.RangeAddress.FirstAddress, last = area.RangeAddress.LastAddress;
-            string start = Reference(first.RowNumber, first.ColumnNumber, absolute);
-            if (first.RowNumber == last.RowNumber && first.ColumnNumber == last.ColumnNumber)
-            {
-                return start;
-            }
-            return start + ":" + Reference(last.RowNumber, last.ColumnNumber, absolute);
-        }
-
-        private static string Reference(int row, int column, bool absolute)
-        {
-            string dollar = absolute ? "$" : string.Empty;
-            return dollar + ColumnName(column) + dollar + row.ToString(CultureInfo.InvariantCulture);
-        }
-
         private static IEnumerable<string> SplitAreas(string address)
         {
             var part = new StringBuilder();
@@ -777,15 +743,8 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 name = name.Substring(1, name.Length - 2).Replace("''", "'");
             }
-            IWorksheets sheets = sheet.ParentWorkbook.Worksheets;
-            for (int i = 0; i < sheets.Count; i++)
-            {
-                if (sheets[i] is WorksheetImpl candidate && string.Equals(candidate.Sheet.Name, name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return candidate;
-                }
-            }
-            throw new ArgumentException("The workbook has no sheet named '" + name + "'.");
+            return WorksheetHelper.FindSheet(sheet.ParentWorkbook, name)
+                ?? throw new ArgumentException("The workbook has no sheet named '" + name + "'.");
         }
 
         private static bool TryParseArea(string reference, out int r1, out int c1, out int r2, out int c2)
@@ -795,7 +754,7 @@ namespace Syncfusion.XlsIO.Implementation
             string[] ends = text.Split(':');
             if (ends.Length == 1)
             {
-                if (!TryParseCell(ends[0], out r1, out c1))
+                if (!WorksheetHelper.TryParseCell(ends[0], out r1, out c1))
                 {
                     return false;
                 }
@@ -807,13 +766,13 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 return false;
             }
-            if (TryParseCell(ends[0], out r1, out c1) && TryParseCell(ends[1], out r2, out c2))
+            if (WorksheetHelper.TryParseCell(ends[0], out r1, out c1) && WorksheetHelper.TryParseCell(ends[1], out r2, out c2))
             {
             }
             else if (ColumnRef.IsMatch(ends[0]) && ColumnRef.IsMatch(ends[1]))
             {
-                c1 = ColumnNumber(ends[0]);
-                c2 = ColumnNumber(ends[1]);
+                c1 = WorksheetHelper.ColumnNumber(ends[0]);
+                c2 = WorksheetHelper.ColumnNumber(ends[1]);
                 r1 = 1;
                 r2 = MaxRow;
             }
@@ -831,28 +790,6 @@ namespace Syncfusion.XlsIO.Implementation
             Order(ref r1, ref r2);
             Order(ref c1, ref c2);
             return r1 >= 1 && c1 >= 1 && r2 <= MaxRow && c2 <= MaxColumn;
-        }
-
-        private static bool TryParseCell(string text, out int row, out int column)
-        {
-            row = column = 0;
-            Match match = CellRef.Match(text);
-            if (!match.Success || !int.TryParse(match.Groups[2].Value, NumberStyles.None, CultureInfo.InvariantCulture, out row))
-            {
-                return false;
-            }
-            column = ColumnNumber(match.Groups[1].Value);
-            return row >= 1 && row <= MaxRow && column <= MaxColumn;
-        }
-
-        private static int ColumnNumber(string letters)
-        {
-            int column = 0;
-            foreach (char c in letters)
-            {
-                column = column * 26 + (c - 'A' + 1);
-            }
-            return column;
         }
 
         private static void Order(ref int low, ref int high)

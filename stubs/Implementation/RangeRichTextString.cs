@@ -1,7 +1,6 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -27,25 +26,11 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 return;
             }
+            // Every font is the stand-in's own (cells' fonts and IWorkbook.CreateFont's).
             IXLFormattedText<IXLRichText> part = Cell.GetRichText().Substring(start, end - start + 1);
             foreach (IXLRichString run in part)
             {
-                if (font is FontImpl known)
-                {
-                    known.ApplyTo(run);
-                }
-                else
-                {
-                    run.FontName = font.FontName;
-                    run.FontSize = font.Size;
-                    run.Bold = font.Bold;
-                    run.Italic = font.Italic;
-                    run.Strikethrough = font.Strikethrough;
-                    run.Underline = font.Underline == ExcelUnderline.Single ? XLFontUnderlineValues.Single : XLFontUnderlineValues.None;
-                    run.VerticalAlignment = font.Superscript ? XLFontVerticalTextAlignmentValues.Superscript
-                        : font.Subscript ? XLFontVerticalTextAlignmentValues.Subscript : XLFontVerticalTextAlignmentValues.Baseline;
-                    run.FontColor = XLColorConvert.FromColor(font.RGBColor);
-                }
+                ((FontImpl)font).ApplyTo(run);
             }
         }
 

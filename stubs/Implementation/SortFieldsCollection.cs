@@ -1,33 +1,17 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using ClosedXML.Excel;
-using System.Linq;
-using System.Globalization;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
-using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The keys of a sort, the first one first.</summary>
-    public partial class SortFieldsCollection : ISortFields
+    internal partial class SortFieldsCollection : ISortFields
     {
         private readonly List<SortFieldImpl> fields = new List<SortFieldImpl>();
 
-        /// <summary>Adds a key after the existing ones.</summary>
+        /// <summary>Adds a key after the existing ones; a column is always sorted on its values, the only kind of key there is.</summary>
         public ISortField Add(int key, SortOn sortBasedOn, OrderBy orderBy)
         {
-            var field = new SortFieldImpl(key, sortBasedOn, orderBy);
+            var field = new SortFieldImpl(key, orderBy);
             fields.Add(field);
             return field;
         }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -10,7 +9,7 @@ namespace Syncfusion.XlsIO.Implementation
     /// The workbook's named styles. "Normal" is the workbook's default style (ClosedXML's workbook
     /// and sheet styles); ClosedXML holds no other named styles, so the others are kept in memory.
     /// </summary>
-    public partial class StylesCollection : IStyles
+    internal partial class StylesCollection : IStyles
     {
         private const string NormalName = "Normal";
         private readonly XLWorkbook book;

@@ -1,31 +1,26 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Threaded comments live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
 using System;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>A threaded comment on a cell (a thread), or a reply in a thread.</summary>
-    public partial class ThreadedCommentImpl : IThreadedComment
+    internal partial class ThreadedCommentImpl : IThreadedComment
     {
         private readonly ThreadedCommentsCollection owner;
         private readonly ThreadedCommentsCollection replies;
 
-        /// <summary>Makes a comment at the one-based cell; parent is the thread of a reply, null for a thread.</summary>
-        internal ThreadedCommentImpl(WorksheetImpl sheet, ThreadedCommentsCollection owner, ThreadedCommentImpl parent, int row, int column, string text, string author, DateTime createdTime)
+        /// <summary>Makes a comment at the one-based cell, in <paramref name="owner"/>: the sheet's list of threads, or a thread's list of replies.</summary>
+        internal ThreadedCommentImpl(WorksheetImpl sheet, ThreadedCommentsCollection owner, int row, int column, string text, string author, DateTime createdTime)
         {
             this.owner = owner;
-            Parent = parent;
             RowIndex = row;
             ColumnIndex = column;
             Text = text;
             Author = author;
             CreatedTime = createdTime;
-            replies = new ThreadedCommentsCollection(sheet, this);
+            replies = new ThreadedCommentsCollection(sheet);
         }
-
-        /// <summary>Gets the thread of a reply; null for a thread.</summary>
-        internal ThreadedCommentImpl Parent { get; }
 
         /// <summary>Adds a reply at the end of the thread.</summary>
         public void AddReply(string text, string author, DateTime createdTime)

@@ -2,21 +2,18 @@
 // Threaded comments live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
 using System.Collections.Generic;
 using System.Linq;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The threads of a sheet, or the replies of one thread.</summary>
-    public partial class ThreadedCommentsCollection : IThreadedComments
+    internal partial class ThreadedCommentsCollection : IThreadedComments
     {
         private readonly WorksheetImpl sheet;
-        private readonly ThreadedCommentImpl parent;
 
-        /// <summary>Makes the thread list of a sheet (parent null) or the reply list of a thread.</summary>
-        internal ThreadedCommentsCollection(WorksheetImpl sheet, ThreadedCommentImpl parent)
+        /// <summary>Makes the thread list of a sheet or the reply list of one of its threads.</summary>
+        internal ThreadedCommentsCollection(WorksheetImpl sheet)
         {
             this.sheet = sheet;
-            this.parent = parent;
         }
 
         /// <summary>Gets the comments in order.</summary>
@@ -37,7 +34,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Adds a comment at the one-based cell, after the existing ones.</summary>
         internal ThreadedCommentImpl Add(int row, int column, string text, string author, System.DateTime createdTime)
         {
-            ThreadedCommentImpl comment = new ThreadedCommentImpl(sheet, this, parent, row, column, text, author, createdTime);
+            ThreadedCommentImpl comment = new ThreadedCommentImpl(sheet, this, row, column, text, author, createdTime);
             Items.Add(comment);
             return comment;
         }

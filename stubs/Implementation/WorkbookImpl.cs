@@ -3,10 +3,8 @@ using System;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
-using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation.Collections;
 using Syncfusion.XlsIO.Parser.Biff_Records;
 
@@ -21,7 +19,7 @@ namespace Syncfusion.XlsIO.Implementation
         private readonly PasswordRecord password = new PasswordRecord();
 
         /// <summary>Wraps a ClosedXML workbook.</summary>
-        public WorkbookImpl(ApplicationImpl application, XLWorkbook book)
+        internal WorkbookImpl(ApplicationImpl application, XLWorkbook book)
         {
             App = application;
             Book = book;
@@ -156,7 +154,7 @@ namespace Syncfusion.XlsIO.Implementation
             FileFormats.WriteCsv(this, stream, separator);
         }
 
-        /// <summary>Saves the workbook as xls when its version is Excel97to2003, otherwise as xlsx.</summary>
+        /// <summary>Saves the whole workbook (SaveAsXLS is the only save type): as xls when its version is Excel97to2003, otherwise as xlsx.</summary>
         public void SaveAs(Stream stream, ExcelSaveType saveType)
         {
             if (Version == ExcelVersion.Excel97to2003)

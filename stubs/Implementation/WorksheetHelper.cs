@@ -1,8 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using ClosedXML.Excel;
 using Syncfusion.XlsIO.Implementation.Collections;
 
@@ -11,6 +13,8 @@ namespace Syncfusion.XlsIO.Implementation
     /// <summary>Row look-up for sheets, and small helpers shared by the workbook and sheet classes.</summary>
     public static partial class WorksheetHelper
     {
+        private static readonly Regex CellReference = new Regex(@"^([A-Z]{1,3})([0-9]+)$", RegexOptions.Compiled);
+
         /// <summary>Gets the stored settings of a row; when create is false, a row without cells, height or hidden state gives null.</summary>
         public static RowStorage GetOrCreateRow(WorksheetImpl sheet, int rowIndex, bool create)
         {
@@ -44,6 +48,18 @@ namespace Syncfusion.XlsIO.Implementation
             }
 
             return pixels < 12 ? pixels / 12.0 : (pixels - 5) / 7.0;
+        }
+
+        /// <summary>Converts points to pixels at 96 dpi (1 pixel = 0.75 point).</summary>
+        internal static double PointsToPixels(double points)
+        {
+            return points / 0.75;
+        }
+
+        /// <summary>Converts pixels to points at 96 dpi (1 pixel = 0.75 point).</summary>
+        internal static double PixelsToPoints(double pixels)
+        {
+            return pixels * 0.75;
         }
 
         /// <summary>Computes the iterated protection hash of a password: hash(salt + UTF-16 password), then spinCount rounds of hash(previous + round number).</summary>
@@ -88,53 +104,94 @@ namespace Syncfusion.XlsIO.Implementation
             }
         }
 
-        /// <summary>Writes a sheet name for a reference, quoted when it holds characters other than letters, digits, dots and underscores.</summary>
+        /// <summary>Writes a sheet name as written before "!": quoted (with quotes doubled) unless it is a plain word that can't be read as a cell reference.</summary>
         internal static string SheetReference(string name)
         {
-            bool plain = name.Length > 0 && !char.IsDigit(name[0]) && name.All(c => char.IsLetterOrDigit(c) || c == '_' || c == '.');
+            bool plain = Regex.IsMatch(name, @"^[A-Za-z_][A-Za-z0-9_.]*$") && !CellReference.IsMatch(name.ToUpperInvariant())
+                && !Regex.IsMatch(name, @"^[Rr][0-9]*[Cc][0-9]*$");
             return plain ? name : "'" + name.Replace("'", "''") + "'";
         }
 
-        /// <summary>Writes a range as an absolute reference with its sheet, such as Sheet1!$A$1:$B$2.</summary>
+        /// <summary>Writes a range as an absolute reference with its sheet, such as Sheet1!$A$1:$B$2 (one cell: Sheet1!$A$1).</summary>
         internal static string AbsoluteReference(IXLRange range)
         {
-            IXLRangeAddress address = range.RangeAddress;
-            string first = address.FirstAddress.ToStringFixed(XLReferenceStyle.A1);
-            string last = address.LastAddress.ToStringFixed(XLReferenceStyle.A1);
-            return SheetReference(range.Worksheet.Name) + "!" + (first == last ? first : first + ":" + last);
+            return SheetReference(range.Worksheet.Name) + "!" + AreaReference(range, true);
         }
 
-        /// <summary>Parses a cell reference such as "B3" into its one-based row and column; false when it is not one.</summary>
+        /// <summary>Writes a range's address without its sheet or "$", such as A1:B3 (one cell: A1).</summary>
+        internal static string LocalReference(IXLRange range)
+        {
+            return AreaReference(range, false);
+        }
+
+        /// <summary>Finds a sheet of the workbook by name, ignoring case; null when there is none.</summary>
+        internal static WorksheetImpl FindSheet(WorkbookImpl workbook, string name)
+        {
+            IWorksheets sheets = workbook.Worksheets;
+            for (int i = 0; i < sheets.Count; i++)
+            {
+                if (sheets[i] is WorksheetImpl sheet && string.Equals(sheet.Sheet.Name, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return sheet;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>Parses a cell reference such as "B3" or "$b$3" into its one-based row and column; false when it is not one or lies outside the sheet.</summary>
         internal static bool TryParseCell(string reference, out int row, out int column)
         {
             row = 0;
             column = 0;
-            if (string.IsNullOrEmpty(reference))
+            Match match = CellReference.Match((reference ?? string.Empty).Replace("$", string.Empty).ToUpperInvariant());
+            if (!match.Success || !int.TryParse(match.Groups[2].Value, NumberStyles.None, CultureInfo.InvariantCulture, out row))
             {
                 return false;
             }
 
-            int i = 0;
-            string text = reference.Replace("$", string.Empty).ToUpperInvariant();
-            while (i < text.Length && text[i] >= 'A' && text[i] <= 'Z')
+            column = ColumnNumber(match.Groups[1].Value);
+            return row >= 1 && row <= XLHelper.MaxRowNumber && column <= XLHelper.MaxColumnNumber;
+        }
+
+        /// <summary>Gives the number of a column from its upper-case letters, such as 28 for "AB".</summary>
+        internal static int ColumnNumber(string letters)
+        {
+            int column = 0;
+            foreach (char c in letters)
             {
-                column = column * 26 + (text[i] - 'A' + 1);
-                i++;
+                column = column * 26 + (c - 'A' + 1);
             }
 
-            return i > 0 && i < text.Length && int.TryParse(text.Substring(i), out row) && row > 0;
+            return column;
+        }
+
+        /// <summary>Gives the letters of a column, such as "AB" for 28.</summary>
+        internal static string ColumnName(int column)
+        {
+            var name = new StringBuilder();
+            while (column > 0)
+            {
+                int rest = (column - 1) % 26;
+                name.Insert(0, (char)('A' + rest));
+                column = (column - 1) / 26;
+            }
+
+            return name.ToString();
         }
 
         /// <summary>Writes the A1 name of a cell from its one-based row and column.</summary>
         internal static string CellName(int row, int column)
         {
-            string letters = string.Empty;
-            for (int n = Math.Max(1, column); n > 0; n = (n - 1) / 26)
-            {
-                letters = (char)('A' + (n - 1) % 26) + letters;
-            }
+            return ColumnName(Math.Max(1, column)) + Math.Max(1, row).ToString(CultureInfo.InvariantCulture);
+        }
 
-            return letters + Math.Max(1, row);
+        private static string AreaReference(IXLRange range, bool absolute)
+        {
+            IXLRangeAddress address = range.RangeAddress;
+            string first = absolute ? address.FirstAddress.ToStringFixed(XLReferenceStyle.A1) : address.FirstAddress.ToStringRelative();
+            string last = absolute ? address.LastAddress.ToStringFixed(XLReferenceStyle.A1) : address.LastAddress.ToStringRelative();
+            return first == last ? first : first + ":" + last;
         }
 
         private static HashAlgorithm CreateAlgorithm(string name)

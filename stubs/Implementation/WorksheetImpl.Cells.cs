@@ -1,9 +1,6 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation.Collections;
 
 namespace Syncfusion.XlsIO.Implementation
@@ -61,9 +58,7 @@ namespace Syncfusion.XlsIO.Implementation
         {
             get
             {
-                return Sheet.MergedRanges.Select(m => (IRange)new RangeImpl(this,
-                    m.RangeAddress.FirstAddress.RowNumber, m.RangeAddress.FirstAddress.ColumnNumber,
-                    m.RangeAddress.LastAddress.RowNumber, m.RangeAddress.LastAddress.ColumnNumber)).ToArray();
+                return Sheet.MergedRanges.Select(m => (IRange)new RangeImpl(this, m.RangeAddress)).ToArray();
             }
         }
 

@@ -1,21 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
 using ClosedXML.Excel;
 using System.Linq;
-using System.Globalization;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using Syncfusion.Drawing;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.Charts;
 using Syncfusion.XlsIO.Implementation.Collections;
-using Syncfusion.XlsIO.Implementation.Shapes;
-using Syncfusion.XlsIO.Interfaces;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
-using Syncfusion.Pdf;
 
 namespace Syncfusion.XlsIO.Implementation
 {
@@ -65,7 +52,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets the group of rules that cover exactly the given areas (a new group when there are none yet).</summary>
         internal Collections.ConditionalFormats RuleGroup(List<IXLRange> areas)
         {
-            string key = string.Join(",", areas.Select(Collections.ConditionalFormats.AddressOf));
+            string key = string.Join(",", areas.Select(WorksheetHelper.LocalReference));
             var rules = Sheet.ConditionalFormats.ToList()
                 .Where(r => WorksheetConditionalFormats.RangesKey(r) == key)
                 .Select(RuleObject)

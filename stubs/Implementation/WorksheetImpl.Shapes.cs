@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ClosedXML.Excel.Drawings;
-using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation.Shapes;
 
 namespace Syncfusion.XlsIO.Implementation
@@ -64,7 +63,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets the threaded comments of the sheet as their collection.</summary>
         internal ThreadedCommentsCollection ThreadList
         {
-            get { return threadedComments ?? (threadedComments = new ThreadedCommentsCollection(this, null)); }
+            get { return threadedComments ?? (threadedComments = new ThreadedCommentsCollection(this)); }
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Parser.Biff_Records;
 
 namespace Syncfusion.XlsIO.Implementation
@@ -23,7 +22,7 @@ namespace Syncfusion.XlsIO.Implementation
         private PageSetupImpl pageSetup;
 
         /// <summary>Wraps a ClosedXML worksheet.</summary>
-        public WorksheetImpl(WorkbookImpl workbook, IXLWorksheet sheet)
+        internal WorksheetImpl(WorkbookImpl workbook, IXLWorksheet sheet)
         {
             ParentWorkbook = workbook;
             Sheet = sheet;
@@ -34,9 +33,6 @@ namespace Syncfusion.XlsIO.Implementation
 
         /// <summary>Gets the workbook of this sheet.</summary>
         internal WorkbookImpl ParentWorkbook { get; }
-
-        /// <summary>Gets whether sheet calculations were enabled by EnableSheetCalculations.</summary>
-        internal bool CalculationsEnabled { get; private set; }
 
         /// <summary>Gets the application of the sheet's workbook.</summary>
         public IApplication Application
@@ -85,7 +81,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets the height in pixels that a hidden row had before it was hidden.</summary>
         public int GetHiddenRowHeightInPixels(int row)
         {
-            return (int)Math.Round(Sheet.Row(row).Height / 0.75);
+            return (int)Math.Round(WorksheetHelper.PointsToPixels(Sheet.Row(row).Height));
         }
 
         /// <summary>Gets a row's height in points; a hidden row gives 0.</summary>
@@ -230,7 +226,6 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Turns on formula calculation for the workbook, so formula values are calculated when read.</summary>
         public void EnableSheetCalculations()
         {
-            CalculationsEnabled = true;
             ParentWorkbook.Book.CalculateMode = XLCalculateMode.Auto;
         }
 
@@ -573,7 +568,7 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Sets a row's height in pixels.</summary>
         public void SetRowHeightInPixels(int row, double height)
         {
-            Sheet.Row(row).Height = Math.Max(0, height) * 0.75;
+            Sheet.Row(row).Height = WorksheetHelper.PixelsToPoints(Math.Max(0, height));
         }
 
         /// <summary>Shows or hides a column.</summary>
@@ -655,7 +650,7 @@ namespace Syncfusion.XlsIO.Implementation
                     return new RangeImpl(this, 1, 1, 1, 1);
                 }
 
-                return new RangeImpl(this, used.RangeAddress.FirstAddress.RowNumber, used.RangeAddress.FirstAddress.ColumnNumber, used.RangeAddress.LastAddress.RowNumber, used.RangeAddress.LastAddress.ColumnNumber);
+                return new RangeImpl(this, used.RangeAddress);
             }
         }
 

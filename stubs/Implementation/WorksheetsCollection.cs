@@ -2,12 +2,11 @@
 using System;
 using System.Collections.Generic;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
 
 namespace Syncfusion.XlsIO.Implementation
 {
     /// <summary>The sheets of a workbook, in tab order; one WorksheetImpl is kept per ClosedXML sheet for the life of the workbook.</summary>
-    public partial class WorksheetsCollection : IWorksheets
+    internal partial class WorksheetsCollection : IWorksheets
     {
         private readonly WorkbookImpl workbook;
         private readonly Dictionary<IXLWorksheet, WorksheetImpl> sheets = new Dictionary<IXLWorksheet, WorksheetImpl>();

@@ -1,6 +1,4 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-
 namespace Syncfusion.XlsIO.Parser.Biff_Records
 {
     /// <summary>The top-left corner (zero-based) of an array formula's range.</summary>

@@ -7,7 +7,8 @@ namespace Syncfusion.Drawing
     {
         private readonly System.Drawing.Color color;
 
-        private Color(System.Drawing.Color color)
+        /// <summary>Wraps a System.Drawing colour.</summary>
+        internal Color(System.Drawing.Color color)
         {
             this.color = color;
         }
@@ -22,7 +23,7 @@ namespace Syncfusion.Drawing
         public byte B => color.B;
 
         /// <summary>Gets the alpha component.</summary>
-        public byte A => color.A;
+        internal byte A => color.A;
 
         /// <summary>Gets the colour's name: a known colour's name, else its ARGB value in hex.</summary>
         public string Name => color.Name;
@@ -32,11 +33,5 @@ namespace Syncfusion.Drawing
 
         /// <summary>Makes a colour from its four components.</summary>
         public static Color FromArgb(int alpha, int red, int green, int blue) => new Color(System.Drawing.Color.FromArgb(alpha, red, green, blue));
-
-        /// <summary>Wraps a System.Drawing colour.</summary>
-        public static implicit operator Color(System.Drawing.Color color) => new Color(color);
-
-        /// <summary>Unwraps to a System.Drawing colour.</summary>
-        public static implicit operator System.Drawing.Color(Color color) => color.color;
     }
 }

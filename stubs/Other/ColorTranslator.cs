@@ -5,6 +5,6 @@ namespace Syncfusion.Drawing
     public static class ColorTranslator
     {
         /// <summary>Reads "#RRGGBB", "#RGB" or a colour name.</summary>
-        public static Color FromHtml(string htmlColor) => System.Drawing.ColorTranslator.FromHtml(htmlColor);
+        public static Color FromHtml(string htmlColor) => new Color(System.Drawing.ColorTranslator.FromHtml(htmlColor));
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using System;
-
 namespace Syncfusion.XlsIO.Parser.Biff_Records
 {
     /// <summary>The stored settings of one column.</summary>

@@ -7,7 +7,7 @@ namespace Syncfusion.XlsIO.Implementation.Exceptions
     /// <summary>
     /// Thrown when a range is given a formula that can't be parsed.
     /// </summary>
-    public class ParseException : Exception
+    internal class ParseException : Exception
     {
         /// <summary>Creates the exception with its message and the parser's own exception.</summary>
         public ParseException(string message, Exception innerException)

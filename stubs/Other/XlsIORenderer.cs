@@ -66,7 +66,7 @@ namespace Syncfusion.XlsIORenderer
                 }
             }
             Dictionary<int, double> heights = rows.ToDictionary(r => r, r => sheet.Row(r).Height);
-            Dictionary<int, double> widths = columns.ToDictionary(c => c, c => ColumnPoints(sheet.Column(c).Width));
+            Dictionary<int, double> widths = columns.ToDictionary(c => c, c => WorksheetHelper.PixelsToPoints(WorksheetHelper.WidthToPixels(sheet.Column(c).Width)));
             PdfPage probe = NewPage(document, landscape);
             double pageWidth = probe.Width.Point - 2 * Margin;
             double pageHeight = probe.Height.Point - 2 * Margin;
@@ -176,12 +176,6 @@ namespace Syncfusion.XlsIORenderer
             gfx.IntersectClip(box);
             gfx.DrawString(text.Replace("\r", "").Replace('\n', ' '), font, XBrushes.Black, inner, format);
             gfx.Restore(state);
-        }
-
-        /// <summary>Column width in characters to points (7 pixels a character plus 5 pixels of padding, at 96 dpi).</summary>
-        private static double ColumnPoints(double characters)
-        {
-            return (characters * 7 + 5) * 0.75;
         }
 
         /// <summary>Makes PdfSharpCore take its fonts from the DejaVu files on the machine.</summary>

@@ -3,8 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using Syncfusion.XlsIO.Implementation.Charts;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
@@ -165,7 +163,7 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
                 }
                 for (int c = dataColumn; c <= c2; c++)
                 {
-                    AddSeries(range.Sheet, old, headerRow ? new RangeImpl(range.Sheet, r1, c, r1, c) : null, new RangeImpl(range.Sheet, dataRow, c, r2, c));
+                    AddSeries(old, headerRow ? new RangeImpl(range.Sheet, r1, c, r1, c) : null, new RangeImpl(range.Sheet, dataRow, c, r2, c));
                 }
             }
             else
@@ -176,7 +174,7 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
                 }
                 for (int r = dataRow; r <= r2; r++)
                 {
-                    AddSeries(range.Sheet, old, labelColumn ? new RangeImpl(range.Sheet, r, c1, r, c1) : null, new RangeImpl(range.Sheet, r, dataColumn, r, c2));
+                    AddSeries(old, labelColumn ? new RangeImpl(range.Sheet, r, c1, r, c1) : null, new RangeImpl(range.Sheet, r, dataColumn, r, c2));
                 }
             }
         }
@@ -224,7 +222,7 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
             return ChartRanges.Format(categories) + "|" + string.Join("|", list.Select(s => s.TypedName + ";" + ChartRanges.Format(s.NameRange) + ";" + ChartRanges.Format(s.Values)));
         }
 
-        private void AddSeries(WorksheetImpl sheet, List<ChartSerieImpl> old, RangeImpl name, RangeImpl values)
+        private void AddSeries(List<ChartSerieImpl> old, RangeImpl name, RangeImpl values)
         {
             int index = series.Items.Count;
             ChartSerieImpl serie = new ChartSerieImpl(this);

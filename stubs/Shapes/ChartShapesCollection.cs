@@ -1,13 +1,11 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Charts live in memory on the worksheet; OpenXmlParts writes them to and reads them from the xlsx.
 using System.Linq;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>The charts of a worksheet.</summary>
-    public partial class ChartShapesCollection : IChartShapes
+    internal partial class ChartShapesCollection : IChartShapes
     {
         private readonly WorksheetImpl sheet;
 

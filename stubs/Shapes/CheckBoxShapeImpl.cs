@@ -1,12 +1,9 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Form controls are a plain stand-in: they live in memory on the worksheet only and are not written to files.
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>A check box form control.</summary>
-    public partial class CheckBoxShapeImpl : ShapeImpl, ICheckBoxShape
+    internal partial class CheckBoxShapeImpl : ShapeImpl, ICheckBoxShape
     {
         /// <summary>Makes the control on the sheet.</summary>
         internal CheckBoxShapeImpl(WorksheetImpl sheet)

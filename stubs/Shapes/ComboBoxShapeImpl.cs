@@ -1,12 +1,9 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Form controls are a plain stand-in: they live in memory on the worksheet only and are not written to files.
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>A drop-down (combo box) form control.</summary>
-    public partial class ComboBoxShapeImpl : ShapeImpl, IComboBoxShape
+    internal partial class ComboBoxShapeImpl : ShapeImpl, IComboBoxShape
     {
         /// <summary>Makes the control on the sheet.</summary>
         internal ComboBoxShapeImpl(WorksheetImpl sheet)

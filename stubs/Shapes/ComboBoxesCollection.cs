@@ -1,43 +1,26 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Form controls are a plain stand-in: they live in memory on the worksheet only and are not written to files.
-using System.Linq;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>The combo boxes of a worksheet.</summary>
-    public partial class ComboBoxesCollection : IComboBoxes
+    internal partial class ComboBoxesCollection : FormControlsCollection<ComboBoxShapeImpl>, IComboBoxes
     {
-        private readonly WorksheetImpl sheet;
-
         /// <summary>Makes the collection of the sheet.</summary>
         internal ComboBoxesCollection(WorksheetImpl sheet)
+            : base(sheet)
         {
-            this.sheet = sheet;
         }
 
         /// <summary>Adds a control with its top-left corner at the one-based cell, with the size in pixels.</summary>
         public IComboBoxShape AddComboBox(int row, int column, int height, int width)
         {
-            ComboBoxShapeImpl shape = new ComboBoxShapeImpl(sheet);
-            shape.PlaceAt(row, column);
-            shape.Height = height;
-            shape.Width = width;
-            sheet.ShapeList.Add(shape);
-            return shape;
-        }
-
-        /// <summary>Gets the number of controls.</summary>
-        public int Count
-        {
-            get { return sheet.ShapeList.OfType<ComboBoxShapeImpl>().Count(); }
+            return Add(new ComboBoxShapeImpl(Sheet), row, column, height, width);
         }
 
         /// <summary>Gets the control at the zero-based index.</summary>
         public IComboBoxShape this[int index]
         {
-            get { return sheet.ShapeList.OfType<ComboBoxShapeImpl>().ElementAt(index); }
+            get { return Item(index); }
         }
     }
 }

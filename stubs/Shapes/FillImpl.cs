@@ -1,11 +1,10 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using Syncfusion.XlsIO;
 using Image = Syncfusion.Drawing.Image;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>The fill of a shape that is filled with a picture.</summary>
-    public partial class FillImpl : IFill
+    internal partial class FillImpl : IFill
     {
         /// <summary>Makes a picture fill with the image.</summary>
         internal FillImpl(Image picture)

@@ -1,12 +1,9 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
 // Form controls are a plain stand-in: they live in memory on the worksheet only and are not written to files.
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>An option (radio) button form control.</summary>
-    public partial class OptionButtonShapeImpl : ShapeImpl, IOptionButtonShape
+    internal partial class OptionButtonShapeImpl : ShapeImpl, IOptionButtonShape
     {
         /// <summary>Makes the control on the sheet.</summary>
         internal OptionButtonShapeImpl(WorksheetImpl sheet)

@@ -5,14 +5,12 @@ using System.Drawing;
 using System.Linq;
 using ClosedXML.Excel;
 using ClosedXML.Excel.Drawings;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using Image = Syncfusion.Drawing.Image;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>A picture on a worksheet, held by ClosedXML.</summary>
-    public partial class PictureShapeImpl : ShapeImpl, IPictureShape
+    internal partial class PictureShapeImpl : ShapeImpl, IPictureShape
     {
         private string nameOverride;
 

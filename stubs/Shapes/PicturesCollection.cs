@@ -3,14 +3,12 @@
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel.Drawings;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using Image = Syncfusion.Drawing.Image;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>The pictures of a worksheet.</summary>
-    public partial class PicturesCollection : IPictures
+    internal partial class PicturesCollection : IPictures
     {
         private readonly WorksheetImpl sheet;
 

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using ClosedXML.Excel;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
@@ -216,14 +214,14 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
             {
                 foreach (IXLRow row in sheet.Rows())
                 {
-                    sizes[row.RowNumber()] = row.IsHidden ? 0 : PointsToPixels(row.Height);
+                    sizes[row.RowNumber()] = row.IsHidden ? 0 : RowPixels(row.Height);
                 }
             }
             else
             {
                 foreach (IXLColumn column in sheet.Columns())
                 {
-                    sizes[column.ColumnNumber()] = column.IsHidden ? 0 : CharactersToPixels(column.Width);
+                    sizes[column.ColumnNumber()] = column.IsHidden ? 0 : WorksheetHelper.WidthToPixels(column.Width);
                 }
             }
             return sizes;
@@ -231,18 +229,13 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
 
         private static double StandardSize(IXLWorksheet sheet, bool isRow)
         {
-            return isRow ? PointsToPixels(sheet.RowHeight) : CharactersToPixels(sheet.ColumnWidth);
+            return isRow ? RowPixels(sheet.RowHeight) : WorksheetHelper.WidthToPixels(sheet.ColumnWidth);
         }
 
-        private static double PointsToPixels(double points)
+        /// <summary>Converts a row height in points to whole pixels.</summary>
+        private static double RowPixels(double points)
         {
-            return Math.Round(points * 96 / 72);
-        }
-
-        /// <summary>Converts a column width in characters of the default font (7 px digits) to pixels, with its 5 px padding.</summary>
-        private static double CharactersToPixels(double characters)
-        {
-            return characters <= 0 ? 0 : Math.Truncate(characters * 7 + 5);
+            return Math.Round(WorksheetHelper.PointsToPixels(points));
         }
     }
 }

@@ -1,11 +1,8 @@
 // Stand-in for the external spreadsheet library: written from the calls that src/ makes, not from the library.
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-
 namespace Syncfusion.XlsIO.Implementation.Shapes
 {
     /// <summary>All shapes of a worksheet (pictures, charts and form controls), in the order they were added.</summary>
-    public partial class ShapesCollection : IShapes
+    internal partial class ShapesCollection : IShapes
     {
         private readonly WorksheetImpl sheet;
 

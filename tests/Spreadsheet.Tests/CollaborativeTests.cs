@@ -1,6 +1,5 @@
 using System.Linq;
 using ClosedXML.Excel;
-using Newtonsoft.Json;
 using Syncfusion.EJ2.Spreadsheet;
 using Syncfusion.XlsIO;
 using Xunit;
@@ -15,12 +14,7 @@ namespace Spreadsheet.Tests
     {
         private readonly IWorkbook book = TestFiles.OpenWithEngine(TestFiles.SmallWorkbook());
 
-        // Applies one batch, each operation written as JSON with ' for ".
-        private void Apply(params string[] operations)
-        {
-            var action = JsonConvert.DeserializeObject<ActionInfo>(("{'operations':[" + string.Join(",", operations) + "]}").Replace('\'', '"'));
-            new CollaborativeEditingHandler(book).UpdateAction(action);
-        }
+        private void Apply(params string[] operations) => TestFiles.Apply(book, operations);
 
         private XLWorkbook Saved() => TestFiles.Reopen(book);
 

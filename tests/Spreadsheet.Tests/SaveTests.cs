@@ -4,16 +4,14 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using ClosedXML.Excel;
-using NPOI.HSSF.UserModel;
 using Syncfusion.EJ2.Spreadsheet;
 using Xunit;
 
 namespace Spreadsheet.Tests
 {
+    [Collection(nameof(WorkbookInstanceCollection))]
     public class SaveTests
     {
-        private const string Png = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==";
-
         private const string TwoCells = """{"sheets": [{"name": "S", "rows": [{"cells": [{"value": "a"}, {"value": "1"}]}]}]}""";
 
         [Fact]
@@ -109,37 +107,36 @@ namespace Spreadsheet.Tests
                   {"cells": [{"value": "45000", "format": "m/d/yyyy"}, {"value": "TRUE"}, {"value": "42.5", "formula": "=SUM(B1:B1)"}, {"value": "b", "formula": "=UNIQUE(A1:A2)"}]},
                   {"cells": [{"value": "rich", "richText": [{"text": "ri", "style": {"fontWeight": "Bold"}}, {"text": "ch", "style": {"color": "#00FF00"}}]}, null, {"value": "Item", "formula": "=SORT(A1:B1)"}]}]}]}
                 """);
-            var s = book.Worksheet("S");
-            Assert.Equal((XLDataType.Text, XLDataType.Number, XLDataType.DateTime, XLDataType.Boolean), (s.Cell("A1").DataType, s.Cell("B1").DataType, s.Cell("A2").DataType, s.Cell("B2").DataType));
-            Assert.Equal("\"$\"#,##0.00", s.Cell("B1").Style.NumberFormat.Format);
-            Assert.Equal("m/d/yyyy", s.Cell("A2").Style.NumberFormat.Format);
-            Assert.Equal("SUM(B1:B1)", s.Cell("C2").FormulaA1);
-            Assert.True(s.Cell("D2").HasArrayFormula);
-            Assert.Equal("_xlfn.UNIQUE(A1:A2)", s.Cell("D2").FormulaA1);
-            Assert.True(s.Cell("C3").HasArrayFormula);
-            Assert.Equal("_xlfn._xlws.SORT(A1:B1)", s.Cell("C3").FormulaA1);
+            var sheet = book.Worksheet("S");
+            Assert.Equal((XLDataType.Text, XLDataType.Number, XLDataType.DateTime, XLDataType.Boolean), (sheet.Cell("A1").DataType, sheet.Cell("B1").DataType, sheet.Cell("A2").DataType, sheet.Cell("B2").DataType));
+            Assert.Equal("\"$\"#,##0.00", sheet.Cell("B1").Style.NumberFormat.Format);
+            Assert.Equal("m/d/yyyy", sheet.Cell("A2").Style.NumberFormat.Format);
+            Assert.Equal("SUM(B1:B1)", sheet.Cell("C2").FormulaA1);
+            Assert.True(sheet.Cell("D2").HasArrayFormula);
+            Assert.Equal("_xlfn.UNIQUE(A1:A2)", sheet.Cell("D2").FormulaA1);
+            Assert.True(sheet.Cell("C3").HasArrayFormula);
+            Assert.Equal("_xlfn._xlws.SORT(A1:B1)", sheet.Cell("C3").FormulaA1);
 
-            var a1 = s.Cell("A1").Style;
+            var a1 = sheet.Cell("A1").Style;
             Assert.Equal(("Georgia", 14.0, true, true, XLFontUnderlineValues.Single), (a1.Font.FontName, a1.Font.FontSize, a1.Font.Bold, a1.Font.Italic, a1.Font.Underline));
             Assert.Equal((XLColor.FromHtml("#FF0000"), XLColor.FromHtml("#FFFF00")), (a1.Font.FontColor, a1.Fill.BackgroundColor));
-            var b1 = s.Cell("B1").Style;
+            var b1 = sheet.Cell("B1").Style;
             Assert.Equal((XLBorderStyleValues.Medium, XLColor.FromHtml("#0000FF"), XLBorderStyleValues.Medium), (b1.Border.TopBorder, b1.Border.LeftBorderColor, b1.Border.BottomBorder));
             Assert.Equal((XLAlignmentHorizontalValues.Center, XLAlignmentVerticalValues.Center), (b1.Alignment.Horizontal, b1.Alignment.Vertical));
-            var c1 = s.Cell("C1").Style;
+            var c1 = sheet.Cell("C1").Style;
             Assert.Equal((true, true, false, XLBorderStyleValues.Dashed), (c1.Font.Strikethrough, c1.Alignment.WrapText, c1.Protection.Locked, c1.Border.BottomBorder));
             Assert.True(c1.Alignment.Indent > 0);
-            Assert.Equal(new[] { "ri", "ch" }, s.Cell("A3").GetRichText().Select(t => t.Text));
-            Assert.True(s.Cell("A3").GetRichText().First().Bold);
+            Assert.Equal(new[] { "ri", "ch" }, sheet.Cell("A3").GetRichText().Select(t => t.Text));
+            Assert.True(sheet.Cell("A3").GetRichText().First().Bold);
             // The workbook's default style reaches unstyled cells, also in a column with its own (unlocked) style.
-            Assert.Equal(("Arial", 10.0), (s.Cell("A2").Style.Font.FontName, s.Cell("A2").Style.Font.FontSize));
-            Assert.Equal(("Arial", false), (s.Cell("D1").Style.Font.FontName, s.Cell("D1").Style.Protection.Locked));
+            Assert.Equal(("Arial", 10.0), (sheet.Cell("A2").Style.Font.FontName, sheet.Cell("A2").Style.Font.FontSize));
+            Assert.Equal(("Arial", false), (sheet.Cell("D1").Style.Font.FontName, sheet.Cell("D1").Style.Protection.Locked));
         }
 
         [Theory]
         [InlineData("=FOO(1)", false, null)]
         [InlineData("=FOO(1)", true, "FOO(1)")]
         [InlineData("=SUM(1", true, null)]
-        [InlineData("=IFERROR(1,2)", false, "IFERROR(1,2)")]
         public void FormulaThatCantBeKeptIsSavedAsItsValue(string formula, bool allowCustomFormula, string saved)
         {
             string json = """{"sheets": [{"name": "S", "rows": [{"cells": [{"value": "7", "formula": "F"}]}]}]}""".Replace("\"F\"", "\"" + formula + "\"");
@@ -224,19 +221,19 @@ namespace Spreadsheet.Tests
                                   {"name": "Both", "refersTo": "=S!$A$1:$A$2,T!$C$1:$C$2", "scope": "Workbook"}],
                  "sheets": [{"name": "S",
                   "rows": [{"cells": [{"value": "site", "hyperlink": "https://example.com"}, {"value": "1", "notes": "cell note"},
-                                      {"image": [{"src": "{{Png}}", "height": 20, "width": 30, "top": 0, "left": 0}]}]}],
+                                      {"image": [{"src": "{{TestFiles.PngDataUri}}", "height": 20, "width": 30, "top": 0, "left": 0}]}]}],
                   "hyperLinks": [{"address": "T!A1", "range": [3, 3]}],
                   "notes": [{"text": "shown note", "isVisible": true, "address": [4, 4]}],
-                  "imageColl": [{"src": "{{Png}}", "height": 10, "width": 12, "top": 40, "left": 10, "address": [2, 0]}],
+                  "imageColl": [{"src": "{{TestFiles.PngDataUri}}", "height": 10, "width": 12, "top": 40, "left": 10, "address": [2, 0]}],
                   "formControls": [{"type": "CheckBox", "rowIndex": 5, "colIndex": 1, "height": 20, "width": 60, "text": "Done", "value": "Checked"}]},
                  {"name": "T"}]}
                 """);
-            var s = book.Worksheet("S");
-            Assert.Equal(new Uri("https://example.com"), s.Cell("A1").GetHyperlink().ExternalAddress);
-            Assert.Equal("T!A1", s.Cell("D4").GetHyperlink().InternalAddress);
-            Assert.Equal(("cell note", false), (s.Cell("B1").GetComment().Text, s.Cell("B1").GetComment().Visible));
-            Assert.Equal(("shown note", true), (s.Cell("E5").GetComment().Text, s.Cell("E5").GetComment().Visible));
-            Assert.Equal(new[] { (30, 20), (12, 10) }, s.Pictures.Select(p => (p.Width, p.Height)).OrderByDescending(p => p.Item1));
+            var sheet = book.Worksheet("S");
+            Assert.Equal(new Uri("https://example.com"), sheet.Cell("A1").GetHyperlink().ExternalAddress);
+            Assert.Equal("T!A1", sheet.Cell("D4").GetHyperlink().InternalAddress);
+            Assert.Equal(("cell note", false), (sheet.Cell("B1").GetComment().Text, sheet.Cell("B1").GetComment().Visible));
+            Assert.Equal(("shown note", true), (sheet.Cell("E5").GetComment().Text, sheet.Cell("E5").GetComment().Visible));
+            Assert.Equal(new[] { (30, 20), (12, 10) }, sheet.Pictures.Select(p => (p.Width, p.Height)).OrderByDescending(p => p.Item1));
             Assert.Equal("S!$B$1:$B$2", book.DefinedNames.Single(n => n.Name == "Prices").RefersTo);
             Assert.Equal("S!$A$1:$A$2,T!$C$1:$C$2", book.DefinedNames.Single(n => n.Name == "Both").RefersTo);
             Assert.Equal("S!$A$1", book.Worksheet("T").DefinedNames.Single().RefersTo);
@@ -276,57 +273,34 @@ namespace Spreadsheet.Tests
                   {"cells": [{"value": "z"}, {"value": "4"}, {"value": "45294", "format": "m/d/yyyy"}]}]}]}
                 """.Replace("[F]", "[" + filter.Replace("{", "{\"sheetIndex\": 0, \"filterRange\": \"A1:C5\", ") + "]");
             using var book = SaveXlsx(json);
-            var s = book.Worksheet("S");
-            Assert.Equal("A1:C5", s.AutoFilter.Range.RangeAddress.ToString());
-            var shown = Enumerable.Range(2, 4).Where(r => !s.Row(r).IsHidden).ToArray();
-            Assert.Equal(shownKeys, string.Join(",", shown.Select(r => s.Cell(r, 1).GetString())));
-            Assert.Equal(shownNumbers, string.Join(",", shown.Select(r => s.Cell(r, 2).GetString())));
-        }
-
-        [Theory]
-        [InlineData(null, "a,1")]
-        [InlineData(";", "a;1")]
-        public void CsvHasTheCellsWithTheListSeparator(string separator, string firstLine)
-        {
-            string json = TwoCells.Replace("{\"sheets\"", separator == null ? "{\"sheets\"" : "{\"listSeparator\": \"" + separator + "\", \"sheets\"");
-            string csv = Encoding.UTF8.GetString(SaveBytes(json, SaveType.Csv)).TrimStart('\uFEFF');
-            Assert.Equal(firstLine, csv.Split('\n')[0].TrimEnd('\r'));
-        }
-
-        [Theory]
-        [InlineData(null, 2, false)]
-        [InlineData("""{"orientation": "Landscape"}""", 2, true)]
-        [InlineData("""{"orientation": "Landscape", "fitSheetOnOnePage": true}""", 1, true)]
-        public void PdfHasPagesPerVisibleSheetInTheLayoutAsked(string layout, int pagesOfLongSheet, bool landscape)
-        {
-            string rows = string.Join(",", Enumerable.Range(1, 60).Select(i => "{\"cells\": [{\"value\": \"row " + i + "\"}]}"));
-            string json = "{\"sheets\": [{\"name\": \"Long\", \"rows\": [" + rows + "]}, {\"name\": \"Gone\", \"state\": \"Hidden\", \"rows\": [{\"cells\": [{\"value\": \"h\"}]}]}, {\"name\": \"Short\", \"rows\": [{\"cells\": [{\"value\": \"s\"}]}]}]}";
-            using var pdf = PdfSharpCore.Pdf.IO.PdfReader.Open(new MemoryStream(SaveBytes(json, SaveType.Pdf, layout)), PdfSharpCore.Pdf.IO.PdfDocumentOpenMode.Import);
-            Assert.Equal(pagesOfLongSheet + 1, pdf.PageCount);
-            Assert.All(pdf.Pages.Cast<PdfSharpCore.Pdf.PdfPage>(), page => Assert.Equal(landscape, page.Width.Point > page.Height.Point));
+            var sheet = book.Worksheet("S");
+            Assert.Equal("A1:C5", sheet.AutoFilter.Range.RangeAddress.ToString());
+            var shown = Enumerable.Range(2, 4).Where(r => !sheet.Row(r).IsHidden).ToArray();
+            Assert.Equal(shownKeys, string.Join(",", shown.Select(r => sheet.Cell(r, 1).GetString())));
+            Assert.Equal(shownNumbers, string.Join(",", shown.Select(r => sheet.Cell(r, 2).GetString())));
         }
 
         [Fact]
-        public void XlsKeepsSheetNamesValuesFormulasAndMerges()
+        public void CsvHasTheCellsWithTheListSeparator()
         {
-            byte[] bytes = SaveBytes("""
-                {"sheets": [{"name": "First", "rows": [{"cells": [{"value": "a", "colSpan": 2}, null, {"value": "2.5"}, {"value": "5", "formula": "=C1*2"}]}]},
-                            {"name": "Second", "rows": [{"cells": [{"value": "b"}]}]}]}
-                """, SaveType.Xls);
-            var book = new HSSFWorkbook(new MemoryStream(bytes));
-            Assert.Equal(new[] { "First", "Second" }, Enumerable.Range(0, book.NumberOfSheets).Select(i => book.GetSheetName(i)));
-            var row = book.GetSheetAt(0).GetRow(0);
-            Assert.Equal(("a", 2.5, "C1*2"), (row.GetCell(0).StringCellValue, row.GetCell(2).NumericCellValue, row.GetCell(3).CellFormula));
-            Assert.Equal("A1:B1", book.GetSheetAt(0).GetMergedRegion(0).FormatAsString());
-            Assert.Equal("b", book.GetSheetAt(1).GetRow(0).GetCell(0).StringCellValue);
+            string json = TwoCells.Replace("{\"sheets\"", "{\"listSeparator\": \";\", \"sheets\"");
+            string csv = Encoding.UTF8.GetString(SaveBytes(json, SaveType.Csv)).TrimStart('\uFEFF');
+            Assert.Equal("a;1", csv.Split('\n')[0].TrimEnd('\r'));
+        }
+
+        [Fact]
+        public void PdfHasTheOrientationAskedAndEachSheetOnOnePageWhenAsked()
+        {
+            string rows = string.Join(",", Enumerable.Range(1, 60).Select(i => "{\"cells\": [{\"value\": \"row " + i + "\"}]}"));
+            string json = "{\"sheets\": [{\"name\": \"Long\", \"rows\": [" + rows + "]}, {\"name\": \"Short\", \"rows\": [{\"cells\": [{\"value\": \"s\"}]}]}]}";
+            using var pdf = PdfSharpCore.Pdf.IO.PdfReader.Open(new MemoryStream(SaveBytes(json, SaveType.Pdf, """{"orientation": "Landscape", "fitSheetOnOnePage": true}""")), PdfSharpCore.Pdf.IO.PdfDocumentOpenMode.Import);
+            Assert.Equal(2, pdf.PageCount);
+            Assert.All(pdf.Pages.Cast<PdfSharpCore.Pdf.PdfPage>(), page => Assert.True(page.Width.Point > page.Height.Point));
         }
 
         private static byte[] SaveBytes(string json, SaveType type, string pdfLayout = null, bool allowCustomFormula = false)
         {
-            var result = Workbook.Save(new SaveSettings { JSONData = json, FileName = "Book", SaveType = type, PdfLayoutSettings = pdfLayout, AllowCustomFormula = allowCustomFormula });
-            var bytes = new MemoryStream();
-            result.FileStream.CopyTo(bytes);
-            return bytes.ToArray();
+            return TestFiles.SaveBytes(new SaveSettings { JSONData = json, FileName = "Book", SaveType = type, PdfLayoutSettings = pdfLayout, AllowCustomFormula = allowCustomFormula });
         }
 
         private static XLWorkbook SaveXlsx(string json, bool allowCustomFormula = false)

@@ -1,16 +1,49 @@
+using System;
+using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using ClosedXML.Excel;
 using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json;
 using Syncfusion.EJ2.Spreadsheet;
+using Xunit;
 
 namespace Spreadsheet.Tests
 {
+    /// <summary>
+    /// The test classes that call Workbook.Open, Workbook.Save or SpreadsheetRenderer.Open: they share the library's one
+    /// Workbook instance (its workbook field and its cache), so they run one at a time.
+    /// </summary>
+    [CollectionDefinition(nameof(WorkbookInstanceCollection))]
+    public class WorkbookInstanceCollection
+    {
+    }
+
     /// <summary>
     /// Files made for the tests, and the library's public calls on them.
     /// </summary>
     internal static class TestFiles
     {
+        /// <summary>A one-pixel PNG picture.</summary>
+        internal static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+
+        /// <summary>The picture as a data URI, as the client sends pictures.</summary>
+        internal static readonly string PngDataUri = "data:image/png;base64," + Convert.ToBase64String(Png);
+
+        /// <summary>
+        /// The library reads and writes numbers, dates and list separators in the current culture: every test thread
+        /// uses the invariant culture unless a test sets another, whatever the machine's culture.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseInvariantCulture()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+        }
+
         /// <summary>
         /// Two sheets with numbers, text, a formula, a bold cell and a merged range.
         /// </summary>
@@ -48,14 +81,48 @@ namespace Spreadsheet.Tests
         }
 
         /// <summary>
+        /// The workbook saved in its own format (xlsx), as a host saves it after collaborative editing.
+        /// </summary>
+        internal static byte[] Save(Syncfusion.XlsIO.IWorkbook workbook)
+        {
+            var stream = new MemoryStream();
+            workbook.SaveAs(stream, Syncfusion.XlsIO.ExcelSaveType.SaveAsXLS);
+            return stream.ToArray();
+        }
+
+        /// <summary>
         /// The workbook saved (xlsx) and opened again with ClosedXML.
         /// </summary>
         internal static XLWorkbook Reopen(Syncfusion.XlsIO.IWorkbook workbook)
         {
-            var stream = new MemoryStream();
-            workbook.SaveAs(stream, Syncfusion.XlsIO.ExcelSaveType.SaveAsXLS);
-            stream.Position = 0;
-            return new XLWorkbook(stream);
+            return new XLWorkbook(new MemoryStream(Save(workbook)));
+        }
+
+        /// <summary>
+        /// The object of a JSON text written as in the tests, with ' for " (so the text needs no escapes).
+        /// </summary>
+        internal static T FromQuotedJson<T>(string json)
+        {
+            return JsonConvert.DeserializeObject<T>(json.Replace('\'', '"'));
+        }
+
+        /// <summary>
+        /// UpdateAction on the workbook with one batch of operations, as a client sends them (each written with ' for ").
+        /// </summary>
+        internal static void Apply(Syncfusion.XlsIO.IWorkbook workbook, params string[] operations)
+        {
+            var action = FromQuotedJson<ActionInfo>("{'operations':[" + string.Join(",", operations) + "]}");
+            new CollaborativeEditingHandler(workbook).UpdateAction(action);
+        }
+
+        /// <summary>
+        /// The file that Workbook.Save gives for the settings, as bytes.
+        /// </summary>
+        internal static byte[] SaveBytes(SaveSettings settings)
+        {
+            var bytes = new MemoryStream();
+            Workbook.Save(settings).FileStream.CopyTo(bytes);
+            return bytes.ToArray();
         }
 
         internal static IFormFile FormFile(byte[] bytes, string fileName, string contentType = "application/octet-stream")
@@ -98,6 +165,21 @@ namespace Spreadsheet.Tests
             }
 
             return default;
+        }
+
+        /// <summary>
+        /// The element at a path of property names and array positions: a string's text, any other element's raw JSON,
+        /// or null where the path ends early.
+        /// </summary>
+        internal static string Text(JsonElement element, params object[] path)
+        {
+            foreach (object step in path)
+            {
+                if (step is int index ? element.ValueKind != JsonValueKind.Array || index >= element.GetArrayLength() : element.ValueKind != JsonValueKind.Object || !element.TryGetProperty((string)step, out _)) return null;
+                element = step is int i ? element[i] : element.GetProperty((string)step);
+            }
+
+            return element.ValueKind == JsonValueKind.String ? element.GetString() : element.ValueKind == JsonValueKind.Undefined ? null : element.GetRawText();
         }
     }
 }
