@@ -11,13 +11,15 @@ namespace WebApi.Controllers
     public class SpreadsheetController : ControllerBase
     {
         /// <summary>
-        /// POST /Open: the posted file (or a "file" URL) and the other OpenRequest fields, as a multipart form.
+        /// POST /Open: the posted file (or a "file" URL) and the other OpenRequest fields, as a multipart form. The opened
+        /// workbook and the chunks of its JSON stay cached, so that a later sheet-password check (SheetPassword and
+        /// SheetIndex) or chunk request (ChunkPayload) is answered from them.
         /// </summary>
         [HttpPost("Open")]
         public IActionResult Open([FromForm] OpenRequest openRequest)
         {
-            openRequest.File = Request.Form.Files.Count > 0 ? Request.Form.Files[0] : Request.Form["file"].ToArray();
-            return Content(Workbook.Open(openRequest), "application/json");
+            openRequest.File = Request.Form.Files.Count > 0 ? Request.Form.Files[0] : Request.Form.ContainsKey("file") ? Request.Form["file"].ToArray() : null;
+            return Content(Workbook.Open(openRequest, 10), "application/json");
         }
 
         /// <summary>
