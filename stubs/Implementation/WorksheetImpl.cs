@@ -687,7 +687,7 @@ namespace Syncfusion.XlsIO.Implementation
             viewSelections = source.Selections.Select(s => CopySelection(s)).ToList();
         }
 
-        /// <summary>Reads the pane's top-left cell, the selection and the protection hash from the sheet's xlsx part.</summary>
+        /// <summary>Reads the pane's top-left cell, the selection and the protection hash from the sheet's xlsx part, and marks formulas stored without a result for calculation.</summary>
         internal void ReadPackage(Worksheet part)
         {
             SheetView view = part.SheetViews?.Elements<SheetView>().FirstOrDefault();
@@ -728,6 +728,12 @@ namespace Syncfusion.XlsIO.Implementation
                 {
                     RuleObject(averages[i]).AboveBelowAverage.AverageType = ExcelCFAverageType.BelowAverage;
                 }
+            }
+
+            // ClosedXML reads a formula whose stored result is an empty value (as openpyxl writes) as calculated to blank: such formulas are calculated when read.
+            foreach (IXLCell cell in Sheet.CellsUsed(c => c.HasFormula && c.CachedValue.IsBlank))
+            {
+                cell.InvalidateFormula();
             }
         }
 
