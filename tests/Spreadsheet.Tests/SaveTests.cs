@@ -298,6 +298,22 @@ namespace Spreadsheet.Tests
             Assert.All(pdf.Pages.Cast<PdfSharpCore.Pdf.PdfPage>(), page => Assert.True(page.Width.Point > page.Height.Point));
         }
 
+        [Fact]
+        public void FormulasOfNewerExcelFunctionsStayFormulas()
+        {
+            using var book = SaveXlsx("""
+                {"sheets": [{"name": "S", "rows": [{"cells": [{"value": "a"}, {"value": "2"}]}, {"cells": [{"value": "b"}, {"value": "5"}]},
+                 {"cells": [{"value": "b", "formula": "=FILTER(A1:A2,B1:B2>3)"}, {"value": "3", "formula": "=DAYS(B2,B1)"}, {"value": "a", "formula": "=XLOOKUP(2,B1:B2,A1:A2)"},
+                            {"value": "big", "formula": "=IFS(B2>3,\"big\",TRUE,\"small\")"}, {"value": "a,b", "formula": "=TEXTJOIN(\",\",TRUE,A1:A2)"},
+                            {"value": "two", "formula": "=_xlfn.SWITCH(B1,2,\"two\",\"other\")"}, {"value": "1", "formula": "=sequence(2)"},
+                            {"value": "a", "formula": "=VSTACK(A1,A2)"}, {"value": "a", "formula": "=_xlfn.TEXTBEFORE(A1,\"x\")"}]}]}]}
+                """);
+            // Each stays a formula, stored with the prefix that Excel gives it in files.
+            Assert.Equal(new[] { "_xlfn._xlws.FILTER(A1:A2,B1:B2>3)", "_xlfn.DAYS(B2,B1)", "_xlfn.XLOOKUP(2,B1:B2,A1:A2)", "_xlfn.IFS(B2>3,\"big\",TRUE,\"small\")",
+                "_xlfn.TEXTJOIN(\",\",TRUE,A1:A2)", "_xlfn.SWITCH(B1,2,\"two\",\"other\")", "_xlfn.SEQUENCE(2)", "_xlfn.VSTACK(A1,A2)", "_xlfn.TEXTBEFORE(A1,\"x\")" },
+                book.Worksheet("S").Row(3).Cells(1, 9).Select(c => c.FormulaA1));
+        }
+
         private static byte[] SaveBytes(string json, SaveType type, string pdfLayout = null, bool allowCustomFormula = false)
         {
             return TestFiles.SaveBytes(new SaveSettings { JSONData = json, FileName = "Book", SaveType = type, PdfLayoutSettings = pdfLayout, AllowCustomFormula = allowCustomFormula });
