@@ -10,6 +10,7 @@ using System.Text;
 using ClosedXML.Excel;
 using ExcelDataReader;
 using NPOI.HSSF.UserModel;
+using NPOI.HSSF.Util;
 using NPOI.POIFS.Crypt;
 using NPOI.POIFS.FileSystem;
 using NPOI.SS.UserModel;
@@ -352,12 +353,31 @@ namespace Syncfusion.XlsIO.Implementation
         internal static void WriteXls(WorkbookImpl workbook, Stream stream)
         {
             HSSFWorkbook xls = new HSSFWorkbook();
-            Dictionary<string, ICellStyle> formatStyles = new Dictionary<string, ICellStyle>();
+            Dictionary<(IXLStyle, string), ICellStyle> styles = new Dictionary<(IXLStyle, string), ICellStyle>();
+            Dictionary<(byte, byte, byte), short> colors = new Dictionary<(byte, byte, byte), short>();
             List<IXLWorksheet> sheets = workbook.Book.Worksheets.ToList();
-            // All sheets first, so that formulas can refer to any of them.
+            // All sheets and names (the workbook's, then each sheet's) first, so that formulas can refer to any of them.
             foreach (IXLWorksheet sheet in sheets)
             {
                 xls.CreateSheet(sheet.Name);
+            }
+            for (int index = -1; index < sheets.Count; index++)
+            {
+                foreach (IXLDefinedName source in index < 0 ? workbook.Book.DefinedNames : sheets[index].DefinedNames)
+                {
+                    NPOI.SS.UserModel.IName name = xls.CreateName();
+                    try
+                    {
+                        name.SheetIndex = index;
+                        name.NameName = source.Name;
+                        name.RefersToFormula = source.RefersTo;
+                    }
+                    catch (Exception)
+                    {
+                        // A name that the xls writer can't parse is left out.
+                        xls.RemoveName(name);
+                    }
+                }
             }
             for (int index = 0; index < sheets.Count; index++)
             {
@@ -378,12 +398,12 @@ namespace Syncfusion.XlsIO.Implementation
                 target.DefaultColumnWidth = (int)Math.Round(sheet.ColumnWidth);
                 target.DefaultRowHeightInPoints = (float)sheet.RowHeight;
                 // An xls sheet holds 65536 rows and 256 columns: what lies beyond is not written.
-                foreach (IXLCell cell in sheet.CellsUsed(XLCellsUsedOptions.Contents))
+                foreach (IXLCell cell in sheet.CellsUsed(XLCellsUsedOptions.Contents | XLCellsUsedOptions.NormalFormats))
                 {
                     if (cell.Address.RowNumber <= XlsMaxRows && cell.Address.ColumnNumber <= XlsMaxColumns)
                     {
                         IRow row = target.GetRow(cell.Address.RowNumber - 1) ?? target.CreateRow(cell.Address.RowNumber - 1);
-                        WriteXlsCell(xls, cell, row.CreateCell(cell.Address.ColumnNumber - 1), formatStyles);
+                        WriteXlsCell(xls, cell, row.CreateCell(cell.Address.ColumnNumber - 1), styles, colors);
                     }
                 }
                 foreach (IXLRange merge in sheet.MergedRanges)
@@ -425,8 +445,8 @@ namespace Syncfusion.XlsIO.Implementation
             xls.Write(stream, true);
         }
 
-        /// <summary>Copies one ClosedXML cell (formula or value, and its number format) into an xls cell.</summary>
-        private static void WriteXlsCell(HSSFWorkbook xls, IXLCell cell, ICell target, Dictionary<string, ICellStyle> formatStyles)
+        /// <summary>Copies one ClosedXML cell (formula or value, and its style with its number format) into an xls cell.</summary>
+        private static void WriteXlsCell(HSSFWorkbook xls, IXLCell cell, ICell target, Dictionary<(IXLStyle, string), ICellStyle> styles, Dictionary<(byte, byte, byte), short> colors)
         {
             XLCellValue value = cell.Value;
             if (cell.HasFormula)
@@ -487,17 +507,82 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 format = "[h]:mm:ss";
             }
-            if (!string.IsNullOrEmpty(format) && format != "General")
+            // One xls style for each distinct style and number format: an xls file holds about 4000.
+            ICellStyle style;
+            if (!styles.TryGetValue((cell.Style, format), out style))
             {
-                ICellStyle style;
-                if (!formatStyles.TryGetValue(format, out style))
+                style = XlsStyle(xls, cell.Style, cell.Worksheet.Workbook, colors);
+                if (!string.IsNullOrEmpty(format) && format != "General")
                 {
-                    style = xls.CreateCellStyle();
                     style.DataFormat = xls.CreateDataFormat().GetFormat(format);
-                    formatStyles[format] = style;
                 }
-                target.CellStyle = style;
+                styles[(cell.Style, format)] = style;
             }
+            target.CellStyle = style;
+        }
+
+        /// <summary>Makes the xls style of a ClosedXML style: font, solid fill, the four borders and alignment.</summary>
+        private static ICellStyle XlsStyle(HSSFWorkbook xls, IXLStyle source, IXLWorkbook book, Dictionary<(byte, byte, byte), short> colors)
+        {
+            ICellStyle style = xls.CreateCellStyle();
+            IXLFont from = source.Font;
+            short color = XlsColor(xls, from.FontColor, book, colors), height = (short)Math.Round(from.FontSize * 20);
+            FontUnderlineType underline = Enum.Parse<FontUnderlineType>(from.Underline.ToString());
+            NPOI.SS.UserModel.IFont font = xls.FindFont(from.Bold, color, height, from.FontName, from.Italic, from.Strikethrough, FontSuperScript.None, underline);
+            if (font == null)
+            {
+                font = xls.CreateFont();
+                font.IsBold = from.Bold;
+                font.Color = color;
+                font.FontHeight = height;
+                font.FontName = from.FontName;
+                font.IsItalic = from.Italic;
+                font.IsStrikeout = from.Strikethrough;
+                font.Underline = underline;
+            }
+            style.SetFont(font);
+            if (source.Fill.PatternType == XLFillPatternValues.Solid)
+            {
+                style.FillPattern = FillPattern.SolidForeground;
+                style.FillForegroundColor = XlsColor(xls, source.Fill.BackgroundColor, book, colors);
+            }
+            IXLBorder border = source.Border;
+            style.BorderLeft = Enum.Parse<BorderStyle>(border.LeftBorder.ToString().Replace("Slant", "Slanted"));
+            style.BorderRight = Enum.Parse<BorderStyle>(border.RightBorder.ToString().Replace("Slant", "Slanted"));
+            style.BorderTop = Enum.Parse<BorderStyle>(border.TopBorder.ToString().Replace("Slant", "Slanted"));
+            style.BorderBottom = Enum.Parse<BorderStyle>(border.BottomBorder.ToString().Replace("Slant", "Slanted"));
+            style.LeftBorderColor = XlsColor(xls, border.LeftBorderColor, book, colors);
+            style.RightBorderColor = XlsColor(xls, border.RightBorderColor, book, colors);
+            style.TopBorderColor = XlsColor(xls, border.TopBorderColor, book, colors);
+            style.BottomBorderColor = XlsColor(xls, border.BottomBorderColor, book, colors);
+            style.Alignment = Enum.Parse<HorizontalAlignment>(source.Alignment.Horizontal.ToString().Replace("CenterContinuous", "CenterSelection"));
+            style.VerticalAlignment = Enum.Parse<VerticalAlignment>(source.Alignment.Vertical.ToString());
+            style.WrapText = source.Alignment.WrapText;
+            style.Indention = (short)source.Alignment.Indent;
+            return style;
+        }
+
+        /// <summary>
+        /// The palette index of a colour: an entry of that colour, else an entry that no written colour uses set to it,
+        /// else (the palette's 56 entries all used) the nearest entry.
+        /// </summary>
+        private static short XlsColor(HSSFWorkbook xls, XLColor source, IXLWorkbook book, Dictionary<(byte, byte, byte), short> colors)
+        {
+            Syncfusion.Drawing.Color color = XLColorConvert.ToColor(source, book, System.Drawing.Color.Black);
+            short index;
+            if (!colors.TryGetValue((color.R, color.G, color.B), out index))
+            {
+                HSSFPalette palette = xls.GetCustomPalette();
+                HSSFColor found = palette.FindColor(color.R, color.G, color.B);
+                short free = Enumerable.Range(8, 56).Select(i => (short)i).LastOrDefault(i => !colors.ContainsValue(i));
+                if (found == null && free > 0)
+                {
+                    palette.SetColorAtIndex(free, color.R, color.G, color.B);
+                }
+                index = (found ?? palette.FindSimilarColor(color.R, color.G, color.B)).Indexed;
+                colors[(color.R, color.G, color.B)] = index;
+            }
+            return index;
         }
     }
 

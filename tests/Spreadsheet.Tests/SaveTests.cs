@@ -330,5 +330,29 @@ namespace Spreadsheet.Tests
         {
             return color.ColorType == XLColorType.Color ? "#" + color.Color.ToArgb().ToString("X8").Substring(2) : "none";
         }
+
+        [Fact]
+        public void SavedXlsKeepsStylesNamesAndFormulasOverNames()
+        {
+            byte[] bytes = SaveBytes("""
+                {"definedNames": [{"name": "PriceList", "refersTo": "=S!$B$1:$B$2", "scope": "Workbook"}], "sheets": [{"name": "S", "rows": [
+                  {"cells": [{"value": "Item", "style": {"fontWeight": "Bold", "fontStyle": "Italic", "color": "#FF0000", "backgroundColor": "#123456", "fontFamily": "Georgia"}},
+                             {"value": "12.5", "style": {"borderBottom": "2px solid #0000FF", "textAlign": "Center", "verticalAlign": "Top"}}]},
+                  {"cells": [{"value": "Total", "wrap": true}, {"value": "30"}, {"value": "42.5", "formula": "=SUM(PriceList)"}]}]}]}
+                """, SaveType.Xls);
+            using var xls = new NPOI.HSSF.UserModel.HSSFWorkbook(new MemoryStream(bytes));
+            string Rgb(short index) => Convert.ToHexString(xls.GetCustomPalette().GetColor(index).RGB);
+            var sheet = xls.GetSheet("S");
+            var a1 = sheet.GetRow(0).GetCell(0).CellStyle;
+            var font = a1.GetFont(xls);
+            Assert.Equal(("Georgia", true, true), (font.FontName, font.IsBold, font.IsItalic));
+            Assert.Equal(("FF0000", "123456"), (Rgb(font.Color), Rgb(a1.FillForegroundColor)));
+            var b1 = sheet.GetRow(0).GetCell(1).CellStyle;
+            Assert.Equal((NPOI.SS.UserModel.BorderStyle.Medium, "0000FF"), (b1.BorderBottom, Rgb(b1.BottomBorderColor)));
+            Assert.Equal((NPOI.SS.UserModel.HorizontalAlignment.Center, NPOI.SS.UserModel.VerticalAlignment.Top), (b1.Alignment, b1.VerticalAlignment));
+            Assert.True(sheet.GetRow(1).GetCell(0).CellStyle.WrapText);
+            Assert.Equal("S!$B$1:$B$2", xls.GetName("PriceList").RefersToFormula);
+            Assert.Equal(("SUM(PriceList)", 42.5), (sheet.GetRow(1).GetCell(2).CellFormula, sheet.GetRow(1).GetCell(2).NumericCellValue));
+        }
     }
 }
