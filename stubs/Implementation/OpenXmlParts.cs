@@ -944,6 +944,9 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 shape.TopPixels = MarkerPixels(xlSheet, from.RowId?.Text, from.RowOffset?.Text, true);
                 shape.LeftPixels = MarkerPixels(xlSheet, from.ColumnId?.Text, from.ColumnOffset?.Text, false);
+                int.TryParse(from.RowId?.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int row);
+                int.TryParse(from.ColumnId?.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int column);
+                shape.KeepAnchor(row + 1, column + 1);
             }
             else if (position != null)
             {

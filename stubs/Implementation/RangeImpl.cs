@@ -176,6 +176,8 @@ namespace Syncfusion.XlsIO.Implementation
             {
                 area.Clear(clear);
             }
+            // ClosedXML keeps a rule whose cells are all cleared, which would be saved with an empty sqref.
+            Sheet.Sheet.DataValidations.Delete(v => !v.Ranges.Any());
             if (option == ExcelClearOptions.ClearAll)
             {
                 IHyperLinks links = Hyperlinks;

@@ -56,6 +56,18 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
             set { MoveTo(TopPixels, value); }
         }
 
+        /// <summary>Gets the one-based column of the picture's anchor cell as ClosedXML holds it; for a free-floating picture, the cell under its left edge.</summary>
+        public override int LeftColumn
+        {
+            get { return XLPicture.Placement == XLPicturePlacement.FreeFloating ? base.LeftColumn : XLPicture.TopLeftCell.Address.ColumnNumber; }
+        }
+
+        /// <summary>Gets the one-based row of the picture's anchor cell as ClosedXML holds it; for a free-floating picture, the cell under its top edge.</summary>
+        public override int TopRow
+        {
+            get { return XLPicture.Placement == XLPicturePlacement.FreeFloating ? base.TopRow : XLPicture.TopLeftCell.Address.RowNumber; }
+        }
+
         internal override double WidthPixels
         {
             get { return XLPicture.Width; }

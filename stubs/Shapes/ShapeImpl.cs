@@ -15,6 +15,8 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
         private double height;
         private string name;
         private string alternativeText;
+        private int anchorRow;
+        private int anchorColumn;
 
         /// <summary>Makes a shape on the sheet, of the given kind.</summary>
         internal ShapeImpl(WorksheetImpl sheet, ExcelShapeType shapeType)
@@ -30,14 +32,14 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
         internal virtual double TopPixels
         {
             get { return top; }
-            set { top = value; }
+            set { top = value; anchorRow = 0; }
         }
 
         /// <summary>Gets or sets the pixel distance from the sheet's left edge to the shape's left edge.</summary>
         internal virtual double LeftPixels
         {
             get { return left; }
-            set { left = value; }
+            set { left = value; anchorColumn = 0; }
         }
 
         /// <summary>Gets or sets the width in pixels.</summary>
@@ -80,10 +82,10 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
         /// <summary>Gets whether the shape is shown.</summary>
         public bool IsShapeVisible { get; internal set; } = true;
 
-        /// <summary>Gets the one-based column of the cell under the shape's top-left corner.</summary>
-        public int LeftColumn
+        /// <summary>Gets the one-based column of the shape's anchor cell: the one kept from the file, else the cell under its top-left corner.</summary>
+        public virtual int LeftColumn
         {
-            get { return CellAt(LeftPixels, false); }
+            get { return anchorColumn > 0 ? anchorColumn : CellAt(LeftPixels, false); }
         }
 
         /// <summary>Gets the left position in pixels.</summary>
@@ -101,10 +103,10 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
             get { return TopPixels; }
         }
 
-        /// <summary>Gets the one-based row of the cell under the shape's top-left corner.</summary>
-        public int TopRow
+        /// <summary>Gets the one-based row of the shape's anchor cell: the one kept from the file, else the cell under its top-left corner.</summary>
+        public virtual int TopRow
         {
-            get { return CellAt(TopPixels, true); }
+            get { return anchorRow > 0 ? anchorRow : CellAt(TopPixels, true); }
         }
 
         /// <summary>Gets the width in pixels.</summary>
@@ -159,6 +161,16 @@ namespace Syncfusion.XlsIO.Implementation.Shapes
         {
             TopPixels = Offset(Worksheet.Sheet, Math.Max(row, 1), true);
             LeftPixels = Offset(Worksheet.Sheet, Math.Max(column, 1), false);
+        }
+
+        /// <summary>
+        /// Keeps the one-based cell that the file anchors the shape to, until the shape is moved: a hidden row or
+        /// column takes no pixels, so the pixel position can't tell an anchor on it from one on the next.
+        /// </summary>
+        internal void KeepAnchor(int row, int column)
+        {
+            anchorRow = row;
+            anchorColumn = column;
         }
 
         /// <summary>Gets the one-based row (or column) under the pixel position.</summary>

@@ -1,3 +1,5 @@
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using ClosedXML.Excel;
 using Syncfusion.EJ2.Spreadsheet;
@@ -378,6 +380,18 @@ namespace Spreadsheet.Tests
             Apply("{'action':'cellDelete','address':'A1','activeSheetIndex':9}", "{'action':'cellSave','address':'A5','value':'skipped'}");
             Apply("{'action':'cellDelete','address':''}", "{'action':'cellSave','address':'A5','value':'skipped'}");
             Assert.Equal("", Data().Cell("A5").GetString());
+        }
+
+        [Fact]
+        public void RuleWhoseLastCellsAreRemovedOrClearedLeavesTheSavedSheet()
+        {
+            Apply("{'action':'validation','range':'C6:C7','validation':{'type':'Decimal','operator':'GreaterThan','value1':'2.5'}}",
+                "{'action':'validation','range':'D6','validation':{'type':'List','value1':'a,b'}}",
+                "{'action':'removeValidation','range':'C6:C7'}",
+                "{'action':'clear','range':'D6','clearType':'Clear All'}");
+            using var zip = new ZipArchive(new MemoryStream(TestFiles.Save(book)));
+            using var sheet = new StreamReader(zip.GetEntry("xl/worksheets/sheet1.xml").Open());
+            Assert.DoesNotContain("dataValidation", sheet.ReadToEnd());
         }
     }
 }
