@@ -547,10 +547,11 @@ namespace Syncfusion.XlsIO.Implementation
                 style.FillForegroundColor = XlsColor(xls, source.Fill.BackgroundColor, book, colors);
             }
             IXLBorder border = source.Border;
-            style.BorderLeft = Enum.Parse<BorderStyle>(border.LeftBorder.ToString().Replace("Slant", "Slanted"));
-            style.BorderRight = Enum.Parse<BorderStyle>(border.RightBorder.ToString().Replace("Slant", "Slanted"));
-            style.BorderTop = Enum.Parse<BorderStyle>(border.TopBorder.ToString().Replace("Slant", "Slanted"));
-            style.BorderBottom = Enum.Parse<BorderStyle>(border.BottomBorder.ToString().Replace("Slant", "Slanted"));
+            BorderStyle Line(XLBorderStyleValues line) => Enum.Parse<BorderStyle>(line.ToString().Replace("Slant", "Slanted"));
+            style.BorderLeft = Line(border.LeftBorder);
+            style.BorderRight = Line(border.RightBorder);
+            style.BorderTop = Line(border.TopBorder);
+            style.BorderBottom = Line(border.BottomBorder);
             style.LeftBorderColor = XlsColor(xls, border.LeftBorderColor, book, colors);
             style.RightBorderColor = XlsColor(xls, border.RightBorderColor, book, colors);
             style.TopBorderColor = XlsColor(xls, border.TopBorderColor, book, colors);
