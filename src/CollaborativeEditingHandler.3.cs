@@ -621,7 +621,7 @@ namespace Syncfusion.EJ2.Spreadsheet
         /// resolve elsewhere at connect time. The proxy is turned off because a proxy would make
         /// the connection instead of this callback.
         /// </summary>
-        private static SocketsHttpHandler CreateImageHandler()
+        internal static SocketsHttpHandler CreateImageHandler()
         {
             return new SocketsHttpHandler
             {
@@ -661,7 +661,7 @@ namespace Syncfusion.EJ2.Spreadsheet
         /// Returns false for loopback, unspecified and broadcast addresses, and for the non-public
         /// IPv4 and IPv6 blocks tested below. Everything else counts as public.
         /// </summary>
-        private static bool IsPublicAddress(IPAddress address)
+        internal static bool IsPublicAddress(IPAddress address)
         {
             // An IPv4-mapped IPv6 address is unwrapped first, so a private IPv4 target cannot pass
             // by being written in IPv6 form.
