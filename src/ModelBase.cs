@@ -202,7 +202,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 Workbook workbook = Workbook.Instance;
                 string result = workbook.LoadRequest(openRequest);
                 serializedResult = result;
-                if (chunkHandle.ChunkSize != 0)
+                if (chunkHandle.ChunkSize != 0 && m_memoryCache != null)
                 {
                     if (!string.IsNullOrEmpty(serializedResult) && (!serializedResult.Contains("FileSizeLimitExceeded") && !serializedResult.Contains("DataLimitExceeded") && !serializedResult.Contains("ExternalWorkbook") && !serializedResult.Contains("InCorrectSheetPassword") && !serializedResult.Contains("CorrectSheetPassword") && !serializedResult.Contains("InCorrectPassword") && !serializedResult.Contains("UnsupportedFile")))
                     {

@@ -1136,9 +1136,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 }
                                 if (rtFont.Size != 11)
                                 {
-                                    // ToString uses the current culture, so a fractional size such
-                                    // as 10.5 may be written with a comma.
-                                    writer.WriteString("fontSize", rtFont.Size.ToString() + "pt");
+                                    writer.WriteString("fontSize", rtFont.Size.ToString(CultureInfo.InvariantCulture) + "pt");
                                 }
 
                                 List<string> rtTextDecorations = new List<string>();
@@ -1198,7 +1196,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             if (fontStyle.Size != 11)
             {
-                style.FontSize = fontStyle.Size.ToString() + "pt";
+                style.FontSize = fontStyle.Size.ToString(CultureInfo.InvariantCulture) + "pt";
                 stylApplied = true;
             }
             if (fontStyle.Bold)
@@ -3323,7 +3321,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     }
                     if (fontStyle.Size != 11)
                     {
-                        style.FontSize = fontStyle.Size.ToString() + "pt";
+                        style.FontSize = fontStyle.Size.ToString(CultureInfo.InvariantCulture) + "pt";
                         styleApplied = true;
                     }
                     if (fontStyle.Bold)
@@ -3465,7 +3463,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 }
                                 if (richTextFont.Size != 11)
                                 {
-                                    richtTextModel.Style.FontSize = richTextFont.Size.ToString() + "pt";
+                                    richtTextModel.Style.FontSize = richTextFont.Size.ToString(CultureInfo.InvariantCulture) + "pt";
                                 }
                                 List<string> textDecorations = new List<string>();
                                 if (richTextFont.Underline == ExcelUnderline.Single)
@@ -3557,7 +3555,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 {
                     // Trims the empty cells after the last used one. For example, with 5 cells and
                     // maxCol 2, the cells from index 2 on are removed, leaving 2.
-                    if (maxCol < cells.Count - 1)
+                    if (maxCol < cells.Count)
                     {
                         cells.RemoveRange(maxCol, cells.Count - maxCol);
                     }

@@ -33,7 +33,10 @@ namespace Syncfusion.EJ2.Spreadsheet
                 {
                     lock (s_lock)
                     {
-                        s_instance = new Workbook();
+                        if (s_instance == null)
+                        {
+                            s_instance = new Workbook();
+                        }
                     }
                 }
 
@@ -49,7 +52,10 @@ namespace Syncfusion.EJ2.Spreadsheet
                 {
                     lock (s_implock)
                     {
-                        s_import = new SheetOpen();
+                        if (s_import == null)
+                        {
+                            s_import = new SheetOpen();
+                        }
                     }
                 }
 
@@ -66,10 +72,13 @@ namespace Syncfusion.EJ2.Spreadsheet
         {
             if (openRequest != null)
             {
-                string result = Instance.ProcessRequest(openRequest);
-                Instance.workbook = null;
-                s_import = null;
-                return result;
+                lock (s_lock)
+                {
+                    string result = Instance.ProcessRequest(openRequest);
+                    Instance.workbook = null;
+                    s_import = null;
+                    return result;
+                }
             }
             else
             {
@@ -186,7 +195,10 @@ namespace Syncfusion.EJ2.Spreadsheet
             string result = string.Empty;
             if (openRequest != null)
             {
-                result = Instance.ProcessRequest(openRequest);
+                lock (s_lock)
+                {
+                    result = Instance.ProcessRequest(openRequest);
+                }
             }
 
             return result;
@@ -202,7 +214,10 @@ namespace Syncfusion.EJ2.Spreadsheet
             string result = string.Empty;
             if (openRequest != null)
             {
-                result = ProcessRequest(openRequest);
+                lock (s_lock)
+                {
+                    result = ProcessRequest(openRequest);
+                }
             }
 
             return result;
@@ -422,6 +437,8 @@ namespace Syncfusion.EJ2.Spreadsheet
                     }
                     catch
                     {
+                        memStream.Close();
+                        excelEngine.Dispose();
                         return this.SerializeAlertMessage("{\"Workbook\": \"InCorrectPassword\"}");
                     }
                 }
@@ -471,10 +488,12 @@ namespace Syncfusion.EJ2.Spreadsheet
 
         internal void GetResponse(Uri url)
         {
-            System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
-            System.Net.Http.HttpResponseMessage getMessage = httpClient.GetAsync(url, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-            this.stream = getMessage.Content.ReadAsStreamAsync().Result;
-            this.bytearray = new byte[stream.Length];
+            using (System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient(CollaborativeEditingHandler.CreateImageHandler()))
+            using (System.Net.Http.HttpResponseMessage getMessage = httpClient.GetAsync(url, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result)
+            {
+                this.stream = new MemoryStream(getMessage.Content.ReadAsByteArrayAsync().Result);
+                this.bytearray = new byte[stream.Length];
+            }
         }
 
         private string CacheData(object data, string guid = "", int slidingExpiration = 0)

@@ -53,7 +53,7 @@ namespace Syncfusion.EJ2.Spreadsheet
         public void Clear()
         {
             spaceWidthCache.Clear();
-            spaceWidthCache = null;
+            spaceWidthCache = new Dictionary<string, float>();
         }
     }
 }
