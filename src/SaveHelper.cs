@@ -1789,9 +1789,9 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         if (Uri.TryCreate(img.Src, UriKind.Absolute, out Uri imageUri) && (imageUri.Scheme == Uri.UriSchemeHttp || imageUri.Scheme == Uri.UriSchemeHttps))
                         {
-                            using (WebClient webClient = new WebClient())
+                            using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient(CollaborativeEditingHandler.CreateImageHandler()))
                             {
-                                imageBytes = webClient.DownloadData(imageUri);
+                                imageBytes = client.GetByteArrayAsync(imageUri).GetAwaiter().GetResult();
                             }
                         }
                         else
@@ -1925,7 +1925,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
             int endRow = rIdx + (lastRowIndex - startRowIndex);
             int endCol = cIdx + (lastColIndex - startColIndex);
-            for (int row = rIdx; row <= endRow; row++)
+            for (int row = rIdx; row <= endRow && row < sheet.Rows.Count; row++)
             {
                 for (int col = cIdx; col <= endCol; col++)
                 {
@@ -2304,7 +2304,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     }
                     else
                     {
-                        IRanges ranges = worksheet.CreateRangesCollection();
+                        IRanges ranges = workbook.Worksheets[getSheetIndex(reference[0].TrimStart('='))].CreateRangesCollection();
                         var refers = name.RefersTo.Split(new string[] { "," }, StringSplitOptions.None);
                         for (int i = 0; i < refers.Length; i++)
                         {

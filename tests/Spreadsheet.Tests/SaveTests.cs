@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using ClosedXML.Excel;
 using Syncfusion.EJ2.Spreadsheet;
 using Xunit;
@@ -105,7 +108,7 @@ namespace Spreadsheet.Tests
                              {"value": "Strike", "wrap": true, "isLocked": false, "style": {"textDecoration": "line-through", "textIndent": "16pt", "borderBottom": "1px dashed #00FF00"}},
                              {"value": "plain"}]},
                   {"cells": [{"value": "45000", "format": "m/d/yyyy"}, {"value": "TRUE"}, {"value": "42.5", "formula": "=SUM(B1:B1)"}, {"value": "b", "formula": "=UNIQUE(A1:A2)"}]},
-                  {"cells": [{"value": "rich", "richText": [{"text": "ri", "style": {"fontWeight": "Bold"}}, {"text": "ch", "style": {"color": "#00FF00"}}]}, null, {"value": "Item", "formula": "=SORT(A1:B1)"}]}]}]}
+                  {"cells": [{"value": "rich", "richText": [{"text": "ri", "style": {"fontWeight": "Bold"}}, {"text": "ch", "style": {"color": "#00FF00"}}]}, null, {"value": "Item", "formula": "=SORT(A1:B1)"}, null, {"value": "b", "formula": "=SORT(A1:A2)"}]}]}]}
                 """);
             var sheet = book.Worksheet("S");
             Assert.Equal((XLDataType.Text, XLDataType.Number, XLDataType.DateTime, XLDataType.Boolean), (sheet.Cell("A1").DataType, sheet.Cell("B1").DataType, sheet.Cell("A2").DataType, sheet.Cell("B2").DataType));
@@ -116,6 +119,8 @@ namespace Spreadsheet.Tests
             Assert.Equal("_xlfn.UNIQUE(A1:A2)", sheet.Cell("D2").FormulaA1);
             Assert.True(sheet.Cell("C3").HasArrayFormula);
             Assert.Equal("_xlfn._xlws.SORT(A1:B1)", sheet.Cell("C3").FormulaA1);
+            // A source of more rows than are left below the formula stays a formula too.
+            Assert.Equal("_xlfn._xlws.SORT(A1:A2)", sheet.Cell("E3").FormulaA1);
 
             var a1 = sheet.Cell("A1").Style;
             Assert.Equal(("Georgia", 14.0, true, true, XLFontUnderlineValues.Single), (a1.Font.FontName, a1.Font.FontSize, a1.Font.Bold, a1.Font.Italic, a1.Font.Underline));
@@ -237,6 +242,28 @@ namespace Spreadsheet.Tests
             Assert.Equal("S!$B$1:$B$2", book.DefinedNames.Single(n => n.Name == "Prices").RefersTo);
             Assert.Equal("S!$A$1:$A$2,T!$C$1:$C$2", book.DefinedNames.Single(n => n.Name == "Both").RefersTo);
             Assert.Equal("S!$A$1", book.Worksheet("T").DefinedNames.Single().RefersTo);
+        }
+
+        [Fact]
+        public void ImageOfALocalAddressIsNotFetched()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            var serve = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                context.Response.OutputStream.Write(TestFiles.Png);
+                context.Response.Close();
+            });
+
+            string json = """{"sheets": [{"name": "S", "rows": [{"cells": [{"image": [{"src": "http://127.0.0.1:PORT/a.png", "height": 20, "width": 30}]}]}]}]}""";
+            Assert.Throws<System.Net.Http.HttpRequestException>(() => SaveXlsx(json.Replace("PORT", port.ToString())).Dispose());
+            Assert.False(serve.IsCompleted);
         }
 
         [Fact]
