@@ -185,7 +185,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             if (isPasteSheet)
             {
                 string transformedPastedRange = TransformReference(op.PastedRange, isRow, isInsert, structIndex, structCount);
-                if (transformedPastedRange == null)
+                if (transformedPastedRange == null && op.PastedRange != null)
                 {
                     pastedRemoved = true;
                 }

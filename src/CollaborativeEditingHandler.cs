@@ -287,14 +287,14 @@ namespace Syncfusion.EJ2.Spreadsheet
                         break;
                     case "cellDelete":
                         {
-                            // These returns leave UpdateAction itself, not just this case, so any
-                            // later operations in the same batch are not applied.
-                            if (string.IsNullOrEmpty(operation.Address)) return;
+                            // These breaks skip only this entry, as in the other cases; later
+                            // operations in the same batch are still applied.
+                            if (string.IsNullOrEmpty(operation.Address)) break;
 
                             // ActiveSheetIndex is checked first here, unlike the address-based
                             // cases.
                             int idxCell = operation.ActiveSheetIndex ?? operation.SheetIndex ?? operation.SheetIdx ?? 0;
-                            if (idxCell < 0 || idxCell >= workbook.Worksheets.Count) return;
+                            if (idxCell < 0 || idxCell >= workbook.Worksheets.Count) break;
 
                             Syncfusion.XlsIO.IWorksheet sheetCell = workbook.Worksheets[idxCell];
                             // ClearContent removes values and formulas but leaves formatting in
@@ -502,10 +502,10 @@ namespace Syncfusion.EJ2.Spreadsheet
 
             if (!string.IsNullOrEmpty(style.FontSize))
             {
-                // "11pt" becomes 11. The number is parsed with the server's current culture, so
-                // "10.5" depends on the decimal separator. A value that does not parse throws
+                // "11pt" becomes 11. The number is parsed with the invariant culture, so "10.5"
+                // is 10.5 whatever the server's culture. A value that does not parse throws
                 // FormatException.
-                cellStyle.Font.Size = double.Parse(style.FontSize.Replace("pt", ""), System.Globalization.CultureInfo.CurrentCulture);
+                cellStyle.Font.Size = double.Parse(style.FontSize.Replace("pt", ""), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             // Any other FontWeight value leaves Bold as it is, and the same holds for FontStyle

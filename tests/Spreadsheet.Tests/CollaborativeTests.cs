@@ -376,10 +376,10 @@ namespace Spreadsheet.Tests
             Assert.Equal((false, 1, true), (sheet.Cell("A2").Style.Font.Bold, sheet.MergedRanges.Count, sheet.ShowGridLines));
             Assert.Equal(new[] { "Data", "Notes" }, saved.Worksheets.Select(s => s.Name));
 
-            // A cellDelete with such a mistake leaves UpdateAction, so the rest of its batch is not applied.
-            Apply("{'action':'cellDelete','address':'A1','activeSheetIndex':9}", "{'action':'cellSave','address':'A5','value':'skipped'}");
-            Apply("{'action':'cellDelete','address':''}", "{'action':'cellSave','address':'A5','value':'skipped'}");
-            Assert.Equal("", Data().Cell("A5").GetString());
+            // A cellDelete with such a mistake is skipped too, and the rest of its batch is applied.
+            Apply("{'action':'cellDelete','address':'A1','activeSheetIndex':9}", "{'action':'cellSave','address':'A5','value':'after'}");
+            Apply("{'action':'cellDelete','address':''}", "{'action':'cellSave','address':'A6','value':'after'}");
+            Assert.Equal(new[] { "Item", "Pen", "Book", "applied", "after", "after" }, Texts(Data(), "A1:A6"));
         }
 
         [Fact]

@@ -194,6 +194,14 @@ namespace Spreadsheet.Tests
         }
 
         [Fact]
+        public void ClipboardWithoutPastedRangeIsKept()
+        {
+            var operation = Assert.Single(Rebase(InsertedRows, "{'action':'clipboard','copySheetIndex':0,'copiedRange':'A5:B5','sheetIndex':0}"));
+            Assert.Equal("A7:B7", operation.CopiedRange);
+            Assert.Null(operation.PastedRange);
+        }
+
+        [Fact]
         public void SortRangeAndFieldsMove()
         {
             var operation = Rebase(InsertedColumns, "{'action':'sorting','range':'A1:D5','sortOptions':{'sortDescriptors':[{'field':'C'},{'field':'A'}]},'sheetIndex':0}")[0];
