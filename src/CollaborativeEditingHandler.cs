@@ -539,8 +539,8 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 string indent = style.TextIndent;
                 float value = 0;
-                if (indent.EndsWith("px")) { float val; if (float.TryParse(indent.Replace("px", ""), out val)) value = val; }
-                else if (indent.EndsWith("pt")) { float val; if (float.TryParse(indent.Replace("pt", ""), out val)) value = val * 1.3333334f; }
+                if (indent.EndsWith("px")) { float val; if (float.TryParse(indent.Replace("px", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) value = val; }
+                else if (indent.EndsWith("pt")) { float val; if (float.TryParse(indent.Replace("pt", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) value = val * 1.3333334f; }
                 
                 // Math.Round uses banker's rounding by default, so 25 pixels gives level 2, not 3.
                 if (value > 0) cellStyle.IndentLevel = (int)Math.Round(value / 10);
