@@ -784,9 +784,9 @@ namespace Syncfusion.EJ2.Spreadsheet
                 if (hasHeight)
                 {
                     worksheet.ShowRow(position, true);
-                    // The height is capped at 409.5. A height that fails to parse leaves the row
-                    // unchanged.
-                    worksheet.SetRowHeightInPixels(position, Math.Min(height, 409.5));
+                    // The height is capped at 546 pixels, the 409.5-point row limit. A height that
+                    // fails to parse leaves the row unchanged.
+                    worksheet.SetRowHeightInPixels(position, Math.Min(height, 546));
                 }
             }
         }

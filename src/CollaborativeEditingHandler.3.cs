@@ -167,16 +167,16 @@ namespace Syncfusion.EJ2.Spreadsheet
             int row = start + 1;
             if (operation.ModelType.Equals("Row", StringComparison.OrdinalIgnoreCase))
             {
-                // Only the start position is checked against Rows.Length or Columns.Length. The
+                // Only the start position is checked against the sheet's last row or column. The
                 // count is passed through unchanged.
-                if (row <= worksheet.Rows.Length)
+                if (row <= workbook.MaxRowCount)
                 {
                     worksheet.DeleteRow(row, count);
                 }
             }
             else if (operation.ModelType.Equals("Column", StringComparison.OrdinalIgnoreCase))
             {
-                if (row <= worksheet.Columns.Length)
+                if (row <= workbook.MaxColumnCount)
                 {
                     worksheet.DeleteColumn(row, count);
                 }
@@ -324,10 +324,10 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 for (int col = start; col <= end; col++)
                 {
-                    // One-based conversion. Indexes beyond Rows.Length or Columns.Length are
+                    // One-based conversion. Indexes beyond the sheet's last row or column are
                     // skipped individually, not rejected as a whole.
                     int displayIndex = col + 1;
-                    if (displayIndex <= worksheet.Columns.Length)
+                    if (displayIndex <= workbook.MaxColumnCount)
                     {
                         worksheet.ShowColumn(displayIndex, visible);
                     }
@@ -338,7 +338,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 for (int row = start; row <= end; row++)
                 {
                     int displayIndex = row + 1;
-                    if (displayIndex <= worksheet.Rows.Length)
+                    if (displayIndex <= workbook.MaxRowCount)
                     {
                         worksheet.ShowRow(displayIndex, visible);
                     }
@@ -629,8 +629,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 ConnectCallback = async (context, cancellationToken) =>
                 {
                     // Every resolved address is tried in order. A connect failure on one address
-                    // disposes the socket and rethrows, so later addresses are not tried after a
-                    // failure.
+                    // disposes the socket and the next address is tried.
                     IPAddress[] addresses = await Dns.GetHostAddressesAsync(context.DnsEndPoint.Host, cancellationToken);
                     foreach (IPAddress address in addresses)
                     {
@@ -647,12 +646,11 @@ namespace Syncfusion.EJ2.Spreadsheet
                         catch
                         {
                             socket.Dispose();
-                            throw;
                         }
                     }
-                    // This is reached when no resolved address is public, or when the host
+                    // This is reached when no resolved public address connects, or when the host
                     // resolves to nothing. The request then fails instead of connecting.
-                    throw new HttpRequestException("The image host does not resolve to a public address.");
+                    throw new HttpRequestException("The image host does not resolve to a public address that connects.");
                 }
             };
         }
@@ -715,9 +713,9 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 picture = FindPictureByPosition(worksheet, operation);
             }
-            // When the id and the position both fail, a sheet with a single picture removes that
-            // picture anyway.
-            if (picture == null && worksheet.Pictures.Count == 1)
+            // When the id fails and the operation gives no position, a sheet with a single picture
+            // removes that picture anyway. A position that matches nothing removes nothing.
+            if (picture == null && worksheet.Pictures.Count == 1 && (operation.ImageTop == null || operation.ImageLeft == null))
             {
                 picture = worksheet.Pictures[0];
             }

@@ -203,7 +203,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
         /// <summary>
         /// Removes one chart. It is found by id first, then by position and size, and as a last
-        /// resort it is the sheet's only chart.
+        /// resort, when no position is given, it is the sheet's only chart.
         /// </summary>
         private void ApplyDeleteChart(SpreadsheetOperation operation)
         {
@@ -232,9 +232,9 @@ namespace Syncfusion.EJ2.Spreadsheet
             IChartShape targetChart = FindChartById(chartWorksheet, chartArgs.Id)
                 ?? FindChartByPosition(chartWorksheet, chartArgs);
 
-            // When nothing matches and the sheet holds exactly one chart, that chart is treated as
-            // the target.
-            if (targetChart == null && chartWorksheet.Charts.Count == 1)
+            // When the id matches nothing, no position is given and the sheet holds exactly one
+            // chart, that chart is treated as the target.
+            if (targetChart == null && chartWorksheet.Charts.Count == 1 && (!chartArgs.Top.HasValue || !chartArgs.Left.HasValue))
                 targetChart = chartWorksheet.Charts[0];
 
             targetChart?.Remove();
@@ -367,12 +367,15 @@ namespace Syncfusion.EJ2.Spreadsheet
 
         private static ExcelDataLabelPosition GetDataLabelPosition(SpreadsheetChartLabelPosition position, SpreadsheetChartType chartType)
         {
+            // Above and Below are for line and scatter charts. Other types take the top or the
+            // base inside the point, and a pie, which has no base position, keeps the automatic one.
+            bool isLineChart = chartType.ToString().Contains("Line") || chartType == SpreadsheetChartType.Scatter;
             switch (position)
             {
                 case SpreadsheetChartLabelPosition.Top:
-                    return ExcelDataLabelPosition.Above;
+                    return isLineChart ? ExcelDataLabelPosition.Above : ExcelDataLabelPosition.Inside;
                 case SpreadsheetChartLabelPosition.Bottom:
-                    return ExcelDataLabelPosition.Below;
+                    return isLineChart ? ExcelDataLabelPosition.Below : chartType == SpreadsheetChartType.Pie ? ExcelDataLabelPosition.Automatic : ExcelDataLabelPosition.InsideBase;
                 case SpreadsheetChartLabelPosition.Middle:
                     return ExcelDataLabelPosition.Center;
                 case SpreadsheetChartLabelPosition.Outer:
@@ -676,7 +679,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     if (refStr.Contains("!"))
                     {
                         string[] sheetSplit = refStr.Split('!');
-                        string sheetName = sheetSplit[0].Replace("'", "");
+                        string sheetName = sheetSplit[0].Trim('\'').Replace("''", "'");
                         cellRef = sheetSplit[1];
                         for (int i = 0; i < workbook.Worksheets.Count; i++)
                         {
@@ -710,7 +713,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 if (formula.Contains("!"))
                 {
                     string[] split = formula.Split('!');
-                    string sheetName = split[0].Replace("'", "");
+                    string sheetName = split[0].Trim('\'').Replace("''", "'");
                     referenceString = split[1];
                     for (int i = 0; i < workbook.Worksheets.Count; i++)
                     {

@@ -180,16 +180,21 @@ namespace Syncfusion.EJ2.Spreadsheet
 
             ApplyInternalPaste(sourceRange, destinationRange, operation.PasteType);
 
-            // Cut is carried out as a paste followed by a full clear of the source. Threaded
-            // comments are deleted cell by cell in addition to that clear.
+            // Cut is carried out as a paste followed by a full clear, threaded comments included,
+            // of each source cell that the pasted cells (the source's size from the destination's
+            // first cell) do not cover, so a block moved onto part of itself keeps what was pasted.
             if (operation.CopiedInfo?.IsCut == true)
             {
-                sourceRange.Clear(ExcelClearOptions.ClearAll);
                 for (int row = sourceRange.Row; row <= sourceRange.LastRow; row++)
                 {
                     for (int col = sourceRange.Column; col <= sourceRange.LastColumn; col++)
                     {
-                        srcSheet[row, col].ThreadedComment?.Delete();
+                        if (srcSheet != destSheet || row < destinationRange.Row || row > destinationRange.Row + sourceRange.LastRow - sourceRange.Row
+                            || col < destinationRange.Column || col > destinationRange.Column + sourceRange.LastColumn - sourceRange.Column)
+                        {
+                            srcSheet[row, col].Clear(ExcelClearOptions.ClearAll);
+                            srcSheet[row, col].ThreadedComment?.Delete();
+                        }
                     }
                 }
             }

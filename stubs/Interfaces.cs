@@ -532,6 +532,8 @@ namespace Syncfusion.XlsIO
         void Close();
         IDataSort CreateDataSorter();
         IFont CreateFont();
+        int MaxColumnCount { get; }
+        int MaxRowCount { get; }
         INames Names { get; }
         void Protect(bool isProtectWindow, bool isProtectContent, string password);
         void SaveAs(Stream stream, string separator);

@@ -122,6 +122,16 @@ namespace Spreadsheet.Tests
             Assert.False(y.TryGetProperty("majorGridLines", out _));
         }
 
+        [Fact]
+        public void InsertChartPutsTopAndBottomLabelsOfColumnsBarsAndPiesWhereTheTypeAllows()
+        {
+            Apply(new[] { "Column", "StackingBar", "Pie" }.Zip(new[] { "Top", "Bottom", "Bottom" }, (type, position) =>
+                Chart.Replace("'Column'", "'" + type + "'").Replace("'title'", "'dataLabelSettings':{'visible':true,'position':'" + position + "'},'title'")).ToArray());
+            var charts = book.Worksheets[0].Charts;
+            Assert.Equal(new[] { ExcelDataLabelPosition.Inside, ExcelDataLabelPosition.InsideBase, ExcelDataLabelPosition.Automatic },
+                Enumerable.Range(0, 3).Select(i => charts[i].Series[0].DataPoints.DefaultDataPoint.DataLabels.Position));
+        }
+
         [Theory]
         [InlineData("'id':'C2'", "First")]
         [InlineData("'id':'other','top':82,'left':190,'height':301,'width':402", "Second")]
@@ -139,6 +149,16 @@ namespace Spreadsheet.Tests
         {
             Apply(Chart, "{'action':'deleteChart','chartArgs':{'id':'other'}}");
             Assert.Empty(Charts());
+        }
+
+        [Fact]
+        public void DeleteKeepsTheOnlyChartAndPictureWhenNeitherIdNorPlaceMatches()
+        {
+            Apply(Chart, "{'action':'insertImage','imageData':'" + PngDataUri + "','imageArgs':{'id':'img1','currentTop':40,'currentLeft':128,'currentHeight':10,'currentWidth':10}}",
+                "{'action':'deleteChart','chartArgs':{'id':'other','top':300,'left':10}}",
+                "{'action':'deleteImage','id':'other','imageTop':200,'imageLeft':128}");
+            var sheet = Opened();
+            Assert.Equal((1, 1), (sheet.GetProperty("chartColl").GetArrayLength(), sheet.GetProperty("imageColl").GetArrayLength()));
         }
 
         [Theory]

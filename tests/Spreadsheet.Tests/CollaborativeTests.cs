@@ -137,10 +137,13 @@ namespace Spreadsheet.Tests
         {
             Apply("{'action':'hideShow','startIndex':1,'endIndex':2,'hide':true}",
                 "{'action':'hideShow','startIndex':0,'endIndex':1,'hide':true,'isCol':true}",
-                "{'action':'hideShow','startIndex':2,'endIndex':2,'hide':false}");
+                "{'action':'hideShow','startIndex':2,'endIndex':2,'hide':false}",
+                "{'action':'hideShow','startIndex':9,'endIndex':9,'hide':true}",
+                "{'action':'hideShow','startIndex':9,'endIndex':9,'hide':true,'isCol':true}");
             var sheet = Data();
             Assert.Equal((true, false), (sheet.Row(2).IsHidden, sheet.Row(3).IsHidden));
             Assert.True(sheet.Column(1).IsHidden && sheet.Column(2).IsHidden);
+            Assert.True(sheet.Row(10).IsHidden && sheet.Column(10).IsHidden);
         }
 
         [Fact]
@@ -166,11 +169,14 @@ namespace Spreadsheet.Tests
             Apply("{'action':'insert','modelType':'Row','index':1,'modelCount':2,'insertType':'Below'}",
                 "{'action':'insert','modelType':'Column','index':0}",
                 "{'action':'delete','modelType':'Row','startIndex':0,'endIndex':0}",
-                "{'action':'delete','modelType':'Column','startIndex':3,'endIndex':3}");
+                "{'action':'delete','modelType':'Column','startIndex':3,'endIndex':3}",
+                "{'action':'resize','index':9,'height':'0'}",
+                "{'action':'delete','modelType':'Row','startIndex':7,'endIndex':7}");
             var sheet = Data();
             Assert.Equal(("Pen", false), (sheet.Cell("B3").GetString(), sheet.Cell("B3").Style.Font.Bold));
             Assert.True(sheet.Cell("B1").Style.Font.Bold && sheet.Cell("B2").Style.Font.Bold);
             Assert.Equal("SUM(C3:C4)", sheet.Cell("C5").FormulaA1);
+            Assert.Equal((true, false), (sheet.Row(9).IsHidden, sheet.Row(10).IsHidden));
         }
 
         [Fact]
@@ -262,6 +268,7 @@ namespace Spreadsheet.Tests
                 "{'action':'clipboard','copiedRange':'B4','pastedRange':'H4','pasteType':'Formulas'}",
                 "{'action':'clipboard','copiedRange':'A1','pastedRange':'I1','pasteType':'Formats'}",
                 "{'action':'clipboard','copiedRange':'A3','pastedRange':'Notes!C1','copiedInfo':{'isCut':true}}",
+                "{'action':'clipboard','copiedRange':'Notes!A1:A2','pastedRange':'Notes!A2','copiedInfo':{'isCut':true}}",
                 "{'action':'clipboard','pastedRange':'J2','isExternalPaste':true,'pastedCellDetails':[{'rowIndex':4,'colIndex':0,'value':'ext','style':{'fontStyle':'Italic'}},{'rowIndex':5,'colIndex':1,'formula':'=1+1'}]}");
             var saved = Saved();
             var sheet = saved.Worksheet("Data");
@@ -271,6 +278,7 @@ namespace Spreadsheet.Tests
             Assert.Equal("SUM(H2:H3)", sheet.Cell("H4").FormulaA1);
             Assert.True(sheet.Cell("I1").IsEmpty() && sheet.Cell("I1").Style.Font.Bold);
             Assert.Equal(("", "Book"), (sheet.Cell("A3").GetString(), saved.Worksheet("Notes").Cell("C1").GetString()));
+            Assert.Equal(new[] { "", "second" }, Texts(saved.Worksheet("Notes"), "A1:A2"));
             Assert.Equal(("ext", true, "1+1"), (sheet.Cell("J2").GetString(), sheet.Cell("J2").Style.Font.Italic, sheet.Cell("K3").FormulaA1));
         }
 
