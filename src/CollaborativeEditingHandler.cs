@@ -397,14 +397,14 @@ namespace Syncfusion.EJ2.Spreadsheet
             int sheetIndex = operation.SheetIndex ?? operation.ActiveSheetIndex ?? operation.SheetIdx ?? 0;
             string address = inputAddress;
 
-            // A sheet-qualified address such as 'Sheet 2'!A1 has its quotes stripped and is
-            // matched by name, ignoring case. If no sheet has that name, the index chosen above is
-            // used instead. If that index is out of range, the worksheet stays null and the
-            // address stays empty.
+            // A sheet-qualified address such as 'Sheet 2'!A1 has its surrounding quotes removed
+            // and doubled quotes unescaped, and is matched by name, ignoring case. If no sheet
+            // has that name, the index chosen above is used instead. If that index is out of
+            // range, the worksheet stays null and the address stays empty.
             if (inputAddress.Contains("!"))
             {
                 string[] splitAddress = inputAddress.Split('!');
-                string sheetName = splitAddress[0].Replace("'", "");
+                string sheetName = splitAddress[0].Trim('\'').Replace("''", "'");
                 address = splitAddress[1];
 
                 for (int i = 0; i < workbook.Worksheets.Count; i++)
