@@ -2,10 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using ClosedXML.Excel;
 using Syncfusion.EJ2.Spreadsheet;
 using Xunit;
@@ -247,23 +244,13 @@ namespace Spreadsheet.Tests
         [Fact]
         public void ImageOfALocalAddressIsNotFetched()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            using var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            var serve = Task.Run(async () =>
+            var (listener, url, served) = TestFiles.Serve(TestFiles.Png);
+            using (listener)
             {
-                var context = await listener.GetContextAsync();
-                context.Response.OutputStream.Write(TestFiles.Png);
-                context.Response.Close();
-            });
-
-            string json = """{"sheets": [{"name": "S", "rows": [{"cells": [{"image": [{"src": "http://127.0.0.1:PORT/a.png", "height": 20, "width": 30}]}]}]}]}""";
-            Assert.Throws<System.Net.Http.HttpRequestException>(() => SaveXlsx(json.Replace("PORT", port.ToString())).Dispose());
-            Assert.False(serve.IsCompleted);
+                string json = """{"sheets": [{"name": "S", "rows": [{"cells": [{"image": [{"src": "URLa.png", "height": 20, "width": 30}]}]}]}]}""";
+                Assert.Throws<System.Net.Http.HttpRequestException>(() => SaveXlsx(json.Replace("URL", url)).Dispose());
+                Assert.False(served.IsCompleted);
+            }
         }
 
         [Fact]

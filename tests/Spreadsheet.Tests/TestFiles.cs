@@ -1,8 +1,11 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Threading.Tasks;
 using ClosedXML.Excel;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -69,6 +72,26 @@ namespace Spreadsheet.Tests
             using var stream = new MemoryStream();
             book.SaveAs(stream);
             return stream.ToArray();
+        }
+
+        /// <summary>
+        /// A listener on a free loopback port that answers its first request with the body; the task ends once it has.
+        /// </summary>
+        internal static (HttpListener Listener, string Url, Task Served) Serve(byte[] body)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            return (listener, url, Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                context.Response.OutputStream.Write(body);
+                context.Response.Close();
+            }));
         }
 
         /// <summary>
