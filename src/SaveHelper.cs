@@ -931,7 +931,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     labelPosition = isLineChart ? ExcelDataLabelPosition.Above : ExcelDataLabelPosition.Inside;
                     break;
                 case SpreadsheetChartLabelPosition.Bottom:
-                    labelPosition = isLineChart ? ExcelDataLabelPosition.Below : ExcelDataLabelPosition.InsideBase;
+                    labelPosition = isLineChart ? ExcelDataLabelPosition.Below : chartType == SpreadsheetChartType.Pie ? ExcelDataLabelPosition.Automatic : ExcelDataLabelPosition.InsideBase;
                     break;
                 case SpreadsheetChartLabelPosition.Outer:
                     labelPosition = isLineChart ? ExcelDataLabelPosition.Above : ExcelDataLabelPosition.Outside;
