@@ -21,8 +21,8 @@ namespace Syncfusion.XlsIO.Implementation
     /// <summary>Reads and writes the file formats other than plain xlsx.</summary>
     internal static class FileFormats
     {
-        private const int XlsMaxRows = 65536;
-        private const int XlsMaxColumns = 256;
+        internal const int XlsMaxRows = 65536;
+        internal const int XlsMaxColumns = 256;
         private static readonly byte[] OleSignature = { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 };
 
         /// <summary>Reads a csv stream split by the separator into a new workbook with one sheet.</summary>

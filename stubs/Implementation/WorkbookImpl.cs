@@ -210,13 +210,13 @@ namespace Syncfusion.XlsIO.Implementation
         /// <summary>Gets the number of columns a sheet can hold: 256 for xls, otherwise 16384.</summary>
         public int MaxColumnCount
         {
-            get { return Version == ExcelVersion.Excel97to2003 ? 256 : 16384; }
+            get { return Version == ExcelVersion.Excel97to2003 ? FileFormats.XlsMaxColumns : XLHelper.MaxColumnNumber; }
         }
 
         /// <summary>Gets the number of rows a sheet can hold: 65536 for xls, otherwise 1048576.</summary>
         public int MaxRowCount
         {
-            get { return Version == ExcelVersion.Excel97to2003 ? 65536 : 1048576; }
+            get { return Version == ExcelVersion.Excel97to2003 ? FileFormats.XlsMaxRows : XLHelper.MaxRowNumber; }
         }
 
         /// <summary>Gets the sheets.</summary>
