@@ -659,7 +659,7 @@ namespace Syncfusion.EJ2.Spreadsheet
         /// Returns false for loopback, unspecified and broadcast addresses, and for the non-public
         /// IPv4 and IPv6 blocks tested below. Everything else counts as public.
         /// </summary>
-        internal static bool IsPublicAddress(IPAddress address)
+        private static bool IsPublicAddress(IPAddress address)
         {
             // An IPv4-mapped IPv6 address is unwrapped first, so a private IPv4 target cannot pass
             // by being written in IPv6 form.
