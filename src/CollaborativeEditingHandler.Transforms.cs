@@ -773,9 +773,9 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 string startRef = cell.Substring(0, colonIndex);
                 string endRef = cell.Substring(colonIndex + 1);
-                string startSheet = startRef.Substring(startRef.LastIndexOf('!') + 1);
-                string endSheet = endRef.Substring(endRef.LastIndexOf('!') + 1);
-                if (!string.Equals(startSheet, endSheet, StringComparison.Ordinal))
+                string startCell = startRef.Substring(startRef.LastIndexOf('!') + 1);
+                string endCell = endRef.Substring(endRef.LastIndexOf('!') + 1);
+                if (!string.Equals(startCell, endCell, StringComparison.Ordinal))
                 {
                     return false;
                 }
@@ -1230,11 +1230,11 @@ namespace Syncfusion.EJ2.Spreadsheet
                 string endRef = address.Substring(colonIndex + 1);
 
                 // Verify both endpoints refer to the same cell before transforming
-                string startSheet = startRef.Contains("!") ? startRef.Substring(startRef.LastIndexOf('!') + 1) : startRef;
-                string endSheet = endRef.Contains("!") ? endRef.Substring(endRef.LastIndexOf('!') + 1) : endRef;
+                string startCell = startRef.Contains("!") ? startRef.Substring(startRef.LastIndexOf('!') + 1) : startRef;
+                string endCell = endRef.Contains("!") ? endRef.Substring(endRef.LastIndexOf('!') + 1) : endRef;
                 // A range whose ends are different cells is returned unchanged; only degenerate
                 // one-cell ranges are shifted here.
-                if (!string.Equals(startSheet, endSheet, StringComparison.Ordinal))
+                if (!string.Equals(startCell, endCell, StringComparison.Ordinal))
                 {
                     return original;
                 }
@@ -1299,8 +1299,8 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 // The range form is rebuilt from the shifted start without its sheet prefix on the
                 // end, so "S!A3:A3" becomes "S!A5:A5" after inserting 2 rows at 2.
-                string endSinglePrefix = address.Substring(address.LastIndexOf('!') + 1);
-                return address + ":" + endSinglePrefix;
+                string endCell = address.Substring(address.LastIndexOf('!') + 1);
+                return address + ":" + endCell;
             }
 
             return address;
