@@ -825,8 +825,8 @@ namespace Syncfusion.EJ2.Spreadsheet
                 {
                     continue;
                 }
-                string op = precedingOp.Action ?? string.Empty;
-                if (!string.Equals(op, "insert", StringComparison.Ordinal) && !string.Equals(op, "delete", StringComparison.Ordinal))
+                string action = precedingOp.Action ?? string.Empty;
+                if (!string.Equals(action, "insert", StringComparison.Ordinal) && !string.Equals(action, "delete", StringComparison.Ordinal))
                 {
                     continue;
                 }
@@ -845,7 +845,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
                 sheetIndex = activeSheet.Value;
                 isRow = string.Equals(structType, "Row", StringComparison.Ordinal);
-                isInsert = string.Equals(op, "insert", StringComparison.Ordinal);
+                isInsert = string.Equals(action, "insert", StringComparison.Ordinal);
 
                 if (isInsert)
                 {
@@ -1078,8 +1078,8 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 return false;
             }
-            string op = operation.Action ?? string.Empty;
-            if (!string.Equals(op, "insert", StringComparison.Ordinal) && !string.Equals(op, "delete", StringComparison.Ordinal))
+            string action = operation.Action ?? string.Empty;
+            if (!string.Equals(action, "insert", StringComparison.Ordinal) && !string.Equals(action, "delete", StringComparison.Ordinal))
             {
                 return false;
             }
@@ -1095,7 +1095,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             sheetIndex = activeSheet.Value;
             isRow = string.Equals(structType, "Row", StringComparison.Ordinal);
-            isInsert = string.Equals(op, "insert", StringComparison.Ordinal);
+            isInsert = string.Equals(action, "insert", StringComparison.Ordinal);
             if (isInsert)
             {
                 if (!operation.Index.HasValue)
