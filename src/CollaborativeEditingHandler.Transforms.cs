@@ -168,8 +168,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             bool copyRemoved = false;
             if (isCopySheet)
             {
-                bool copyChanged = TransformCopiedInfoRange(op, isRow, isInsert, structIndex, structCount, out copyRemoved);
-                changed |= copyChanged;
+                changed |= TransformCopiedInfoRange(op, isRow, isInsert, structIndex, structCount, out copyRemoved);
                 if (copyRemoved)
                 {
                     removeOperation = true;
