@@ -790,7 +790,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
             // When the preceding action is not a row or column insert or delete, only the conflict
             // resolvers above apply and the range-shifting loop is skipped.
-            if (!TryGetStructuralChange(preceding, out int structIndex, out bool isRow, out bool isInsert, out int startIndex, out int count))
+            if (!TryGetStructuralChange(preceding, out int precedingSheet, out bool isRow, out bool isInsert, out int startIndex, out int count))
             {
                 return structuralChanged;
             }
@@ -809,7 +809,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 // --- Clipboard: transform the Copy selection range ---
                 if (string.Equals(action, "clipboard", StringComparison.Ordinal))
                 {
-                    bool cbTransformed = TransformClipboardOperation(op, structIndex, isRow, isInsert, startIndex, count, out bool removeClipboard);
+                    bool cbTransformed = TransformClipboardOperation(op, precedingSheet, isRow, isInsert, startIndex, count, out bool removeClipboard);
                     if (removeClipboard)
                     {
                         target.Operations.RemoveAt(j);
@@ -825,12 +825,12 @@ namespace Syncfusion.EJ2.Spreadsheet
                 // --- ReplaceAll: transform the SelectedRange ---
                 if (string.Equals(action, "replaceAll", StringComparison.Ordinal))
                 {
-                    structuralChanged |= TransformReplaceAllOperation(op, structIndex, isRow, isInsert, startIndex, count);
+                    structuralChanged |= TransformReplaceAllOperation(op, precedingSheet, isRow, isInsert, startIndex, count);
                     continue;
                 }
 
                 // Only transform operations that target the same sheet as the preceding operation.
-                if (!IsSameSheet(op, structIndex))
+                if (!IsSameSheet(op, precedingSheet))
                 {
                     continue;
                 }
@@ -982,11 +982,11 @@ namespace Syncfusion.EJ2.Spreadsheet
                 // is updated, or in RangeActions, where Range is updated; actions in neither set
                 // stay unchanged.
                 string? targetAddress = null;
-                bool isSetter = false;
+                bool isAddressAction = false;
                 if (AddressActions.Contains(action))
                 {
                     targetAddress = op.Address;
-                    isSetter = true;
+                    isAddressAction = true;
                 }
                 else if (RangeActions.Contains(action))
                 {
@@ -1012,7 +1012,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 }
                 else if (newAddress != targetAddress)
                 {
-                    if (isSetter)
+                    if (isAddressAction)
                     {
                         op.Address = newAddress;
                     }
