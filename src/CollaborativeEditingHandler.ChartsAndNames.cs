@@ -169,34 +169,34 @@ namespace Syncfusion.EJ2.Spreadsheet
                 if (!markerVisible)
                     continue;
 
-                var legacySeries = series.SerieFormat;
-                legacySeries.MarkerSize = (int)chartArgs.MarkerSettings.Size;
+                var seriesFormat = series.SerieFormat;
+                seriesFormat.MarkerSize = (int)chartArgs.MarkerSettings.Size;
                 // Shapes without a case here leave the marker style unchanged, while size and
                 // colours are still applied.
                 switch (chartArgs.MarkerSettings.Shape)
                 {
                     case SpreadsheetChartShape.Diamond:
-                        legacySeries.MarkerStyle = ExcelChartMarkerType.Diamond;
+                        seriesFormat.MarkerStyle = ExcelChartMarkerType.Diamond;
                         break;
                     case SpreadsheetChartShape.Triangle:
-                        legacySeries.MarkerStyle = ExcelChartMarkerType.Triangle;
+                        seriesFormat.MarkerStyle = ExcelChartMarkerType.Triangle;
                         break;
                     case SpreadsheetChartShape.Plus:
-                        legacySeries.MarkerStyle = ExcelChartMarkerType.PlusSign;
+                        seriesFormat.MarkerStyle = ExcelChartMarkerType.PlusSign;
                         break;
                     case SpreadsheetChartShape.Circle:
-                        legacySeries.MarkerStyle = ExcelChartMarkerType.Circle;
+                        seriesFormat.MarkerStyle = ExcelChartMarkerType.Circle;
                         break;
                 }
 
                 // A fill colour is used unless IsFilled is explicitly false.
                 if (!string.IsNullOrEmpty(chartArgs.MarkerSettings.Fill) && chartArgs.MarkerSettings.IsFilled != false)
                 {
-                    legacySeries.MarkerBackgroundColor = ExtractColor(chartArgs.MarkerSettings.Fill);
+                    seriesFormat.MarkerBackgroundColor = ExtractColor(chartArgs.MarkerSettings.Fill);
                 }
                 if (chartArgs.MarkerSettings.Border != null && !string.IsNullOrEmpty(chartArgs.MarkerSettings.Border.Color))
                 {
-                    legacySeries.MarkerForegroundColor = ExtractColor(chartArgs.MarkerSettings.Border.Color);
+                    seriesFormat.MarkerForegroundColor = ExtractColor(chartArgs.MarkerSettings.Border.Color);
                 }
             }
         }
