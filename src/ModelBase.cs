@@ -200,13 +200,12 @@ namespace Syncfusion.EJ2.Spreadsheet
             if (openRequest.File != null || !string.IsNullOrEmpty(openRequest.SheetPassword))
             {
                 Workbook workbook = Workbook.Instance;
-                string result = workbook.LoadRequest(openRequest);
-                serializedResult = result;
+                serializedResult = workbook.LoadRequest(openRequest);
                 if (chunkHandle.ChunkSize != 0 && m_memoryCache != null)
                 {
                     if (!string.IsNullOrEmpty(serializedResult) && (!serializedResult.Contains("FileSizeLimitExceeded") && !serializedResult.Contains("DataLimitExceeded") && !serializedResult.Contains("ExternalWorkbook") && !serializedResult.Contains("InCorrectSheetPassword") && !serializedResult.Contains("CorrectSheetPassword") && !serializedResult.Contains("InCorrectPassword") && !serializedResult.Contains("UnsupportedFile")))
                     {
-                        byte[] bytes = Encoding.UTF8.GetBytes(result);
+                        byte[] bytes = Encoding.UTF8.GetBytes(serializedResult);
                         var data = new Dictionary<string, object>();
                         data.Add("chunkTotalCount", bytes.Length);
                         if (m_memoryCache != null)

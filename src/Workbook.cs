@@ -104,8 +104,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             IMemoryCache cache = Instance._cache;
             if (openRequest.File != null || !string.IsNullOrEmpty(openRequest.SheetPassword))
             {
-                var loadResult = Load(openRequest);
-                result = loadResult;
+                result = Load(openRequest);
                 if (chunkHandle.ChunkSize != 0
                     && !string.IsNullOrEmpty(result)
                     && !result.Contains("FileSizeLimitExceeded")
@@ -117,7 +116,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     && !result.Contains("UnsupportedFile")
                     && !result.Contains("NeedPassword"))
                 {
-                    var byteArr = System.Text.Encoding.UTF8.GetBytes(loadResult);
+                    var byteArr = System.Text.Encoding.UTF8.GetBytes(result);
                     var chunkResponse = new Dictionary<string, object>();
                     chunkResponse.Add("chunkTotalCount", byteArr.Length);
 
@@ -367,7 +366,6 @@ namespace Syncfusion.EJ2.Spreadsheet
         private string ProcessWithGuid(OpenRequest openRequest)
         {
             IFormFile requestFile = openRequest.File as IFormFile;
-            string jsonData;
             if (requestFile != null && requestFile.FileName == openRequest.Guid)
             {
                 if (requestFile.ContentType.Contains("cancel") || requestFile.ContentType.Contains("no"))
@@ -393,11 +391,11 @@ namespace Syncfusion.EJ2.Spreadsheet
                         {
                             try
                             {
-                                return jsonData = CreateWorkbook(memStream, openRequest, fileType);
+                                return CreateWorkbook(memStream, openRequest, fileType);
                             }
                             catch (Exception ex)
                             {
-                                return jsonData = CreateWorkbookCatch(ex.Message);
+                                return CreateWorkbookCatch(ex.Message);
                             }
                         }
                     }
@@ -408,7 +406,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     _cache.Remove(openRequest.Guid);
                     if (workbook != null)
                     {
-                        return jsonData = SpreadSheetImport.ProcessWorkBook(workbook, openRequest);
+                        return SpreadSheetImport.ProcessWorkBook(workbook, openRequest);
                     }
                 }
             }
