@@ -277,19 +277,19 @@ namespace Syncfusion.EJ2.Spreadsheet
                         {
                             this.GetResponse(new Uri(fileUrl.ToString()));
                             var inStream = this.stream;
-                            int bufferSize = 40960;
+                            int bytesRead;
                             byte[] buffer = this.bytearray;
                             formFileLength = this.stream.Length;
-                            while ((bufferSize = inStream.Read(buffer, 0, buffer.Length)) > 0)
+                            while ((bytesRead = inStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
-                                memStream.Write(buffer, 0, bufferSize);
+                                memStream.Write(buffer, 0, bytesRead);
                             }
 
                             memStream.Position = 0;
                             string fileNameOrPath = fileUrl.ToString();
-                            string lastfileNameOrDir = fileNameOrPath.Split('.').Last();
-                            if (lastfileNameOrDir == excelExtensionXlsx || lastfileNameOrDir == excelExtensionXLS || lastfileNameOrDir == excelExtensionCSV || lastfileNameOrDir == excelExtensionXLSM || lastfileNameOrDir == excelExtensionXLSB)
-                                reqFileType = lastfileNameOrDir;
+                            string fileExtension = fileNameOrPath.Split('.').Last();
+                            if (fileExtension == excelExtensionXlsx || fileExtension == excelExtensionXLS || fileExtension == excelExtensionCSV || fileExtension == excelExtensionXLSM || fileExtension == excelExtensionXLSB)
+                                reqFileType = fileExtension;
                             else if (string.IsNullOrEmpty(reqFileType))
                                 reqFileType = excelExtensionXlsx;
                         }
