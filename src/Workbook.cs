@@ -275,7 +275,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         try
                         {
-                            this.GetResponse(new Uri(fileUrl.ToString()));
+                            this.GetResponse(new Uri(fileUrl));
                             var inStream = this.stream;
                             int bytesRead;
                             byte[] buffer = this.bytearray;
@@ -286,8 +286,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                             }
 
                             memStream.Position = 0;
-                            string fileNameOrPath = fileUrl.ToString();
-                            string fileExtension = fileNameOrPath.Split('.').Last();
+                            string fileExtension = fileUrl.Split('.').Last();
                             if (fileExtension == excelExtensionXlsx || fileExtension == excelExtensionXLS || fileExtension == excelExtensionCSV || fileExtension == excelExtensionXLSM || fileExtension == excelExtensionXLSB)
                                 reqFileType = fileExtension;
                             else if (string.IsNullOrEmpty(reqFileType))
@@ -300,10 +299,10 @@ namespace Syncfusion.EJ2.Spreadsheet
                     }
                     else if (isFormFile)
                     {
-                        memStream = (openRequest.File as IFormFile).OpenReadStream();
+                        memStream = requestFile.OpenReadStream();
                         if (string.IsNullOrEmpty(reqFileType))
                         {
-                            reqFileType = (openRequest.File as IFormFile).FileName.Split(new char[] { '.' }).Last();
+                            reqFileType = requestFile.FileName.Split(new char[] { '.' }).Last();
                         }
                     }
                     else
