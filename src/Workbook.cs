@@ -104,8 +104,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             IMemoryCache cache = Instance._cache;
             if (openRequest.File != null || !string.IsNullOrEmpty(openRequest.SheetPassword))
             {
-                var loadResult = Load(openRequest);
-                result = loadResult;
+                result = Load(openRequest);
                 if (chunkHandle.ChunkSize != 0
                     && !string.IsNullOrEmpty(result)
                     && !result.Contains("FileSizeLimitExceeded")
@@ -117,7 +116,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     && !result.Contains("UnsupportedFile")
                     && !result.Contains("NeedPassword"))
                 {
-                    var byteArr = System.Text.Encoding.UTF8.GetBytes(loadResult);
+                    var byteArr = System.Text.Encoding.UTF8.GetBytes(result);
                     var chunkResponse = new Dictionary<string, object>();
                     chunkResponse.Add("chunkTotalCount", byteArr.Length);
 
@@ -276,21 +275,20 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         try
                         {
-                            this.GetResponse(new Uri(fileUrl.ToString()));
+                            this.GetResponse(new Uri(fileUrl));
                             var inStream = this.stream;
-                            int bufferSize = 40960;
+                            int bytesRead;
                             byte[] buffer = this.bytearray;
                             formFileLength = this.stream.Length;
-                            while ((bufferSize = inStream.Read(buffer, 0, buffer.Length)) > 0)
+                            while ((bytesRead = inStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
-                                memStream.Write(buffer, 0, bufferSize);
+                                memStream.Write(buffer, 0, bytesRead);
                             }
 
                             memStream.Position = 0;
-                            string fileNameOrPath = fileUrl.ToString();
-                            string lastfileNameOrDir = fileNameOrPath.Split('.').Last();
-                            if (lastfileNameOrDir == excelExtensionXlsx || lastfileNameOrDir == excelExtensionXLS || lastfileNameOrDir == excelExtensionCSV || lastfileNameOrDir == excelExtensionXLSM || lastfileNameOrDir == excelExtensionXLSB)
-                                reqFileType = lastfileNameOrDir;
+                            string fileExtension = fileUrl.Split('.').Last();
+                            if (fileExtension == excelExtensionXlsx || fileExtension == excelExtensionXLS || fileExtension == excelExtensionCSV || fileExtension == excelExtensionXLSM || fileExtension == excelExtensionXLSB)
+                                reqFileType = fileExtension;
                             else if (string.IsNullOrEmpty(reqFileType))
                                 reqFileType = excelExtensionXlsx;
                         }
@@ -301,10 +299,10 @@ namespace Syncfusion.EJ2.Spreadsheet
                     }
                     else if (isFormFile)
                     {
-                        memStream = (openRequest.File as IFormFile).OpenReadStream();
+                        memStream = requestFile.OpenReadStream();
                         if (string.IsNullOrEmpty(reqFileType))
                         {
-                            reqFileType = (openRequest.File as IFormFile).FileName.Split(new char[] { '.' }).Last();
+                            reqFileType = requestFile.FileName.Split(new char[] { '.' }).Last();
                         }
                     }
                     else
@@ -367,7 +365,6 @@ namespace Syncfusion.EJ2.Spreadsheet
         private string ProcessWithGuid(OpenRequest openRequest)
         {
             IFormFile requestFile = openRequest.File as IFormFile;
-            string jsonData;
             if (requestFile != null && requestFile.FileName == openRequest.Guid)
             {
                 if (requestFile.ContentType.Contains("cancel") || requestFile.ContentType.Contains("no"))
@@ -393,11 +390,11 @@ namespace Syncfusion.EJ2.Spreadsheet
                         {
                             try
                             {
-                                return jsonData = CreateWorkbook(memStream, openRequest, fileType);
+                                return CreateWorkbook(memStream, openRequest, fileType);
                             }
                             catch (Exception ex)
                             {
-                                return jsonData = CreateWorkbookCatch(ex.Message);
+                                return CreateWorkbookCatch(ex.Message);
                             }
                         }
                     }
@@ -408,7 +405,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     _cache.Remove(openRequest.Guid);
                     if (workbook != null)
                     {
-                        return jsonData = SpreadSheetImport.ProcessWorkBook(workbook, openRequest);
+                        return SpreadSheetImport.ProcessWorkBook(workbook, openRequest);
                     }
                 }
             }
