@@ -149,9 +149,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 if (cache != null)
                 {
-                    var responseMeta = new Dictionary<string, object>();
-                    bool isPresentInCache = false;
-                    isPresentInCache = cache.TryGetValue(chunkHandle.DocumentId, out responseMeta);
+                    bool isPresentInCache = cache.TryGetValue(chunkHandle.DocumentId, out Dictionary<string, object> responseMeta);
                     if (isPresentInCache)
                     {
                         byte[] chunk = responseMeta["chunk"] as byte[];
@@ -501,7 +499,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             // Use sliding expiration to determine how long a cache entry can be inactive.
-            MemoryCacheEntryOptions cacheExpirationOptions = new MemoryCacheEntryOptions();
+            MemoryCacheEntryOptions cacheExpirationOptions;
             if (slidingExpiration != 0)
                 cacheExpirationOptions = new MemoryCacheEntryOptions().SetSlidingExpiration(TimeSpan.FromSeconds(slidingExpiration));
             else
