@@ -130,13 +130,13 @@ namespace Syncfusion.EJ2.Spreadsheet
                         condition.ColorScale.SetConditionCount(colorscalecolor.Length);
                         // Criteria[0] always takes the last letter and the lowest value, so
                         // reversing the letter order in the enum name reverses the scale.
-                        condition.ColorScale.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colorscalecolor[colorscalecolor.Length - 1].ToString()));
+                        condition.ColorScale.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorscalecolor[colorscalecolor.Length - 1].ToString()));
                         condition.ColorScale.Criteria[0].Type = ConditionValueType.LowestValue;
-                        condition.ColorScale.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colorscalecolor[colorscalecolor.Length - 2].ToString()));
+                        condition.ColorScale.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorscalecolor[colorscalecolor.Length - 2].ToString()));
                         if (colorscalecolor.Length == 3)
                         {
                             condition.ColorScale.Criteria[1].Type = ConditionValueType.Percentile;
-                            condition.ColorScale.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colorscalecolor[0].ToString()));
+                            condition.ColorScale.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorscalecolor[0].ToString()));
                             condition.ColorScale.Criteria[2].Type = ConditionValueType.HighestValue;
                         }
                         else
@@ -183,7 +183,7 @@ namespace Syncfusion.EJ2.Spreadsheet
         /// <summary>
         /// Maps one color-scale letter to its fill. An unknown letter gives white.
         /// </summary>
-        private static string getColorScale(string color)
+        private static string GetColorScale(string color)
         {
             switch (color)
             {
