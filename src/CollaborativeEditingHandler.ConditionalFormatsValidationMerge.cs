@@ -126,17 +126,17 @@ namespace Syncfusion.EJ2.Spreadsheet
                         // three criteria: the lowest value is red, the middle percentile is yellow
                         // and the highest value is green. A two-letter name such as "wr" gives two
                         // criteria, lowest red and highest white.
-                        string colorscalecolor = (conditionType.ToString()).Replace("ColorScale", "").ToLower();
-                        condition.ColorScale.SetConditionCount(colorscalecolor.Length);
+                        string colorLetters = (conditionType.ToString()).Replace("ColorScale", "").ToLower();
+                        condition.ColorScale.SetConditionCount(colorLetters.Length);
                         // Criteria[0] always takes the last letter and the lowest value, so
                         // reversing the letter order in the enum name reverses the scale.
-                        condition.ColorScale.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorscalecolor[colorscalecolor.Length - 1].ToString()));
+                        condition.ColorScale.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorLetters[colorLetters.Length - 1].ToString()));
                         condition.ColorScale.Criteria[0].Type = ConditionValueType.LowestValue;
-                        condition.ColorScale.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorscalecolor[colorscalecolor.Length - 2].ToString()));
-                        if (colorscalecolor.Length == 3)
+                        condition.ColorScale.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorLetters[colorLetters.Length - 2].ToString()));
+                        if (colorLetters.Length == 3)
                         {
                             condition.ColorScale.Criteria[1].Type = ConditionValueType.Percentile;
-                            condition.ColorScale.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorscalecolor[0].ToString()));
+                            condition.ColorScale.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorLetters[0].ToString()));
                             condition.ColorScale.Criteria[2].Type = ConditionValueType.HighestValue;
                         }
                         else
