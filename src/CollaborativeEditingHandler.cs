@@ -293,13 +293,13 @@ namespace Syncfusion.EJ2.Spreadsheet
 
                             // ActiveSheetIndex is checked first here, unlike the address-based
                             // cases.
-                            int idxCell = operation.ActiveSheetIndex ?? operation.SheetIndex ?? operation.SheetIdx ?? 0;
-                            if (idxCell < 0 || idxCell >= workbook.Worksheets.Count) break;
+                            int sheetIndex = operation.ActiveSheetIndex ?? operation.SheetIndex ?? operation.SheetIdx ?? 0;
+                            if (sheetIndex < 0 || sheetIndex >= workbook.Worksheets.Count) break;
 
-                            Syncfusion.XlsIO.IWorksheet sheetCell = workbook.Worksheets[idxCell];
+                            Syncfusion.XlsIO.IWorksheet worksheet = workbook.Worksheets[sheetIndex];
                             // ClearContent removes values and formulas but leaves formatting in
                             // place.
-                            sheetCell.Range[operation.Address].Clear(Syncfusion.XlsIO.ExcelClearOptions.ClearContent);
+                            worksheet.Range[operation.Address].Clear(Syncfusion.XlsIO.ExcelClearOptions.ClearContent);
                         }
                         break;
                     case "addNote":
