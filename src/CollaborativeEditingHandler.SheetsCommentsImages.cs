@@ -101,17 +101,17 @@ namespace Syncfusion.EJ2.Spreadsheet
             IWorksheet activeSheet = workbook.Worksheets[sheetIndex];
             // Client indexes are zero-based and XlsIO rows and columns are one-based. The same
             // value serves as the column number for column inserts.
-            int row = index + 1;
+            int position = index + 1;
             // Below and Right copy the formatting of the neighbouring row or column. Any other
             // value, including a missing one, uses the default formatting.
             ExcelInsertOptions insertOptions = !string.IsNullOrEmpty(operation.InsertType) && (operation.InsertType.Equals("Below", StringComparison.OrdinalIgnoreCase) || operation.InsertType.Equals("Right", StringComparison.OrdinalIgnoreCase)) ? ExcelInsertOptions.FormatAsBefore : ExcelInsertOptions.FormatDefault;
             if (operation.ModelType.Equals("Row", StringComparison.OrdinalIgnoreCase))
             {
-                activeSheet.InsertRow(row, count, insertOptions);
+                activeSheet.InsertRow(position, count, insertOptions);
             }
             else if (operation.ModelType.Equals("Column", StringComparison.OrdinalIgnoreCase))
             {
-                activeSheet.InsertColumn(row, count, insertOptions);
+                activeSheet.InsertColumn(position, count, insertOptions);
             }
         }
 
@@ -164,21 +164,21 @@ namespace Syncfusion.EJ2.Spreadsheet
                 return;
             }
             IWorksheet worksheet = workbook.Worksheets[sheetIndex];
-            int row = start + 1;
+            int position = start + 1;
             if (operation.ModelType.Equals("Row", StringComparison.OrdinalIgnoreCase))
             {
                 // Only the start position is checked against the sheet's last row or column. The
                 // count is passed through unchanged.
-                if (row <= workbook.MaxRowCount)
+                if (position <= workbook.MaxRowCount)
                 {
-                    worksheet.DeleteRow(row, count);
+                    worksheet.DeleteRow(position, count);
                 }
             }
             else if (operation.ModelType.Equals("Column", StringComparison.OrdinalIgnoreCase))
             {
-                if (row <= workbook.MaxColumnCount)
+                if (position <= workbook.MaxColumnCount)
                 {
-                    worksheet.DeleteColumn(row, count);
+                    worksheet.DeleteColumn(position, count);
                 }
             }
         }
