@@ -53,7 +53,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             IConditionalFormats formats = ((IRange)applyRanges).ConditionalFormats;
-            ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)formats).BeginUpdate();
+            formats.BeginUpdate();
             try
             {
                 IConditionalFormat condition = formats.AddCondition();
@@ -126,7 +126,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         // three criteria: the lowest value is red, the middle percentile is yellow
                         // and the highest value is green. A two-letter name such as "wr" gives two
                         // criteria, lowest red and highest white.
-                        string colorLetters = (conditionType.ToString()).Replace("ColorScale", "").ToLower();
+                        string colorLetters = conditionType.ToString().Replace("ColorScale", "").ToLower();
                         condition.ColorScale.SetConditionCount(colorLetters.Length);
                         // Criteria[0] always takes the last letter and the lowest value, so
                         // reversing the letter order in the enum name reverses the scale.
@@ -176,7 +176,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             finally
             {
-                ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)formats).EndUpdate();
+                formats.EndUpdate();
             }
         }
 
@@ -489,7 +489,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             IDataValidation dataValidation = worksheet.Range[rangeAddress].DataValidation;
-            ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)dataValidation).BeginUpdate();
+            dataValidation.BeginUpdate();
             try
             {
                 // The current culture's list separator decides how plain list values are split in
@@ -498,7 +498,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             finally
             {
-                ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)dataValidation).EndUpdate();
+                dataValidation.EndUpdate();
             }
         }
 

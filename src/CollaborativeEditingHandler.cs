@@ -71,7 +71,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 range.RichText.Text = plainText.ToString();
 
                                 Syncfusion.XlsIO.IRichTextString richTextString = range.RichText;
-                                Syncfusion.XlsIO.IFont baseFont = ((Syncfusion.XlsIO.IExtendedFormat)range.CellStyle).Font;
+                                Syncfusion.XlsIO.IFont baseFont = range.CellStyle.Font;
                                 int currentIndex = 0;
                                 foreach (RichTextModel rt in operation.RichText)
                                 {
@@ -132,7 +132,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                             if (worksheet != null && !string.IsNullOrEmpty(rangeAddress) && operation.Wrap.HasValue)
                             {
                                 Syncfusion.XlsIO.IRange range = worksheet.Range[rangeAddress];
-                                ((Syncfusion.XlsIO.IExtendedFormat)range.CellStyle).WrapText = operation.Wrap.Value;
+                                range.CellStyle.WrapText = operation.Wrap.Value;
                             }
                         }
                         break;
