@@ -700,9 +700,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             else if (operation.Format.Contains("$") && !operation.Format.Contains("\"$\"") && !operation.Format.Contains("[$"))
             {
-                range.NumberFormat = operation.Format.Contains("\"")
-                    ? operation.Format.Replace("$", "\"$\"")
-                    : operation.Format.Replace("$", "\"$\"");
+                range.NumberFormat = operation.Format.Replace("$", "\"$\"");
             }
             else
             {
