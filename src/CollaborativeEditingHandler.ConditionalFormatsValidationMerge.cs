@@ -53,7 +53,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             IConditionalFormats formats = ((IRange)applyRanges).ConditionalFormats;
-            ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)formats).BeginUpdate();
+            formats.BeginUpdate();
             try
             {
                 IConditionalFormat condition = formats.AddCondition();
@@ -126,17 +126,17 @@ namespace Syncfusion.EJ2.Spreadsheet
                         // three criteria: the lowest value is red, the middle percentile is yellow
                         // and the highest value is green. A two-letter name such as "wr" gives two
                         // criteria, lowest red and highest white.
-                        string colorscalecolor = (conditionType.ToString()).Replace("ColorScale", "").ToLower();
-                        condition.ColorScale.SetConditionCount(colorscalecolor.Length);
+                        string colorLetters = conditionType.ToString().Replace("ColorScale", "").ToLower();
+                        condition.ColorScale.SetConditionCount(colorLetters.Length);
                         // Criteria[0] always takes the last letter and the lowest value, so
                         // reversing the letter order in the enum name reverses the scale.
-                        condition.ColorScale.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colorscalecolor[colorscalecolor.Length - 1].ToString()));
+                        condition.ColorScale.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorLetters[colorLetters.Length - 1].ToString()));
                         condition.ColorScale.Criteria[0].Type = ConditionValueType.LowestValue;
-                        condition.ColorScale.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colorscalecolor[colorscalecolor.Length - 2].ToString()));
-                        if (colorscalecolor.Length == 3)
+                        condition.ColorScale.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorLetters[colorLetters.Length - 2].ToString()));
+                        if (colorLetters.Length == 3)
                         {
                             condition.ColorScale.Criteria[1].Type = ConditionValueType.Percentile;
-                            condition.ColorScale.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colorscalecolor[0].ToString()));
+                            condition.ColorScale.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colorLetters[0].ToString()));
                             condition.ColorScale.Criteria[2].Type = ConditionValueType.HighestValue;
                         }
                         else
@@ -176,14 +176,14 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             finally
             {
-                ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)formats).EndUpdate();
+                formats.EndUpdate();
             }
         }
 
         /// <summary>
         /// Maps one color-scale letter to its fill. An unknown letter gives white.
         /// </summary>
-        private static string getColorScale(string color)
+        private static string GetColorScale(string color)
         {
             switch (color)
             {
@@ -489,7 +489,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             IDataValidation dataValidation = worksheet.Range[rangeAddress].DataValidation;
-            ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)dataValidation).BeginUpdate();
+            dataValidation.BeginUpdate();
             try
             {
                 // The current culture's list separator decides how plain list values are split in
@@ -498,7 +498,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             finally
             {
-                ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)dataValidation).EndUpdate();
+                dataValidation.EndUpdate();
             }
         }
 

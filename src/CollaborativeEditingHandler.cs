@@ -71,7 +71,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 range.RichText.Text = plainText.ToString();
 
                                 Syncfusion.XlsIO.IRichTextString richTextString = range.RichText;
-                                Syncfusion.XlsIO.IFont baseFont = ((Syncfusion.XlsIO.IExtendedFormat)range.CellStyle).Font;
+                                Syncfusion.XlsIO.IFont baseFont = range.CellStyle.Font;
                                 int currentIndex = 0;
                                 foreach (RichTextModel rt in operation.RichText)
                                 {
@@ -132,7 +132,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                             if (worksheet != null && !string.IsNullOrEmpty(rangeAddress) && operation.Wrap.HasValue)
                             {
                                 Syncfusion.XlsIO.IRange range = worksheet.Range[rangeAddress];
-                                ((Syncfusion.XlsIO.IExtendedFormat)range.CellStyle).WrapText = operation.Wrap.Value;
+                                range.CellStyle.WrapText = operation.Wrap.Value;
                             }
                         }
                         break;
@@ -293,13 +293,13 @@ namespace Syncfusion.EJ2.Spreadsheet
 
                             // ActiveSheetIndex is checked first here, unlike the address-based
                             // cases.
-                            int idxCell = operation.ActiveSheetIndex ?? operation.SheetIndex ?? operation.SheetIdx ?? 0;
-                            if (idxCell < 0 || idxCell >= workbook.Worksheets.Count) break;
+                            int sheetIndex = operation.ActiveSheetIndex ?? operation.SheetIndex ?? operation.SheetIdx ?? 0;
+                            if (sheetIndex < 0 || sheetIndex >= workbook.Worksheets.Count) break;
 
-                            Syncfusion.XlsIO.IWorksheet sheetCell = workbook.Worksheets[idxCell];
+                            Syncfusion.XlsIO.IWorksheet worksheet = workbook.Worksheets[sheetIndex];
                             // ClearContent removes values and formulas but leaves formatting in
                             // place.
-                            sheetCell.Range[operation.Address].Clear(Syncfusion.XlsIO.ExcelClearOptions.ClearContent);
+                            worksheet.Range[operation.Address].Clear(Syncfusion.XlsIO.ExcelClearOptions.ClearContent);
                         }
                         break;
                     case "addNote":
@@ -700,9 +700,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             else if (operation.Format.Contains("$") && !operation.Format.Contains("\"$\"") && !operation.Format.Contains("[$"))
             {
-                range.NumberFormat = operation.Format.Contains("\"")
-                    ? operation.Format.Replace("$", "\"$\"")
-                    : operation.Format.Replace("$", "\"$\"");
+                range.NumberFormat = operation.Format.Replace("$", "\"$\"");
             }
             else
             {
