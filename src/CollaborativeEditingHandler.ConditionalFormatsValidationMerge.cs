@@ -53,7 +53,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             IConditionalFormats formats = ((IRange)applyRanges).ConditionalFormats;
-            formats.BeginUpdate();
+            ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)formats).BeginUpdate();
             try
             {
                 IConditionalFormat condition = formats.AddCondition();
@@ -176,7 +176,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             finally
             {
-                formats.EndUpdate();
+                ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)formats).EndUpdate();
             }
         }
 
@@ -489,7 +489,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             IDataValidation dataValidation = worksheet.Range[rangeAddress].DataValidation;
-            dataValidation.BeginUpdate();
+            ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)dataValidation).BeginUpdate();
             try
             {
                 // The current culture's list separator decides how plain list values are split in
@@ -498,7 +498,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             finally
             {
-                dataValidation.EndUpdate();
+                ((Syncfusion.XlsIO.Interfaces.IOptimizedUpdate)dataValidation).EndUpdate();
             }
         }
 
