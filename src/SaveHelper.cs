@@ -291,12 +291,12 @@ namespace Syncfusion.EJ2.Spreadsheet
             var columns = sheet.Columns;
             if (columns != null)
             {
-                var count1 = columns.Count;
-                if (isXls && count1 > 256)
+                var columnsCount = columns.Count;
+                if (isXls && columnsCount > 256)
                 {
-                    count1 = 256;
+                    columnsCount = 256;
                 }
-                for (int j = 0; j < count1; j++)
+                for (int j = 0; j < columnsCount; j++)
                 {
                     ColumnModel column = columns[j];
                     if (column != null)
@@ -433,51 +433,51 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 IRichTextString richTextString = xlRange.RichText;
                                 IFont baseFont = xlRange.CellStyle.Font;
                                 int startIndex = 0;
-                                foreach (RichTextModel obj in cell.RichText)
+                                foreach (RichTextModel textRun in cell.RichText)
                                 {
-                                    if (!string.IsNullOrEmpty(obj.Text))
+                                    if (!string.IsNullOrEmpty(textRun.Text))
                                     {
                                         font = workbook.CreateFont();
-                                        if (obj.Style != null)
+                                        if (textRun.Style != null)
                                         {
-                                            font.Superscript = (obj.Style.VerticalAlign == SpreadsheetVerticalAlign.Super);
-                                            font.Subscript = (obj.Style.VerticalAlign == SpreadsheetVerticalAlign.Sub);
-                                            font.Bold = (obj.Style.FontWeight == SpreadsheetFontStyle.Bold);
-                                            font.Italic = (obj.Style.FontStyle == SpreadsheetFontStyle.Italic);
-                                            if (!string.IsNullOrEmpty(obj.Style.Color))
+                                            font.Superscript = (textRun.Style.VerticalAlign == SpreadsheetVerticalAlign.Super);
+                                            font.Subscript = (textRun.Style.VerticalAlign == SpreadsheetVerticalAlign.Sub);
+                                            font.Bold = (textRun.Style.FontWeight == SpreadsheetFontStyle.Bold);
+                                            font.Italic = (textRun.Style.FontStyle == SpreadsheetFontStyle.Italic);
+                                            if (!string.IsNullOrEmpty(textRun.Style.Color))
                                             {
-                                                font.RGBColor = ExtractColor(obj.Style.Color);
+                                                font.RGBColor = ExtractColor(textRun.Style.Color);
                                             }
-                                            if (!string.IsNullOrEmpty(obj.Style.FontFamily))
+                                            if (!string.IsNullOrEmpty(textRun.Style.FontFamily))
                                             {
-                                                font.FontName = obj.Style.FontFamily;
+                                                font.FontName = textRun.Style.FontFamily;
                                             }
-                                            font.FontName = string.IsNullOrEmpty(obj.Style.FontFamily) ? "Calibri" : obj.Style.FontFamily;
-                                            if (string.IsNullOrEmpty(obj.Style.FontSize))
+                                            font.FontName = string.IsNullOrEmpty(textRun.Style.FontFamily) ? "Calibri" : textRun.Style.FontFamily;
+                                            if (string.IsNullOrEmpty(textRun.Style.FontSize))
                                             {
                                                 font.Size = 11.0;
                                             }
                                             else
                                             {
-                                                if (double.TryParse(obj.Style.FontSize.Replace("pt", ""), out var size))
+                                                if (double.TryParse(textRun.Style.FontSize.Replace("pt", ""), out var size))
                                                 {
                                                     font.Size = size;
                                                 }
                                             }
-                                            if (!string.IsNullOrEmpty(obj.Style.TextDecoration))
+                                            if (!string.IsNullOrEmpty(textRun.Style.TextDecoration))
                                             {
-                                                if (obj.Style.TextDecoration.Contains("underline"))
+                                                if (textRun.Style.TextDecoration.Contains("underline"))
                                                 {
                                                     font.Underline = ExcelUnderline.Single;
                                                 }
-                                                if (obj.Style.TextDecoration.Contains("line-through"))
+                                                if (textRun.Style.TextDecoration.Contains("line-through"))
                                                 {
                                                     font.Strikethrough = true;
                                                 }
                                             }
                                         }
-                                        richTextString.SetFont(startIndex, startIndex + obj.Text.Length - 1, font);
-                                        startIndex += obj.Text.Length;
+                                        richTextString.SetFont(startIndex, startIndex + textRun.Text.Length - 1, font);
+                                        startIndex += textRun.Text.Length;
                                     }
                                 }
                             }
@@ -503,12 +503,12 @@ namespace Syncfusion.EJ2.Spreadsheet
                             }
                             if (cell.RowSpan > 1 || cell.ColSpan > 1)
                             {
-                                var ar = rIdx + 1;
+                                var firstRow = rIdx + 1;
                                 var ac = cIdx + 1;
-                                var fRow = ColNameFromIndex(cIdx + 1);
-                                var tRow = cell.ColSpan > 1 ? ColNameFromIndex(cIdx + cell.ColSpan) : fRow;
-                                var lc = cell.RowSpan > 1 ? rIdx + cell.RowSpan : ar;
-                                var rangeAddress = fRow + ar + ":" + tRow + lc;
+                                var firstColumn = ColNameFromIndex(cIdx + 1);
+                                var lastColumn = cell.ColSpan > 1 ? ColNameFromIndex(cIdx + cell.ColSpan) : firstColumn;
+                                var lastRow = cell.RowSpan > 1 ? rIdx + cell.RowSpan : firstRow;
+                                var rangeAddress = firstColumn + firstRow + ":" + lastColumn + lastRow;
                                 if (!mergeRanges.ContainsKey(index))
                                 {
                                     mergeRanges[index] = new List<string>();
@@ -1019,10 +1019,10 @@ namespace Syncfusion.EJ2.Spreadsheet
         }
         private void UpdateFilter(int index)
         {
-            var filterCollection = spreadData.FilterCollection.Count;
+            var filterCount = spreadData.FilterCollection.Count;
             SpreadsheetFilterCollectionModel filter;
             var isXls = saveSettings.SaveType == SaveType.Xls;
-            for (int indx = 0; indx < filterCollection; indx++)
+            for (int indx = 0; indx < filterCount; indx++)
             {
                 if (spreadData.FilterCollection[indx].sheetIndex == index)
                 {
@@ -1092,7 +1092,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             if (spreadData.SortCollection != null && worksheet.AutoFilters.FilterRange != null)
             {
-                for (int i = spreadData.SortCollection.Count, j = 0; j < i; j++)
+                for (int sortCount = spreadData.SortCollection.Count, j = 0; j < sortCount; j++)
                 {
                     var datasorter = worksheet.AutoFilters.DataSorter;
                     if (index == spreadData.SortCollection[j].sheetIndex)
@@ -1273,15 +1273,15 @@ namespace Syncfusion.EJ2.Spreadsheet
                 ranges = UpdateXLSRange(ranges);
             }
 
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             string[] cfList = GetCFValue(input);
             string firstValue = string.IsNullOrEmpty(cfList[0]) ? string.Empty : cfList[0];
             string secondValue = cfList.Length > 1 ? (string.IsNullOrEmpty(cfList[1]) ? "" : cfList[1]) : "";
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             string[] cfColors = new string[] { "redft", "redf", "yellowft", "greenft", "redt" };
@@ -1377,12 +1377,12 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 ranges = UpdateXLSRange(ranges);
             }
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             string[] cfColors = { "redft", "redf", "yellowft", "greenft", "redt" };
@@ -1504,12 +1504,12 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 ranges = UpdateXLSRange(ranges);
             }
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             conditionFormat.FormatType = excelCFType;
@@ -1527,10 +1527,10 @@ namespace Syncfusion.EJ2.Spreadsheet
             conditionFormats.EndUpdate();
         }
 
-        private static ExcelIconSetType GetIconSet(SpreadsheetConditionalFormatType colors)
+        private static ExcelIconSetType GetIconSet(SpreadsheetConditionalFormatType type)
         {
             var iconSetType = ExcelIconSetType.ThreeArrows;
-            switch (colors)
+            switch (type)
             {
                 case SpreadsheetConditionalFormatType.ThreeArrows:
                     iconSetType = ExcelIconSetType.ThreeArrows;
@@ -1604,12 +1604,12 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 ranges = UpdateXLSRange(ranges);
             }
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             conditionFormat.FormatType = excelCFType;
@@ -1632,10 +1632,10 @@ namespace Syncfusion.EJ2.Spreadsheet
             conditionFormats.EndUpdate();
         }
 
-        private static string GetDataBar(SpreadsheetConditionalFormatType colorChar)
+        private static string GetDataBar(SpreadsheetConditionalFormatType type)
         {
             string color = "";
-            switch (colorChar)
+            switch (type)
             {
                 case Syncfusion.EJ2.Spreadsheet.SpreadsheetConditionalFormatType.GreenDataBar:
                     color = "#63be7b";
@@ -2361,17 +2361,17 @@ namespace Syncfusion.EJ2.Spreadsheet
 
         private static string ColNameFromIndex(int index)
         {
-            var str = "";
-            decimal num = index;
-            while (num > decimal.Zero)
+            var name = "";
+            decimal number = index;
+            while (number > decimal.Zero)
             {
-                var num2 = (num - decimal.One) % new decimal(26);
-                var ch = (char)(num2 + new decimal(65));
-                var ch2 = ch;
-                str = string.Concat(ch2, str);
-                num = (num - (num2 + decimal.One)) / new decimal(26);
+                var remainder = (number - decimal.One) % new decimal(26);
+                var letter = (char)(remainder + new decimal(65));
+                var ch2 = letter;
+                name = string.Concat(ch2, name);
+                number = (number - (remainder + decimal.One)) / new decimal(26);
             }
-            return str;
+            return name;
         }
 
         private string GetCellAddress(int rowIndex, int colIndex)
@@ -2393,8 +2393,8 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 range = range.Contains("!") ? range.Split('!')[1] : range;
                 range = !(range.Contains(":")) ? range + ":" + range : range;
-                Regex R = new Regex("^(?=.*[a-zA-Z])(?=.*\\d)");
-                if (!R.IsMatch(range))
+                Regex letterAndDigit = new Regex("^(?=.*[a-zA-Z])(?=.*\\d)");
+                if (!letterAndDigit.IsMatch(range))
                 {
                     string[] splittedRanges = range.Split(':');
                     range = !Regex.IsMatch(range, @"\d") ? (splittedRanges[0] + "1:" + splittedRanges[1] + "1") : ("A" + splittedRanges[0] + ":A" + splittedRanges[1]);
