@@ -735,7 +735,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                             var exclamationIndex = chartModel.Range.LastIndexOf('!');
                             if (exclamationIndex > 0)
                             {
-                                ws = workbook.Worksheets[getSheetIndex(chartModel.Range.Substring(0, exclamationIndex))];
+                                ws = workbook.Worksheets[GetSheetIndex(chartModel.Range.Substring(0, exclamationIndex))];
                                 rng = chartModel.Range.Substring(exclamationIndex + 1);
                             }
                             else
@@ -1616,13 +1616,13 @@ namespace Syncfusion.EJ2.Spreadsheet
             var con = conditionFormat.ColorScale;
             colors = colors.Replace("ColorScale", "").ToLower();
             con.SetConditionCount(colors.Length);
-            con.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colors[colors.Length - 1].ToString()));
+            con.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colors[colors.Length - 1].ToString()));
             con.Criteria[0].Type = Syncfusion.XlsIO.ConditionValueType.LowestValue;
-            con.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colors[colors.Length - 2].ToString()));
+            con.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colors[colors.Length - 2].ToString()));
             if (colors.Length == 3)
             {
                 con.Criteria[1].Type = Syncfusion.XlsIO.ConditionValueType.Percentile;
-                con.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colors[0].ToString()));
+                con.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colors[0].ToString()));
                 con.Criteria[2].Type = Syncfusion.XlsIO.ConditionValueType.HighestValue;
             }
             else
@@ -1659,7 +1659,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             return color;
         }
 
-        private static string getColorScale(string colorChar)
+        private static string GetColorScale(string colorChar)
         {
             string color = "";
             switch (colorChar)
@@ -2288,7 +2288,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 foreach (var name in spreadData.DefinedNames)
                 {
                     if (name.Scope != "Workbook")
-                        nameSheet = workbook.Worksheets[getSheetIndex(name.Scope)];
+                        nameSheet = workbook.Worksheets[GetSheetIndex(name.Scope)];
                     var reference = name.RefersTo.Split(new string[] { "!" }, StringSplitOptions.None);
                     if (reference.Length < 2)
                     {
@@ -2298,17 +2298,17 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         var sheetName = reference[0].Contains("=") ? (reference[0].Split(new string[] { "=" }, StringSplitOptions.None))[1] : reference[0];
                         if (name.Scope == "Workbook")
-                            workbook.Names.Add(name.Name, workbook.Worksheets[getSheetIndex(sheetName)].Range[reference[1]]);
+                            workbook.Names.Add(name.Name, workbook.Worksheets[GetSheetIndex(sheetName)].Range[reference[1]]);
                         else
-                            nameSheet.Names.Add(name.Name, workbook.Worksheets[getSheetIndex(sheetName)].Range[reference[1]]);
+                            nameSheet.Names.Add(name.Name, workbook.Worksheets[GetSheetIndex(sheetName)].Range[reference[1]]);
                     }
                     else
                     {
-                        IRanges ranges = workbook.Worksheets[getSheetIndex(reference[0].TrimStart('='))].CreateRangesCollection();
+                        IRanges ranges = workbook.Worksheets[GetSheetIndex(reference[0].TrimStart('='))].CreateRangesCollection();
                         var refers = name.RefersTo.Split(new string[] { "," }, StringSplitOptions.None);
                         for (int i = 0; i < refers.Length; i++)
                         {
-                            var rng = workbook.Worksheets[getSheetIndex(refers[i].Split('!')[0].TrimStart('='))].Range[refers[i].Split(new string[] { "!" }, StringSplitOptions.None)[1]];
+                            var rng = workbook.Worksheets[GetSheetIndex(refers[i].Split('!')[0].TrimStart('='))].Range[refers[i].Split(new string[] { "!" }, StringSplitOptions.None)[1]];
                             ranges.Add(rng);
                         }
                         if (name.Scope == "Workbook")
@@ -2320,7 +2320,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
         }
 
-        private int getSheetIndex(string sheetname)
+        private int GetSheetIndex(string sheetname)
         {
             sheetname = sheetname.Trim('\'').Replace("''", "'");
             int index = 0, length = workbook.Worksheets.Count;
