@@ -504,7 +504,6 @@ namespace Syncfusion.EJ2.Spreadsheet
                             if (cell.RowSpan > 1 || cell.ColSpan > 1)
                             {
                                 var firstRow = rIdx + 1;
-                                var ac = cIdx + 1;
                                 var firstColumn = ColNameFromIndex(cIdx + 1);
                                 var lastColumn = cell.ColSpan > 1 ? ColNameFromIndex(cIdx + cell.ColSpan) : firstColumn;
                                 var lastRow = cell.RowSpan > 1 ? rIdx + cell.RowSpan : firstRow;
@@ -1099,11 +1098,11 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         if (spreadData.SortCollection[j].order == "Ascending")
                         {
-                            var sortcolumn = datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Ascending);
+                            datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Ascending);
                         }
                         else
                         {
-                            var sortcolumn = datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Descending);
+                            datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Descending);
                         }
                         datasorter.Sort();
                     }
@@ -1805,8 +1804,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         }
                     }
                     Stream stream = new System.IO.MemoryStream(imageBytes);
-                    var start = 1;
-                    var pic = worksheet.Pictures.AddPicture(rIdx > 0 ? rIdx : start, cIdx > 0 ? cIdx : start, Image.FromStream(stream));
+                    var pic = worksheet.Pictures.AddPicture(rIdx > 0 ? rIdx : 1, cIdx > 0 ? cIdx : 1, Image.FromStream(stream));
                     pic.Height = (int)Math.Round(img.Height);
                     pic.Width = (int)Math.Round(img.Width);
                     pic.Left = (int)Math.Round(img.Left);
@@ -2367,8 +2365,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 var remainder = (number - decimal.One) % new decimal(26);
                 var letter = (char)(remainder + new decimal(65));
-                var ch2 = letter;
-                name = string.Concat(ch2, name);
+                name = string.Concat(letter, name);
                 number = (number - (remainder + decimal.One)) / new decimal(26);
             }
             return name;
@@ -2420,10 +2417,9 @@ namespace Syncfusion.EJ2.Spreadsheet
         private int GetColumnIndex(string column)
         {
             int sum = 0;
-            string alpha = column;
-            for (int i = 0; i < alpha.Length; i++)
+            for (int i = 0; i < column.Length; i++)
             {
-                char c = alpha[i];
+                char c = column[i];
                 sum *= 26;
                 sum += (c - 'A') + 1;
             }
