@@ -287,7 +287,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 worksheet.FirstVisibleColumn = topRow.Column - 1;
                 worksheet.FirstVisibleRow = topRow.Row - 1;
             }
-            worksheet.StandardHeight = (worksheet as IParentApplication).Application.ConvertUnits(sheet.StandardHeight, MeasureUnits.Pixel, MeasureUnits.Point);
+            worksheet.StandardHeight = worksheet.Application.ConvertUnits(sheet.StandardHeight, MeasureUnits.Pixel, MeasureUnits.Point);
             var columns = sheet.Columns;
             if (columns != null)
             {
@@ -315,7 +315,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         }
                         if (column.Validation != null)
                         {
-                            var dataValidation = (worksheet.MigrantRange as IRange)[1, j + 1].EntireColumn.DataValidation;
+                            var dataValidation = worksheet.MigrantRange[1, j + 1].EntireColumn.DataValidation;
                             dataValidation.BeginUpdate();
                             UpdateCellValidation(dataValidation, column.Validation, this.spreadData.ListSeparator, workbook);
                             dataValidation.EndUpdate();
@@ -332,7 +332,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         foreach (var rangeVal in range)
                         {
-                            var dataValidation = (worksheet.MigrantRange as IRange)[rangeVal].DataValidation;
+                            var dataValidation = worksheet.MigrantRange[rangeVal].DataValidation;
                             dataValidation.BeginUpdate();
                             UpdateCellValidation(dataValidation, validation, this.spreadData.ListSeparator, workbook);
                             dataValidation.EndUpdate();
@@ -625,11 +625,11 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 if (sheet.State == SheetModelState.Hidden)
                 {
-                    (worksheet as ITabSheet).Visibility = WorksheetVisibility.Hidden;
+                    worksheet.Visibility = WorksheetVisibility.Hidden;
                 }
                 else if (sheet.State == SheetModelState.VeryHidden)
                 {
-                    (worksheet as ITabSheet).Visibility = WorksheetVisibility.StrongHidden;
+                    worksheet.Visibility = WorksheetVisibility.StrongHidden;
                 }
             }
         }
@@ -776,7 +776,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                             var categoryRng = category.Contains("!") ? category.Substring(category.IndexOf('!') + 1) : category;
                                             categoryCollection.Add(ws.Range[categoryRng]);
                                         }
-                                        chart.PrimaryCategoryAxis.CategoryLabels = (categoryCollection as IRange);
+                                        chart.PrimaryCategoryAxis.CategoryLabels = categoryCollection;
                                     }
                                 }
                                 else
@@ -2310,9 +2310,9 @@ namespace Syncfusion.EJ2.Spreadsheet
                             ranges.Add(rng);
                         }
                         if (name.Scope == "Workbook")
-                            workbook.Names.Add(name.Name, ranges as IRange);
+                            workbook.Names.Add(name.Name, ranges);
                         else
-                            nameSheet.Names.Add(name.Name, ranges as IRange);
+                            nameSheet.Names.Add(name.Name, ranges);
                     }
                 }
             }
@@ -2349,7 +2349,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 filename = filename.Substring(0, idx);
             }
-            return filename.ToString() + fileExtension;
+            return filename + fileExtension;
         }
 
         private string GetFileExtension()
