@@ -287,16 +287,16 @@ namespace Syncfusion.EJ2.Spreadsheet
                 worksheet.FirstVisibleColumn = topRow.Column - 1;
                 worksheet.FirstVisibleRow = topRow.Row - 1;
             }
-            worksheet.StandardHeight = (worksheet as IParentApplication).Application.ConvertUnits(sheet.StandardHeight, MeasureUnits.Pixel, MeasureUnits.Point);
+            worksheet.StandardHeight = worksheet.Application.ConvertUnits(sheet.StandardHeight, MeasureUnits.Pixel, MeasureUnits.Point);
             var columns = sheet.Columns;
             if (columns != null)
             {
-                var count1 = columns.Count;
-                if (isXls && count1 > 256)
+                var columnsCount = columns.Count;
+                if (isXls && columnsCount > 256)
                 {
-                    count1 = 256;
+                    columnsCount = 256;
                 }
-                for (int j = 0; j < count1; j++)
+                for (int j = 0; j < columnsCount; j++)
                 {
                     ColumnModel column = columns[j];
                     if (column != null)
@@ -315,7 +315,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         }
                         if (column.Validation != null)
                         {
-                            var dataValidation = (worksheet.MigrantRange as IRange)[1, j + 1].EntireColumn.DataValidation;
+                            var dataValidation = worksheet.MigrantRange[1, j + 1].EntireColumn.DataValidation;
                             dataValidation.BeginUpdate();
                             UpdateCellValidation(dataValidation, column.Validation, this.spreadData.ListSeparator, workbook);
                             dataValidation.EndUpdate();
@@ -332,7 +332,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         foreach (var rangeVal in range)
                         {
-                            var dataValidation = (worksheet.MigrantRange as IRange)[rangeVal].DataValidation;
+                            var dataValidation = worksheet.MigrantRange[rangeVal].DataValidation;
                             dataValidation.BeginUpdate();
                             UpdateCellValidation(dataValidation, validation, this.spreadData.ListSeparator, workbook);
                             dataValidation.EndUpdate();
@@ -433,51 +433,51 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 IRichTextString richTextString = xlRange.RichText;
                                 IFont baseFont = xlRange.CellStyle.Font;
                                 int startIndex = 0;
-                                foreach (RichTextModel obj in cell.RichText)
+                                foreach (RichTextModel textRun in cell.RichText)
                                 {
-                                    if (!string.IsNullOrEmpty(obj.Text))
+                                    if (!string.IsNullOrEmpty(textRun.Text))
                                     {
                                         font = workbook.CreateFont();
-                                        if (obj.Style != null)
+                                        if (textRun.Style != null)
                                         {
-                                            font.Superscript = (obj.Style.VerticalAlign == SpreadsheetVerticalAlign.Super);
-                                            font.Subscript = (obj.Style.VerticalAlign == SpreadsheetVerticalAlign.Sub);
-                                            font.Bold = (obj.Style.FontWeight == SpreadsheetFontStyle.Bold);
-                                            font.Italic = (obj.Style.FontStyle == SpreadsheetFontStyle.Italic);
-                                            if (!string.IsNullOrEmpty(obj.Style.Color))
+                                            font.Superscript = (textRun.Style.VerticalAlign == SpreadsheetVerticalAlign.Super);
+                                            font.Subscript = (textRun.Style.VerticalAlign == SpreadsheetVerticalAlign.Sub);
+                                            font.Bold = (textRun.Style.FontWeight == SpreadsheetFontStyle.Bold);
+                                            font.Italic = (textRun.Style.FontStyle == SpreadsheetFontStyle.Italic);
+                                            if (!string.IsNullOrEmpty(textRun.Style.Color))
                                             {
-                                                font.RGBColor = ExtractColor(obj.Style.Color);
+                                                font.RGBColor = ExtractColor(textRun.Style.Color);
                                             }
-                                            if (!string.IsNullOrEmpty(obj.Style.FontFamily))
+                                            if (!string.IsNullOrEmpty(textRun.Style.FontFamily))
                                             {
-                                                font.FontName = obj.Style.FontFamily;
+                                                font.FontName = textRun.Style.FontFamily;
                                             }
-                                            font.FontName = string.IsNullOrEmpty(obj.Style.FontFamily) ? "Calibri" : obj.Style.FontFamily;
-                                            if (string.IsNullOrEmpty(obj.Style.FontSize))
+                                            font.FontName = string.IsNullOrEmpty(textRun.Style.FontFamily) ? "Calibri" : textRun.Style.FontFamily;
+                                            if (string.IsNullOrEmpty(textRun.Style.FontSize))
                                             {
                                                 font.Size = 11.0;
                                             }
                                             else
                                             {
-                                                if (double.TryParse(obj.Style.FontSize.Replace("pt", ""), out var size))
+                                                if (double.TryParse(textRun.Style.FontSize.Replace("pt", ""), out var size))
                                                 {
                                                     font.Size = size;
                                                 }
                                             }
-                                            if (!string.IsNullOrEmpty(obj.Style.TextDecoration))
+                                            if (!string.IsNullOrEmpty(textRun.Style.TextDecoration))
                                             {
-                                                if (obj.Style.TextDecoration.Contains("underline"))
+                                                if (textRun.Style.TextDecoration.Contains("underline"))
                                                 {
                                                     font.Underline = ExcelUnderline.Single;
                                                 }
-                                                if (obj.Style.TextDecoration.Contains("line-through"))
+                                                if (textRun.Style.TextDecoration.Contains("line-through"))
                                                 {
                                                     font.Strikethrough = true;
                                                 }
                                             }
                                         }
-                                        richTextString.SetFont(startIndex, startIndex + obj.Text.Length - 1, font);
-                                        startIndex += obj.Text.Length;
+                                        richTextString.SetFont(startIndex, startIndex + textRun.Text.Length - 1, font);
+                                        startIndex += textRun.Text.Length;
                                     }
                                 }
                             }
@@ -503,12 +503,11 @@ namespace Syncfusion.EJ2.Spreadsheet
                             }
                             if (cell.RowSpan > 1 || cell.ColSpan > 1)
                             {
-                                var ar = rIdx + 1;
-                                var ac = cIdx + 1;
-                                var fRow = ColNameFromIndex(cIdx + 1);
-                                var tRow = cell.ColSpan > 1 ? ColNameFromIndex(cIdx + cell.ColSpan) : fRow;
-                                var lc = cell.RowSpan > 1 ? rIdx + cell.RowSpan : ar;
-                                var rangeAddress = fRow + ar + ":" + tRow + lc;
+                                var firstRow = rIdx + 1;
+                                var firstColumn = ColNameFromIndex(cIdx + 1);
+                                var lastColumn = cell.ColSpan > 1 ? ColNameFromIndex(cIdx + cell.ColSpan) : firstColumn;
+                                var lastRow = cell.RowSpan > 1 ? rIdx + cell.RowSpan : firstRow;
+                                var rangeAddress = firstColumn + firstRow + ":" + lastColumn + lastRow;
                                 if (!mergeRanges.ContainsKey(index))
                                 {
                                     mergeRanges[index] = new List<string>();
@@ -626,11 +625,11 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 if (sheet.State == SheetModelState.Hidden)
                 {
-                    (worksheet as ITabSheet).Visibility = WorksheetVisibility.Hidden;
+                    worksheet.Visibility = WorksheetVisibility.Hidden;
                 }
                 else if (sheet.State == SheetModelState.VeryHidden)
                 {
-                    (worksheet as ITabSheet).Visibility = WorksheetVisibility.StrongHidden;
+                    worksheet.Visibility = WorksheetVisibility.StrongHidden;
                 }
             }
         }
@@ -735,7 +734,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                             var exclamationIndex = chartModel.Range.LastIndexOf('!');
                             if (exclamationIndex > 0)
                             {
-                                ws = workbook.Worksheets[getSheetIndex(chartModel.Range.Substring(0, exclamationIndex))];
+                                ws = workbook.Worksheets[GetSheetIndex(chartModel.Range.Substring(0, exclamationIndex))];
                                 rng = chartModel.Range.Substring(exclamationIndex + 1);
                             }
                             else
@@ -777,7 +776,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                             var categoryRng = category.Contains("!") ? category.Substring(category.IndexOf('!') + 1) : category;
                                             categoryCollection.Add(ws.Range[categoryRng]);
                                         }
-                                        chart.PrimaryCategoryAxis.CategoryLabels = (categoryCollection as IRange);
+                                        chart.PrimaryCategoryAxis.CategoryLabels = categoryCollection;
                                     }
                                 }
                                 else
@@ -1019,10 +1018,10 @@ namespace Syncfusion.EJ2.Spreadsheet
         }
         private void UpdateFilter(int index)
         {
-            var filterCollection = spreadData.FilterCollection.Count;
+            var filterCount = spreadData.FilterCollection.Count;
             SpreadsheetFilterCollectionModel filter;
             var isXls = saveSettings.SaveType == SaveType.Xls;
-            for (int indx = 0; indx < filterCollection; indx++)
+            for (int indx = 0; indx < filterCount; indx++)
             {
                 if (spreadData.FilterCollection[indx].sheetIndex == index)
                 {
@@ -1092,18 +1091,18 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
             if (spreadData.SortCollection != null && worksheet.AutoFilters.FilterRange != null)
             {
-                for (int i = spreadData.SortCollection.Count, j = 0; j < i; j++)
+                for (int sortCount = spreadData.SortCollection.Count, j = 0; j < sortCount; j++)
                 {
                     var datasorter = worksheet.AutoFilters.DataSorter;
                     if (index == spreadData.SortCollection[j].sheetIndex)
                     {
                         if (spreadData.SortCollection[j].order == "Ascending")
                         {
-                            var sortcolumn = datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Ascending);
+                            datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Ascending);
                         }
                         else
                         {
-                            var sortcolumn = datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Descending);
+                            datasorter.SortFields.Add(spreadData.SortCollection[j].columnIndex, SortOn.Values, OrderBy.Descending);
                         }
                         datasorter.Sort();
                     }
@@ -1273,15 +1272,15 @@ namespace Syncfusion.EJ2.Spreadsheet
                 ranges = UpdateXLSRange(ranges);
             }
 
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             string[] cfList = GetCFValue(input);
             string firstValue = string.IsNullOrEmpty(cfList[0]) ? string.Empty : cfList[0];
             string secondValue = cfList.Length > 1 ? (string.IsNullOrEmpty(cfList[1]) ? "" : cfList[1]) : "";
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             string[] cfColors = new string[] { "redft", "redf", "yellowft", "greenft", "redt" };
@@ -1377,12 +1376,12 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 ranges = UpdateXLSRange(ranges);
             }
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             string[] cfColors = { "redft", "redf", "yellowft", "greenft", "redt" };
@@ -1504,12 +1503,12 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 ranges = UpdateXLSRange(ranges);
             }
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             conditionFormat.FormatType = excelCFType;
@@ -1527,10 +1526,10 @@ namespace Syncfusion.EJ2.Spreadsheet
             conditionFormats.EndUpdate();
         }
 
-        private static ExcelIconSetType GetIconSet(SpreadsheetConditionalFormatType colors)
+        private static ExcelIconSetType GetIconSet(SpreadsheetConditionalFormatType type)
         {
             var iconSetType = ExcelIconSetType.ThreeArrows;
-            switch (colors)
+            switch (type)
             {
                 case SpreadsheetConditionalFormatType.ThreeArrows:
                     iconSetType = ExcelIconSetType.ThreeArrows;
@@ -1604,25 +1603,25 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 ranges = UpdateXLSRange(ranges);
             }
-            IRanges ranges1 = worksheet.CreateRangesCollection();
+            IRanges rangesCollection = worksheet.CreateRangesCollection();
             for (int i = 0; i < ranges.Length; i++)
             {
-                ranges1.Add(worksheet[ranges[i]]);
+                rangesCollection.Add(worksheet[ranges[i]]);
             }
-            var conditionFormats = ranges1.ConditionalFormats;
+            var conditionFormats = rangesCollection.ConditionalFormats;
             conditionFormats.BeginUpdate();
             IConditionalFormat conditionFormat = conditionFormats.AddCondition();
             conditionFormat.FormatType = excelCFType;
             var con = conditionFormat.ColorScale;
             colors = colors.Replace("ColorScale", "").ToLower();
             con.SetConditionCount(colors.Length);
-            con.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colors[colors.Length - 1].ToString()));
+            con.Criteria[0].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colors[colors.Length - 1].ToString()));
             con.Criteria[0].Type = Syncfusion.XlsIO.ConditionValueType.LowestValue;
-            con.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colors[colors.Length - 2].ToString()));
+            con.Criteria[1].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colors[colors.Length - 2].ToString()));
             if (colors.Length == 3)
             {
                 con.Criteria[1].Type = Syncfusion.XlsIO.ConditionValueType.Percentile;
-                con.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(getColorScale(colors[0].ToString()));
+                con.Criteria[2].FormatColorRGB = ColorTranslator.FromHtml(GetColorScale(colors[0].ToString()));
                 con.Criteria[2].Type = Syncfusion.XlsIO.ConditionValueType.HighestValue;
             }
             else
@@ -1632,10 +1631,10 @@ namespace Syncfusion.EJ2.Spreadsheet
             conditionFormats.EndUpdate();
         }
 
-        private static string GetDataBar(SpreadsheetConditionalFormatType colorChar)
+        private static string GetDataBar(SpreadsheetConditionalFormatType type)
         {
             string color = "";
-            switch (colorChar)
+            switch (type)
             {
                 case Syncfusion.EJ2.Spreadsheet.SpreadsheetConditionalFormatType.GreenDataBar:
                     color = "#63be7b";
@@ -1659,7 +1658,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             return color;
         }
 
-        private static string getColorScale(string colorChar)
+        private static string GetColorScale(string colorChar)
         {
             string color = "";
             switch (colorChar)
@@ -1805,8 +1804,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         }
                     }
                     Stream stream = new System.IO.MemoryStream(imageBytes);
-                    var start = 1;
-                    var pic = worksheet.Pictures.AddPicture(rIdx > 0 ? rIdx : start, cIdx > 0 ? cIdx : start, Image.FromStream(stream));
+                    var pic = worksheet.Pictures.AddPicture(rIdx > 0 ? rIdx : 1, cIdx > 0 ? cIdx : 1, Image.FromStream(stream));
                     pic.Height = (int)Math.Round(img.Height);
                     pic.Width = (int)Math.Round(img.Width);
                     pic.Left = (int)Math.Round(img.Left);
@@ -2288,7 +2286,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 foreach (var name in spreadData.DefinedNames)
                 {
                     if (name.Scope != "Workbook")
-                        nameSheet = workbook.Worksheets[getSheetIndex(name.Scope)];
+                        nameSheet = workbook.Worksheets[GetSheetIndex(name.Scope)];
                     var reference = name.RefersTo.Split(new string[] { "!" }, StringSplitOptions.None);
                     if (reference.Length < 2)
                     {
@@ -2298,29 +2296,29 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         var sheetName = reference[0].Contains("=") ? (reference[0].Split(new string[] { "=" }, StringSplitOptions.None))[1] : reference[0];
                         if (name.Scope == "Workbook")
-                            workbook.Names.Add(name.Name, workbook.Worksheets[getSheetIndex(sheetName)].Range[reference[1]]);
+                            workbook.Names.Add(name.Name, workbook.Worksheets[GetSheetIndex(sheetName)].Range[reference[1]]);
                         else
-                            nameSheet.Names.Add(name.Name, workbook.Worksheets[getSheetIndex(sheetName)].Range[reference[1]]);
+                            nameSheet.Names.Add(name.Name, workbook.Worksheets[GetSheetIndex(sheetName)].Range[reference[1]]);
                     }
                     else
                     {
-                        IRanges ranges = workbook.Worksheets[getSheetIndex(reference[0].TrimStart('='))].CreateRangesCollection();
+                        IRanges ranges = workbook.Worksheets[GetSheetIndex(reference[0].TrimStart('='))].CreateRangesCollection();
                         var refers = name.RefersTo.Split(new string[] { "," }, StringSplitOptions.None);
                         for (int i = 0; i < refers.Length; i++)
                         {
-                            var rng = workbook.Worksheets[getSheetIndex(refers[i].Split('!')[0].TrimStart('='))].Range[refers[i].Split(new string[] { "!" }, StringSplitOptions.None)[1]];
+                            var rng = workbook.Worksheets[GetSheetIndex(refers[i].Split('!')[0].TrimStart('='))].Range[refers[i].Split(new string[] { "!" }, StringSplitOptions.None)[1]];
                             ranges.Add(rng);
                         }
                         if (name.Scope == "Workbook")
-                            workbook.Names.Add(name.Name, ranges as IRange);
+                            workbook.Names.Add(name.Name, ranges);
                         else
-                            nameSheet.Names.Add(name.Name, ranges as IRange);
+                            nameSheet.Names.Add(name.Name, ranges);
                     }
                 }
             }
         }
 
-        private int getSheetIndex(string sheetname)
+        private int GetSheetIndex(string sheetname)
         {
             sheetname = sheetname.Trim('\'').Replace("''", "'");
             int index = 0, length = workbook.Worksheets.Count;
@@ -2351,7 +2349,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 filename = filename.Substring(0, idx);
             }
-            return filename.ToString() + fileExtension;
+            return filename + fileExtension;
         }
 
         private string GetFileExtension()
@@ -2361,17 +2359,16 @@ namespace Syncfusion.EJ2.Spreadsheet
 
         private static string ColNameFromIndex(int index)
         {
-            var str = "";
-            decimal num = index;
-            while (num > decimal.Zero)
+            var name = "";
+            decimal number = index;
+            while (number > decimal.Zero)
             {
-                var num2 = (num - decimal.One) % new decimal(26);
-                var ch = (char)(num2 + new decimal(65));
-                var ch2 = ch;
-                str = string.Concat(ch2, str);
-                num = (num - (num2 + decimal.One)) / new decimal(26);
+                var remainder = (number - decimal.One) % new decimal(26);
+                var letter = (char)(remainder + new decimal(65));
+                name = string.Concat(letter, name);
+                number = (number - (remainder + decimal.One)) / new decimal(26);
             }
-            return str;
+            return name;
         }
 
         private string GetCellAddress(int rowIndex, int colIndex)
@@ -2393,8 +2390,8 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 range = range.Contains("!") ? range.Split('!')[1] : range;
                 range = !(range.Contains(":")) ? range + ":" + range : range;
-                Regex R = new Regex("^(?=.*[a-zA-Z])(?=.*\\d)");
-                if (!R.IsMatch(range))
+                Regex letterAndDigit = new Regex("^(?=.*[a-zA-Z])(?=.*\\d)");
+                if (!letterAndDigit.IsMatch(range))
                 {
                     string[] splittedRanges = range.Split(':');
                     range = !Regex.IsMatch(range, @"\d") ? (splittedRanges[0] + "1:" + splittedRanges[1] + "1") : ("A" + splittedRanges[0] + ":A" + splittedRanges[1]);
@@ -2420,10 +2417,9 @@ namespace Syncfusion.EJ2.Spreadsheet
         private int GetColumnIndex(string column)
         {
             int sum = 0;
-            string alpha = column;
-            for (int i = 0; i < alpha.Length; i++)
+            for (int i = 0; i < column.Length; i++)
             {
-                char c = alpha[i];
+                char c = column[i];
                 sum *= 26;
                 sum += (c - 'A') + 1;
             }
