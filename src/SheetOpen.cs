@@ -868,27 +868,27 @@ namespace Syncfusion.EJ2.Spreadsheet
                 // The library reports hidden rows as height 0. Their height from before hiding is
                 // taken from a separate call.
                 bool isHiddenRow = rowHgt == 0;
-                double roundedRowHgt;
+                double rowHgtInPixels;
 
                 if (isHiddenRow)
                 {
                     writer.WriteBoolean("hidden", true);
-                    roundedRowHgt = worksheetImpl.GetHiddenRowHeightInPixels(rowIdx);
+                    rowHgtInPixels = worksheetImpl.GetHiddenRowHeightInPixels(rowIdx);
                 }
                 else
                 {
-                    roundedRowHgt = app.ConvertUnits(rowHgt, MeasureUnits.Point, MeasureUnits.Pixel);
+                    rowHgtInPixels = app.ConvertUnits(rowHgt, MeasureUnits.Point, MeasureUnits.Pixel);
                 }
 
                 // This is an exact floating-point comparison. Both sides come from the same
                 // conversion, so default rows compare equal.
-                if (roundedRowHgt != stdHgt)
-                    writer.WriteNumber("height", roundedRowHgt);
+                if (rowHgtInPixels != stdHgt)
+                    writer.WriteNumber("height", rowHgtInPixels);
 
                 // The last argument is false so that reading a row does not create storage for a
                 // missing one. A null result is handled.
-                RowStorage rowRange = WorksheetHelper.GetOrCreateRow(worksheetImpl, rowIdx, false);
-                if (rowRange != null && rowRange.IsBadFontHeight)
+                RowStorage rowStorage = WorksheetHelper.GetOrCreateRow(worksheetImpl, rowIdx, false);
+                if (rowStorage != null && rowStorage.IsBadFontHeight)
                 {
                     writer.WriteBoolean("customHeight", true);
                 }
@@ -934,21 +934,21 @@ namespace Syncfusion.EJ2.Spreadsheet
             string format = xlRange.NumberFormat;
 
             // Whether the number format of the cell is a date/time format
-            bool ncLibGotTime = false;
+            bool isDateTimeFormat = false;
             // Reading the number format settings can throw for some formats. In that case the cell
             // is treated as not date/time.
             try
             {
-                ncLibGotTime = xlRange.CellStyle.NumberFormatSettings != null &&
+                isDateTimeFormat = xlRange.CellStyle.NumberFormatSettings != null &&
                     xlRange.CellStyle.NumberFormatSettings.FormatType == ExcelFormatType.DateTime;
             }
-            catch { ncLibGotTime = false; }
+            catch { isDateTimeFormat = false; }
 
             // A custom format is written only when it is not empty or General.
             if (includeFormat && !string.IsNullOrEmpty(format) && !format.Equals("General", StringComparison.OrdinalIgnoreCase))
             {
-                string numberFormatForTime = format;
-                if (ncLibGotTime)
+                string formatToWrite = format;
+                if (isDateTimeFormat)
                 {
                     var nfSettings = cellStyle.NumberFormatSettings;
                     string formatCode = nfSettings.FormatString.Replace("\\", "");
@@ -958,13 +958,13 @@ namespace Syncfusion.EJ2.Spreadsheet
                     if (formatCode == "[$-F400]h:mm:ss AM/PM")
                     {
                         // same as the casting to datetime value
-                        numberFormatForTime = CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern == "HH:mm:ss" ? "HH:mm:ss" : "h:mm:ss AM/PM";
+                        formatToWrite = CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern == "HH:mm:ss" ? "HH:mm:ss" : "h:mm:ss AM/PM";
                     }
                     else
                     {
                         // Locale prefixes are removed from date/time formats. For example,
                         // "[$-409]m/d/yyyy" becomes "m/d/yyyy".
-                        numberFormatForTime = formatCode.Replace("[$-F400]", "").Replace("[$-F800]", "").Replace("[$-409]", "");
+                        formatToWrite = formatCode.Replace("[$-F400]", "").Replace("[$-F800]", "").Replace("[$-409]", "");
                     }
                 }
                 else
@@ -973,10 +973,10 @@ namespace Syncfusion.EJ2.Spreadsheet
                     // $#,##0.00 locale dependent, so no need to maintain invariant culture
                     if (!format.Contains("\"$\"") && format.Contains("[$-409]"))
                     {
-                        numberFormatForTime = format.Replace("[$-409]", "");
+                        formatToWrite = format.Replace("[$-409]", "");
                     }
                 }
-                writer.WriteString("format", numberFormatForTime);
+                writer.WriteString("format", formatToWrite);
             }
 
             if (cellFormula != null)
@@ -1175,39 +1175,39 @@ namespace Syncfusion.EJ2.Spreadsheet
         {
             // Defaults assumed here: white fill, black Calibri 11 text, bottom and general
             // alignment, no borders. Only properties that differ from these are written.
-            bool stylApplied = false;
+            bool styleApplied = false;
             CellStyleModel style = new CellStyleModel();
             Color bgColor = cellStyle.Color;
             Color fColor = fontStyle.RGBColor;
             if (bgColor.R != 255 || bgColor.G != 255 || bgColor.B != 255)
             {
                 style.BackgroundColor = "#" + RgbToHex(bgColor.R, bgColor.G, bgColor.B);
-                stylApplied = true;
+                styleApplied = true;
             }
             if (fColor.R != 0 || fColor.G != 0 || fColor.B != 0)
             {
                 style.Color = "#" + RgbToHex(fColor.R, fColor.G, fColor.B);
-                stylApplied = true;
+                styleApplied = true;
             }
             if (fontStyle.FontName != "Calibri")
             {
                 style.FontFamily = fontStyle.FontName;
-                stylApplied = true;
+                styleApplied = true;
             }
             if (fontStyle.Size != 11)
             {
                 style.FontSize = fontStyle.Size.ToString(CultureInfo.InvariantCulture) + "pt";
-                stylApplied = true;
+                styleApplied = true;
             }
             if (fontStyle.Bold)
             {
                 style.FontWeight = SpreadsheetFontStyle.Bold;
-                stylApplied = true;
+                styleApplied = true;
             }
             if (fontStyle.Italic)
             {
                 style.FontStyle = SpreadsheetFontStyle.Italic;
-                stylApplied = true;
+                styleApplied = true;
             }
             // Bottom is the default vertical alignment, so it is not written
             if (cellStyle.VerticalAlignment != ExcelVAlign.VAlignBottom)
@@ -1215,12 +1215,12 @@ namespace Syncfusion.EJ2.Spreadsheet
                 if (cellStyle.VerticalAlignment == ExcelVAlign.VAlignCenter)
                 {
                     style.VerticalAlign = SpreadsheetVerticalAlign.Middle;
-                    stylApplied = true;
+                    styleApplied = true;
                 }
                 else if (cellStyle.VerticalAlignment == ExcelVAlign.VAlignTop)
                 {
                     style.VerticalAlign = SpreadsheetVerticalAlign.Top;
-                    stylApplied = true;
+                    styleApplied = true;
                 }
             }
             // Justify, fill and other horizontal alignments have no mapping and are dropped.
@@ -1229,17 +1229,17 @@ namespace Syncfusion.EJ2.Spreadsheet
                 if (cellStyle.HorizontalAlignment == ExcelHAlign.HAlignLeft)
                 {
                     style.TextAlign = SpreadsheetTextAlign.Left;
-                    stylApplied = true;
+                    styleApplied = true;
                 }
                 else if (cellStyle.HorizontalAlignment == ExcelHAlign.HAlignCenter)
                 {
                     style.TextAlign = SpreadsheetTextAlign.Center;
-                    stylApplied = true;
+                    styleApplied = true;
                 }
                 else if (cellStyle.HorizontalAlignment == ExcelHAlign.HAlignRight)
                 {
                     style.TextAlign = SpreadsheetTextAlign.Right;
-                    stylApplied = true;
+                    styleApplied = true;
                 }
             }
             if (cellStyle.IndentLevel != 0)
@@ -1254,19 +1254,19 @@ namespace Syncfusion.EJ2.Spreadsheet
                     // = 42 px, written as "42px".
                     style.TextIndent = ((int)Math.Round(cellStyle.IndentLevel * pixelWidth)).ToString() + "px";
                 }
-                stylApplied = true;
+                styleApplied = true;
             }
             if (fontStyle.Strikethrough)
             {
                 // Strikethrough and single underline combine into one text-decoration value. Other
                 // underline styles are ignored.
                 style.TextDecoration = fontStyle.Underline == ExcelUnderline.Single ? "underline line-through" : "line-through";
-                stylApplied = true;
+                styleApplied = true;
             }
             else if (fontStyle.Underline == ExcelUnderline.Single)
             {
                 style.TextDecoration = "underline";
-                stylApplied = true;
+                styleApplied = true;
             }
             // Only edges with a line style are written. Diagonal borders are not read.
             if (cellStyle.HasBorder)
@@ -1276,34 +1276,34 @@ namespace Syncfusion.EJ2.Spreadsheet
                 if (border.LineStyle != ExcelLineStyle.None)
                 {
                     style.BorderLeft = GetBorder(border);
-                    stylApplied = true;
+                    styleApplied = true;
                 }
 
                 border = borders[ExcelBordersIndex.EdgeRight];
                 if (border.LineStyle != ExcelLineStyle.None)
                 {
                     style.BorderRight = GetBorder(border);
-                    stylApplied = true;
+                    styleApplied = true;
                 }
 
                 border = borders[ExcelBordersIndex.EdgeTop];
                 if (border.LineStyle != ExcelLineStyle.None)
                 {
                     style.BorderTop = GetBorder(border);
-                    stylApplied = true;
+                    styleApplied = true;
                 }
 
                 border = borders[ExcelBordersIndex.EdgeBottom];
                 if (border.LineStyle != ExcelLineStyle.None)
                 {
                     style.BorderBottom = GetBorder(border);
-                    stylApplied = true;
+                    styleApplied = true;
                 }
             }
 
             // Property names and order match the editor's cell style model. Enum values are
             // lowercased with the invariant culture, for example "bold" or "middle".
-            if (stylApplied)
+            if (styleApplied)
             {
                 writer.WritePropertyName("style");
                 writer.WriteStartObject();
@@ -1577,17 +1577,17 @@ namespace Syncfusion.EJ2.Spreadsheet
                     }
                     else if(libFormat.FormatType == ExcelCFType.TopBottom)
                     {
-                        ITopBottom TopBottom = libFormat.TopBottom;
+                        ITopBottom topBottom = libFormat.TopBottom;
                         // The rank is written as text. With Percent set it is a percentage,
                         // otherwise a count of items.
-                        value = TopBottom.Rank.ToString();
-                        if (TopBottom.Type == ExcelCFTopBottomType.Top)
+                        value = topBottom.Rank.ToString();
+                        if (topBottom.Type == ExcelCFTopBottomType.Top)
                         {
-                            type = TopBottom.Percent ? "Top10Percentage" : "Top10Items";
+                            type = topBottom.Percent ? "Top10Percentage" : "Top10Items";
                         }
                         else
                         {
-                            type = TopBottom.Percent ? "Bottom10Percentage" : "Bottom10Items";
+                            type = topBottom.Percent ? "Bottom10Percentage" : "Bottom10Items";
                         }
                     }
                     else if (libFormat.FormatType == ExcelCFType.Formula)
@@ -2200,14 +2200,14 @@ namespace Syncfusion.EJ2.Spreadsheet
                                     // at the name cell instead of the first value cell, so the
                                     // header is included. The series' own range stays as the
                                     // values only.
-                                    string[] ranges1 = localRange.Split(',');
-                                    if (ranges1[0].Contains(":"))
+                                    string[] rangeAreas = localRange.Split(',');
+                                    if (rangeAreas[0].Contains(":"))
                                     {
-                                        string col = ranges1[0].Split(':')[1];
-                                        ranges1[0] = nameRange + ":" + col;
+                                        string lastCell = rangeAreas[0].Split(':')[1];
+                                        rangeAreas[0] = nameRange + ":" + lastCell;
                                     }
 
-                                    localRange = string.Join(" ", ranges1);
+                                    localRange = string.Join(" ", rangeAreas);
                                     name = "=" + series.NameRange.AddressLocal;
                                 }
                             }
@@ -2377,24 +2377,24 @@ namespace Syncfusion.EJ2.Spreadsheet
                     writer.WritePropertyName("markerSettings");
                     writer.WriteStartObject();
 
-                    IChartSerieDataFormat series = chart.Series[0].SerieFormat;
+                    IChartSerieDataFormat serieFormat = chart.Series[0].SerieFormat;
                     writer.WriteBoolean("visible", true);
-                    if (series.MarkerStyle == ExcelChartMarkerType.Diamond) writer.WriteString("shape", SpreadsheetChartShape.Diamond.ToString());
-                    else if (series.MarkerStyle == ExcelChartMarkerType.Triangle) writer.WriteString("shape", SpreadsheetChartShape.Triangle.ToString());
-                    else if (series.MarkerStyle == ExcelChartMarkerType.PlusSign) writer.WriteString("shape", SpreadsheetChartShape.Plus.ToString());
-                    Color markerColor = series.MarkerBackgroundColor;
-                    Color markerFillColor = series.MarkerForegroundColor;
+                    if (serieFormat.MarkerStyle == ExcelChartMarkerType.Diamond) writer.WriteString("shape", SpreadsheetChartShape.Diamond.ToString());
+                    else if (serieFormat.MarkerStyle == ExcelChartMarkerType.Triangle) writer.WriteString("shape", SpreadsheetChartShape.Triangle.ToString());
+                    else if (serieFormat.MarkerStyle == ExcelChartMarkerType.PlusSign) writer.WriteString("shape", SpreadsheetChartShape.Plus.ToString());
+                    Color markerFillColor = serieFormat.MarkerBackgroundColor;
+                    Color markerBorderColor = serieFormat.MarkerForegroundColor;
 
                     // A color named "0" is taken as no color. An empty marker fill gives
                     // isFilled:false and an empty border color leaves out the border.
-                    if (markerColor.Name == "0") writer.WriteBoolean("isFilled", false);
-                    else writer.WriteString("fill", "#" + RgbToHex(markerColor.R, markerColor.G, markerColor.B));
-                    writer.WriteNumber("size", series.MarkerSize);
-                    if (markerFillColor.Name != "0")
+                    if (markerFillColor.Name == "0") writer.WriteBoolean("isFilled", false);
+                    else writer.WriteString("fill", "#" + RgbToHex(markerFillColor.R, markerFillColor.G, markerFillColor.B));
+                    writer.WriteNumber("size", serieFormat.MarkerSize);
+                    if (markerBorderColor.Name != "0")
                     {
                         writer.WritePropertyName("border");
                         writer.WriteStartObject();
-                        writer.WriteString("color", "#" + RgbToHex(markerFillColor.R, markerFillColor.G, markerFillColor.B));
+                        writer.WriteString("color", "#" + RgbToHex(markerBorderColor.R, markerBorderColor.G, markerBorderColor.B));
                         writer.WriteEndObject();
                     }
                     writer.WriteEndObject();
@@ -2812,7 +2812,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         CombinationFilter filterItems = autoFilter.FilteredItems as CombinationFilter;
                         // Assumes the filtered items are a CombinationFilter. A null result throws
                         // here.
-                        for (int itemIdx = filterItems.Count, index = 0; index < itemIdx; index++)
+                        for (int itemCount = filterItems.Count, index = 0; index < itemCount; index++)
                         {
                             IMultipleFilter filterData = filterItems[index];
                             switch (filterData.CombinationFilterType)
@@ -2967,25 +2967,25 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 sheetProps.IsProtected = true;
                 sheetProps.ProtectSettings = new ProtectSettingsModel();
-                string Protection = worksheet.Protection.ToString();
-                if (Protection.Contains("LockedCells") || Protection.Contains("UnLockedCells"))
+                string protection = worksheet.Protection.ToString();
+                if (protection.Contains("LockedCells") || protection.Contains("UnLockedCells"))
                 {
                     // SelectLockedCells and SelectUnlockedCells options are not available in SpreadSheet.
                     sheetProps.ProtectSettings.SelectCells = true;
                 }
-                if (Protection.Contains("FormattingCells"))
+                if (protection.Contains("FormattingCells"))
                 {
                     sheetProps.ProtectSettings.FormatCells = true;
                 }
-                if (Protection.Contains("FormattingColumns"))
+                if (protection.Contains("FormattingColumns"))
                 {
                     sheetProps.ProtectSettings.FormatColumns = true;
                 }
-                if (Protection.Contains("FormattingRows"))
+                if (protection.Contains("FormattingRows"))
                 {
                     sheetProps.ProtectSettings.FormatRows = true;
                 }
-                if (Protection.Contains("InsertingHyperlinks"))
+                if (protection.Contains("InsertingHyperlinks"))
                 {
                     sheetProps.ProtectSettings.InsertLink = true;
                 }
@@ -3102,7 +3102,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             int colWidth;
             RowModel row = null;
             double rowHgt;
-            RowStorage rowRange;
+            RowStorage rowStorage;
             List<RowModel> rows = new List<RowModel>();
 
             // Row 1 is set up before the column loop, because InitCell fills that row's cells.
@@ -3422,48 +3422,48 @@ namespace Syncfusion.EJ2.Spreadsheet
                         RangeRichTextString xlRichText = xlRange.RichText as RangeRichTextString;
                         List<IFont> fonts;
                         List<RichTextModel> richTextCollection = new List<RichTextModel>();
-                        RichTextModel richtTextModel;
+                        RichTextModel richTextModel;
                         List<string> texts = workbookImpl.GetDrawString(xlRange.Text, xlRichText, out fonts, fontStyle);
                         bool isStyleApplied = false;
                         for (int i = 0, textLength = texts.Count; i < textLength; i++)
                         {
                             string text = texts[i];
                             IFont richTextFont = fonts[i];
-                            richtTextModel = new RichTextModel { Text = text };
+                            richTextModel = new RichTextModel { Text = text };
                             Color color = richTextFont.RGBColor;
                             bool isColorChanged = color.R != 0 || color.G != 0 || color.B != 0;
                             if (richTextFont.Superscript || richTextFont.Subscript || richTextFont.Bold || richTextFont.Italic ||
                                 isColorChanged || richTextFont.FontName != "Calibri" || richTextFont.Size != 11 ||
                                 richTextFont.Underline == ExcelUnderline.Single || richTextFont.Strikethrough)
                             {
-                                richtTextModel.Style = new CellStyleModel();
+                                richTextModel.Style = new CellStyleModel();
                                 if (richTextFont.Superscript)
                                 {
-                                    richtTextModel.Style.VerticalAlign = SpreadsheetVerticalAlign.Super;
+                                    richTextModel.Style.VerticalAlign = SpreadsheetVerticalAlign.Super;
                                 }
                                 else if (richTextFont.Subscript)
                                 {
-                                    richtTextModel.Style.VerticalAlign = SpreadsheetVerticalAlign.Sub;
+                                    richTextModel.Style.VerticalAlign = SpreadsheetVerticalAlign.Sub;
                                 }
                                 if (richTextFont.Bold)
                                 {
-                                    richtTextModel.Style.FontWeight = SpreadsheetFontStyle.Bold;
+                                    richTextModel.Style.FontWeight = SpreadsheetFontStyle.Bold;
                                 }
                                 if (richTextFont.Italic)
                                 {
-                                    richtTextModel.Style.FontStyle = SpreadsheetFontStyle.Italic;
+                                    richTextModel.Style.FontStyle = SpreadsheetFontStyle.Italic;
                                 }
                                 if (isColorChanged)
                                 {
-                                    richtTextModel.Style.Color = "#" + RgbToHex(color.R, color.G, color.B);
+                                    richTextModel.Style.Color = "#" + RgbToHex(color.R, color.G, color.B);
                                 }
                                 if (richTextFont.FontName != "Calibri")
                                 {
-                                    richtTextModel.Style.FontFamily = richTextFont.FontName;
+                                    richTextModel.Style.FontFamily = richTextFont.FontName;
                                 }
                                 if (richTextFont.Size != 11)
                                 {
-                                    richtTextModel.Style.FontSize = richTextFont.Size.ToString(CultureInfo.InvariantCulture) + "pt";
+                                    richTextModel.Style.FontSize = richTextFont.Size.ToString(CultureInfo.InvariantCulture) + "pt";
                                 }
                                 List<string> textDecorations = new List<string>();
                                 if (richTextFont.Underline == ExcelUnderline.Single)
@@ -3476,12 +3476,12 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 }
                                 if (textDecorations.Count > 0)
                                 {
-                                    richtTextModel.Style.TextDecoration = string.Join(" ", textDecorations);
+                                    richTextModel.Style.TextDecoration = string.Join(" ", textDecorations);
                                 }
                                 isStyleApplied = true;
 
                             }
-                            richTextCollection.Add(richtTextModel);
+                            richTextCollection.Add(richTextModel);
                         }
                         //do not record any cells that do not have style applied. 
                         //Just for JSON size performance optimization - only material designs with style applied will have this property set
@@ -3588,8 +3588,8 @@ namespace Syncfusion.EJ2.Spreadsheet
                 }
 
                 // Apply custom height to the row.
-                rowRange = WorksheetHelper.GetOrCreateRow(worksheetImpl, rowIdx, false);
-                if (rowRange != null && rowRange.IsBadFontHeight)
+                rowStorage = WorksheetHelper.GetOrCreateRow(worksheetImpl, rowIdx, false);
+                if (rowStorage != null && rowStorage.IsBadFontHeight)
                 {
                     row.CustomHeight = true;
                 }
@@ -3713,14 +3713,14 @@ namespace Syncfusion.EJ2.Spreadsheet
                                     string nameRange = chartSeries.NameRange.AddressLocal;
                                     if (!string.IsNullOrEmpty(nameRange))
                                     {
-                                        string[] ranges1 = localRange.Split(',');
-                                        if (ranges1[0].Contains(":"))
+                                        string[] rangeAreas = localRange.Split(',');
+                                        if (rangeAreas[0].Contains(":"))
                                         {
-                                            string col = ranges1[0].Split(':')[1];
-                                            ranges1[0] = nameRange + ":" + col;
+                                            string lastCell = rangeAreas[0].Split(':')[1];
+                                            rangeAreas[0] = nameRange + ":" + lastCell;
                                         }
 
-                                        localRange = string.Join(" ", ranges1);
+                                        localRange = string.Join(" ", rangeAreas);
                                         seriesItem.Name = "=" + nameRange;
                                     }
                                 }
@@ -3859,28 +3859,28 @@ namespace Syncfusion.EJ2.Spreadsheet
                         }
                         if (chart.Series[0].SerieFormat != null)
                         {
-                            IChartSerieDataFormat series = chart.Series[0].SerieFormat;
+                            IChartSerieDataFormat serieFormat = chart.Series[0].SerieFormat;
                             if (chart.ChartType.ToString().IndexOf("Marker") > -1 && chart.ChartType.ToString().IndexOf("Line") > -1)
                             {
-                                chartModel.MarkerSettings = new SpreadsheetMarkerSettingsModel { Visible = true, Size = series.MarkerSize };
-                                if (series.MarkerStyle == ExcelChartMarkerType.Diamond)
+                                chartModel.MarkerSettings = new SpreadsheetMarkerSettingsModel { Visible = true, Size = serieFormat.MarkerSize };
+                                if (serieFormat.MarkerStyle == ExcelChartMarkerType.Diamond)
                                     chartModel.MarkerSettings.Shape = SpreadsheetChartShape.Diamond;
-                                else if (series.MarkerStyle == ExcelChartMarkerType.Triangle)
+                                else if (serieFormat.MarkerStyle == ExcelChartMarkerType.Triangle)
                                     chartModel.MarkerSettings.Shape = SpreadsheetChartShape.Triangle;
-                                else if (series.MarkerStyle == ExcelChartMarkerType.PlusSign)
+                                else if (serieFormat.MarkerStyle == ExcelChartMarkerType.PlusSign)
                                     chartModel.MarkerSettings.Shape = SpreadsheetChartShape.Plus;
-                                Color markerColor = series.MarkerBackgroundColor;
-                                Color markerFillColor = series.MarkerForegroundColor;
+                                Color markerFillColor = serieFormat.MarkerBackgroundColor;
+                                Color markerBorderColor = serieFormat.MarkerForegroundColor;
 
-                                if (markerColor.Name == "0")
+                                if (markerFillColor.Name == "0")
                                     chartModel.MarkerSettings.IsFilled = false;
                                 else
-                                    chartModel.MarkerSettings.Fill = "#" + RgbToHex(markerColor.R, markerColor.G, markerColor.B);
-                                if (markerFillColor.Name != "0")
+                                    chartModel.MarkerSettings.Fill = "#" + RgbToHex(markerFillColor.R, markerFillColor.G, markerFillColor.B);
+                                if (markerBorderColor.Name != "0")
                                 {
                                     chartModel.MarkerSettings.Border = new SpreadsheetBorderModel
                                     {
-                                        Color = "#" + RgbToHex(markerFillColor.R, markerFillColor.G, markerFillColor.B)
+                                        Color = "#" + RgbToHex(markerBorderColor.R, markerBorderColor.G, markerBorderColor.B)
                                     };
                                 }
                             }
@@ -3985,7 +3985,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 }
                 else
                 {
-                    for (int i = sheetProps.UsedRange.RowIndex + 1, index = sheetProps.Rows.Count; i < index; i++)
+                    for (int i = sheetProps.UsedRange.RowIndex + 1, rowCount = sheetProps.Rows.Count; i < rowCount; i++)
                     {
                         if (sheetProps.Rows[i].Index == rowIndex)
                         {
@@ -4178,15 +4178,15 @@ namespace Syncfusion.EJ2.Spreadsheet
                         }
                         else if (libFormat.FormatType == ExcelCFType.TopBottom)
                         {
-                            ITopBottom TopBottom = libFormat.TopBottom;
-                            condition.Value = TopBottom.Rank.ToString();
-                            if (TopBottom.Type == ExcelCFTopBottomType.Top)
+                            ITopBottom topBottom = libFormat.TopBottom;
+                            condition.Value = topBottom.Rank.ToString();
+                            if (topBottom.Type == ExcelCFTopBottomType.Top)
                             {
-                                condition.Type = TopBottom.Percent ? SpreadsheetConditionalFormatType.Top10Percentage : SpreadsheetConditionalFormatType.Top10Items;
+                                condition.Type = topBottom.Percent ? SpreadsheetConditionalFormatType.Top10Percentage : SpreadsheetConditionalFormatType.Top10Items;
                             }
                             else
                             {
-                                condition.Type = TopBottom.Percent ? SpreadsheetConditionalFormatType.Bottom10Percentage : SpreadsheetConditionalFormatType.Bottom10Items;
+                                condition.Type = topBottom.Percent ? SpreadsheetConditionalFormatType.Bottom10Percentage : SpreadsheetConditionalFormatType.Bottom10Items;
                             }
                         }
                         else if (libFormat.FormatType == ExcelCFType.Formula)
@@ -4851,12 +4851,12 @@ namespace Syncfusion.EJ2.Spreadsheet
                     for (int i = 0; i < count; i++)
                     {
                         ICommentShape comment = comments[i];
-                        string str = comment.Text;
-                        if (str != null)
+                        string text = comment.Text;
+                        if (text != null)
                         {
                             sheetProps.Notes.Add(new NoteModel
                             {
-                                Text = str,
+                                Text = text,
                                 IsVisible = comment.IsVisible,
                                 Address = new int[] { comment.Row - 1, comment.Column - 1 }
                             });
@@ -4883,13 +4883,13 @@ namespace Syncfusion.EJ2.Spreadsheet
                     for (int i = 0; i < count; i++)
                     {
                         IHyperLink hyperLink = hyperLinks[i];
-                        string str = hyperLink.Address;
+                        string address = hyperLink.Address;
                         IRange range = hyperLink.Range;
-                        if (str != null && range != null)
+                        if (address != null && range != null)
                         {
                             sheetProps.HyperLinks.Add(new HyperLinkModel
                             {
-                                Address = str,
+                                Address = address,
                                 Range = new int[] { range.Row - 1, range.Column - 1 }
                             });
                         }
