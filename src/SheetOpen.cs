@@ -73,7 +73,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
                     // Index 0 is left out because it is the default. The same
                     // write-only-when-not-default rule is used throughout to keep the JSON small.
-                    if (workbook.ActiveSheetIndex != 0) writer.WriteNumber("activeSheetIndex", (int)workbook.ActiveSheetIndex);
+                    if (workbook.ActiveSheetIndex != 0) writer.WriteNumber("activeSheetIndex", workbook.ActiveSheetIndex);
                     // The list separator is written only when the current culture does not use a
                     // comma, for example ";" in many European cultures.
                     if (CultureInfo.CurrentCulture.TextInfo.ListSeparator != ",") writer.WriteString("listSeparator", CultureInfo.CurrentCulture.TextInfo.ListSeparator);
@@ -656,7 +656,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
             // Standard height in points converted to pixels. 26.67 px is treated as the default
             // and left out, with a 0.01 tolerance for rounding in the conversion.
-            double sheetStdHgt = ((IApplication)worksheet.Application).ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
+            double sheetStdHgt = worksheet.Application.ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
             if (Math.Abs(sheetStdHgt - 26.67) > 0.01) writer.WriteNumber("standardHeight", sheetStdHgt);
 
             // 11. Validations
@@ -2531,7 +2531,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 ICheckBoxShape checkBox = checkBoxes[i];
                 // The library's form control shapes are assumed to be ShapeImpl. The cast throws
                 // if one is not.
-                ShapeImpl checkBoxImpl = (ShapeImpl)(object)checkBox;
+                ShapeImpl checkBoxImpl = (ShapeImpl)checkBox;
 
                 writer.WriteStartObject();
                 writer.WriteString("type", "CheckBox");
@@ -2554,7 +2554,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             for (int i = 0; i < totalOptions; i++)
             {
                 IOptionButtonShape option = optionButtons[i];
-                ShapeImpl optionImpl = (ShapeImpl)(object)option;
+                ShapeImpl optionImpl = (ShapeImpl)option;
 
                 writer.WriteStartObject();
                 writer.WriteString("type", "RadioButton");
@@ -2575,7 +2575,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             for (int i = 0; i < totalCombos; i++)
             {
                 IComboBoxShape combo = comboBoxes[i];
-                ShapeImpl comboImpl = (ShapeImpl)(object)combo;
+                ShapeImpl comboImpl = (ShapeImpl)combo;
 
                 writer.WriteStartObject();
                 writer.WriteString("type", "DropDown");
@@ -2900,7 +2900,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 sheetProps.ShowHeaders = false;
             }
-            sheetProps.StandardHeight = ((IApplication)worksheet.Application).ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
+            sheetProps.StandardHeight = worksheet.Application.ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
 
             IRange usedRangeObj = worksheet.UsedRange;
             WorksheetImpl worksheetImpl = worksheet as WorksheetImpl;
