@@ -153,14 +153,13 @@ namespace Syncfusion.EJ2.Spreadsheet
 
                             // Column positions are zero-based here, unlike the one-based row and
                             // column numbers used elsewhere in the library.
-                            int currentIdx = filterIdx;
                             string predicateVal = autoFilter.IsAnd ? "and" : "or";
                             ExcelFilterType filterType = autoFilter.FilterType;
 
                             if (filterType == ExcelFilterType.Custom)
                             {
                                 IAutoFilterCondition condition  = autoFilter.FirstCondition;
-                                columns.Add(currentIdx);
+                                columns.Add(filterIdx);
                                 criteria.Add(condition.ConditionOperator.ToString());
                                 // A null condition string becomes an empty string, so the value
                                 // list keeps the same length as the other lists.
@@ -173,7 +172,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                 // NotUsed marks a single-condition custom filter.
                                 if (condition.DataType != ExcelFilterDataType.NotUsed)
                                 {
-                                    columns.Add(currentIdx);
+                                    columns.Add(filterIdx);
                                     criteria.Add(condition.ConditionOperator.ToString());
                                     values.Add(condition.String ?? string.Empty);
                                     dataTypes.Add(condition.DataType.ToString().ToLower());
@@ -196,7 +195,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
                                         if (combinationType == ExcelCombinationFilterType.StringValue)
                                         {
-                                            columns.Add(currentIdx);
+                                            columns.Add(filterIdx);
                                             criteria.Add(ExcelFilterCondition.Equal.ToString());
                                             // If a StringValue item is not a TextFilter, the cast
                                             // gives null and this line throws.
@@ -217,7 +216,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                                     dateTimeGroupingType == DateTimeGroupingType.month ||
                                                     dateTimeGroupingType == DateTimeGroupingType.day)
                                                 {
-                                                    columns.Add(currentIdx);
+                                                    columns.Add(filterIdx);
                                                     criteria.Add(ExcelFilterCondition.Equal.ToString());
                                                     // The date is formatted with the current culture, so
                                                     // the text depends on the server's locale.
@@ -702,14 +701,13 @@ namespace Syncfusion.EJ2.Spreadsheet
             var columnInformation = worksheetImpl.ColumnInformation;
             // The last slot of ColumnInformation is excluded from the scan beyond the used range.
             int maxColumnCount = columnInformation.Length - 1;
-            int columnsToIterate = lastColumn;
 
             // Check whether any column within the used range needs to be written.
             bool hasColumns = false;
             // Pre-scan for any column that differs from the default: unlocked, hidden, or not 64
             // px wide. It stops at the first match so an unneeded empty columns array is not
             // opened.
-            for (int colIdx = 1; colIdx <= columnsToIterate; colIdx++)
+            for (int colIdx = 1; colIdx <= lastColumn; colIdx++)
             {
                 bool currentColumnHasData = false;
                 if (!worksheetImpl.GetDefaultColumnStyle(colIdx).Locked) currentColumnHasData = true;
@@ -728,11 +726,11 @@ namespace Syncfusion.EJ2.Spreadsheet
             }
 
             // Scans the remaining columns beyond lastColumn to locate any custom column definitions
-            if (!hasColumns && columnsToIterate < maxColumnCount)
+            if (!hasColumns && lastColumn < maxColumnCount)
             {
                 // This scan runs even in values-only mode. The write loop below skips that region
                 // in values-only mode, so the array can be opened and left empty.
-                for (int colIdx = columnsToIterate + 1; colIdx < maxColumnCount; colIdx++)
+                for (int colIdx = lastColumn + 1; colIdx < maxColumnCount; colIdx++)
                 {
                     bool currentColumnHasData = false;
                     if (!worksheetImpl.GetDefaultColumnStyle(colIdx).Locked) currentColumnHasData = true;
@@ -758,7 +756,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             writer.WriteStartArray();
 
             // A column written after a skipped column carries an explicit index.
-            for (int colIdx = 1; colIdx <= columnsToIterate; colIdx++)
+            for (int colIdx = 1; colIdx <= lastColumn; colIdx++)
             {
                 bool isColumnWritten = ProcessColumnCore(writer, worksheetImpl, colIdx, addIdx);
                 // addIdx only looks one column back. After a single skipped column the next
@@ -767,9 +765,9 @@ namespace Syncfusion.EJ2.Spreadsheet
                 addIdx = !isColumnWritten;
             }
 
-            if (columnsToIterate < maxColumnCount && (openRequest == null || !openRequest.UsedRangeIncludesValuesOnly))
+            if (lastColumn < maxColumnCount && (openRequest == null || !openRequest.UsedRangeIncludesValuesOnly))
             {
-                for (int colIdx = columnsToIterate + 1; colIdx < maxColumnCount; colIdx++)
+                for (int colIdx = lastColumn + 1; colIdx < maxColumnCount; colIdx++)
                 {
                     bool isColumnWritten = ProcessColumnCore(writer, worksheetImpl, colIdx, addIdx);
                     addIdx = !isColumnWritten;
