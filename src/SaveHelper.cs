@@ -287,7 +287,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                 worksheet.FirstVisibleColumn = topRow.Column - 1;
                 worksheet.FirstVisibleRow = topRow.Row - 1;
             }
-            worksheet.StandardHeight = worksheet.Application.ConvertUnits(sheet.StandardHeight, MeasureUnits.Pixel, MeasureUnits.Point);
+            worksheet.StandardHeight = (worksheet as IParentApplication).Application.ConvertUnits(sheet.StandardHeight, MeasureUnits.Pixel, MeasureUnits.Point);
             var columns = sheet.Columns;
             if (columns != null)
             {
@@ -315,7 +315,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                         }
                         if (column.Validation != null)
                         {
-                            var dataValidation = worksheet.MigrantRange[1, j + 1].EntireColumn.DataValidation;
+                            var dataValidation = (worksheet.MigrantRange as IRange)[1, j + 1].EntireColumn.DataValidation;
                             dataValidation.BeginUpdate();
                             UpdateCellValidation(dataValidation, column.Validation, this.spreadData.ListSeparator, workbook);
                             dataValidation.EndUpdate();
@@ -332,7 +332,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                     {
                         foreach (var rangeVal in range)
                         {
-                            var dataValidation = worksheet.MigrantRange[rangeVal].DataValidation;
+                            var dataValidation = (worksheet.MigrantRange as IRange)[rangeVal].DataValidation;
                             dataValidation.BeginUpdate();
                             UpdateCellValidation(dataValidation, validation, this.spreadData.ListSeparator, workbook);
                             dataValidation.EndUpdate();
@@ -776,7 +776,7 @@ namespace Syncfusion.EJ2.Spreadsheet
                                             var categoryRng = category.Contains("!") ? category.Substring(category.IndexOf('!') + 1) : category;
                                             categoryCollection.Add(ws.Range[categoryRng]);
                                         }
-                                        chart.PrimaryCategoryAxis.CategoryLabels = categoryCollection;
+                                        chart.PrimaryCategoryAxis.CategoryLabels = (categoryCollection as IRange);
                                     }
                                 }
                                 else
@@ -2310,9 +2310,9 @@ namespace Syncfusion.EJ2.Spreadsheet
                             ranges.Add(rng);
                         }
                         if (name.Scope == "Workbook")
-                            workbook.Names.Add(name.Name, ranges);
+                            workbook.Names.Add(name.Name, ranges as IRange);
                         else
-                            nameSheet.Names.Add(name.Name, ranges);
+                            nameSheet.Names.Add(name.Name, ranges as IRange);
                     }
                 }
             }

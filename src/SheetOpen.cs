@@ -73,7 +73,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
                     // Index 0 is left out because it is the default. The same
                     // write-only-when-not-default rule is used throughout to keep the JSON small.
-                    if (workbook.ActiveSheetIndex != 0) writer.WriteNumber("activeSheetIndex", workbook.ActiveSheetIndex);
+                    if (workbook.ActiveSheetIndex != 0) writer.WriteNumber("activeSheetIndex", (int)workbook.ActiveSheetIndex);
                     // The list separator is written only when the current culture does not use a
                     // comma, for example ";" in many European cultures.
                     if (CultureInfo.CurrentCulture.TextInfo.ListSeparator != ",") writer.WriteString("listSeparator", CultureInfo.CurrentCulture.TextInfo.ListSeparator);
@@ -655,7 +655,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
             // Standard height in points converted to pixels. 26.67 px is treated as the default
             // and left out, with a 0.01 tolerance for rounding in the conversion.
-            double sheetStdHgt = worksheet.Application.ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
+            double sheetStdHgt = ((IApplication)worksheet.Application).ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
             if (Math.Abs(sheetStdHgt - 26.67) > 0.01) writer.WriteNumber("standardHeight", sheetStdHgt);
 
             // 11. Validations
@@ -2898,7 +2898,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             {
                 sheetProps.ShowHeaders = false;
             }
-            sheetProps.StandardHeight = worksheet.Application.ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
+            sheetProps.StandardHeight = ((IApplication)worksheet.Application).ConvertUnits(worksheet.StandardHeight, MeasureUnits.Point, MeasureUnits.Pixel);
 
             IRange usedRangeObj = worksheet.UsedRange;
             WorksheetImpl worksheetImpl = worksheet as WorksheetImpl;
