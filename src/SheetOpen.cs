@@ -2760,7 +2760,7 @@ namespace Syncfusion.EJ2.Spreadsheet
             writer.WriteEndArray();
         }
 
-        #region Originals
+        #region Sheet models
 
         /// <summary>
         /// This method is designed for Filters and based on that applies to JSON object fields and properties.
